@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
-using Rhino.Collections;
 using Rhino.FileIO;
 using Rhino.DocObjects;
 using Grasshopper.Kernel.Types;

@@ -1,7 +1,6 @@
 using Grasshopper.Kernel;
 using SoldaTo.Classes;
 using Rhino;
-using Rhino.Collections;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;

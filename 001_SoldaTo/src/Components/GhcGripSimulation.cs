@@ -7,10 +7,7 @@ using System.Drawing;
 using Grasshopper;
 using Rhino;
 using Rhino.Geometry;
-using Grasshopper.GUI.Canvas;
-using Grasshopper.GUI;
 using SoldaTo.Classes;
-using Rhino.Collections;
 
 namespace SoldaTo.Components
 {   

@@ -6,8 +6,6 @@ using Grasshopper.Kernel.Types;
 using System.Drawing;
 using Grasshopper;
 using Rhino.Geometry;
-using Grasshopper.GUI.Canvas;
-using Grasshopper.GUI;
 using Rhino.Geometry.Intersect;
 using SoldaTo.Classes;
 

@@ -66,7 +66,7 @@ namespace SoldaTo.Components
 
             List<string> header = textR.GripProgramInc(robotSpeed.ToString(), feedRate.ToString());
 
-            List<Point3d> incPts = mathUtil.ComputeIncrementalValuePts(pts, origin);
+            List<Point3d> incPts = mathUtil.ComputeIncrementalValuePts(pts, mathUtil.ComputeGripTransformation(C1s, As), origin);
 
             // Only the first tuple item, the per-step deltas, is used; the second is discarded.
             List<double> rotationsC1 = mathUtil.ComputeIncrementalValueRots(C1s).Item1;
@@ -81,7 +81,7 @@ namespace SoldaTo.Components
             List<string> codes = textR.Composite(incPts, rotationsC1, rotationsA, rotationsC2);
             // Grip commands are inserted before the header merge, so the indices count positions
             // in the motion list, not in the final program.
-            codes = textR.InsertGrip(codes, onIndex, offIndex);
+            codes = textR.InsertGrip(codes, onIndex, offIndex, 0);
 
             // The template from GripProgramInc is assumed to hold at least 10 lines; the first
             // motion line goes in at index 7, and the remaining moves go in at index 10, which

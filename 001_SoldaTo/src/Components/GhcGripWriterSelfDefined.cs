@@ -86,7 +86,7 @@ namespace SoldaTo.Components
             // the component.
             if (gripperDelayTime < 0) throw new Exception("Delay time cannot be negative numbers");
 
-            TextReader txt = new TextReader();
+            Classes.TextReader txt = new Classes.TextReader();
 
             SimpleMath sp = new SimpleMath();
 

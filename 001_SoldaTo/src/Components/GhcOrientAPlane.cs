@@ -7,7 +7,6 @@ using System.Linq;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
-using Grasshopper.Kernel.Expressions;
 using Grasshopper.Kernel.Types;
 using Rhino;
 using Rhino.DocObjects;
