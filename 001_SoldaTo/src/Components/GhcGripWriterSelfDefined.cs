@@ -110,7 +110,7 @@ namespace SoldaTo.Components
             List<string> program = txt.CompositeAbs(correctedPoints, c1, a, c2);
             
             // Insert close gripper closed/open command at certain positions. NOTE that this new list does not have the main control commands anymore.
-            program = txt.InsertGrip(program, gripOpen, gripClose, gripperDelayTime);
+            program = txt.InsertGrip(program, gripClose, gripOpen, gripperDelayTime);
 
             // Insert the closing/open gripper command into  the main program.
             header.InsertRange(10, program);
