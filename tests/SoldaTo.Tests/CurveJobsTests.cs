@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using Grasshopper;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
+using Rhino.Geometry;
+using SoldaTo.Classes;
+using SoldaTo.Components;
+using Xunit;
+using static SoldaTo.Tests.Geometry;
+
+namespace SoldaTo.Tests
+{
+    public class CurveJobsTests
+    {
+        static GhcVerticalPrinting Vertical(int resolution)
+        {
+            VelleNor.LicenseInfo.HasLicense = true;
+            return Host.Solve(new GhcVerticalPrinting(), Box(3000, 2000, -2000, 100, 100, 50), P(3000, 2000, -2000), P(3000, 2000, -2000),
+                10.0, 20.0, resolution, 1.0, 30.0, false, P(3000, 2000, -1500));
+        }
+
+        static DataTree<Curve> Layers(params Curve[] curves)
+        {
+            var tree = new DataTree<Curve>();
+            for (int i = 0; i < curves.Length; i++) tree.Add(curves[i], new GH_Path(i));
+            return tree;
+        }
+
+        [Fact]
+        public void VerticalPrintingSlicesOneBrepIntoLayers()
+        {
+            var print = Vertical(10);
+            var pts = print.Out<Point3d>(0);
+            var layers = print.Out<LayerInfo>(8);
+            Assert.Equal(new[] { 39, 79, 119, 159, 199, 239 }, layers.Select(l => l.LayerIndex));
+            Assert.Equal(P(3000, 2000, -2000), pts[0]);
+            Assert.Equal(P(3000, 2020, -2000), pts[38]);
+            Assert.Equal(P(3000, 2010, -1995), pts[39]);
+            Assert.Equal(P(3000, 2000, -1990), pts[40]);
+            Assert.Equal(P(3000, 2000, -1500), pts.Last());
+            Assert.Equal(241, pts.Count);
+            Assert.All(print.Out<double>(1).Concat(print.Out<double>(2)), v => Assert.Equal(0, v));
+            var c2 = print.Out<double>(3);
+            Assert.Equal(new[] { 270.0, 0, 90, 180 }, new[] { c2[0], c2[10], c2[20], c2[30] });
+            Assert.Equal(6, print.Params.Output[9].VolatileData.Paths.Count);
+
+            Assert.Equal("Minimum resolution value is 5 mm", Vertical(4).Error());
+        }
+
+        [Fact]
+        public void VerticalMultiPrintingHopsBetweenBreps()
+        {
+            VelleNor.LicenseInfo.HasLicense = true;
+            var print = Host.Solve(new GhcVerticalMultiPrinting(), new[] { Box(3000, 2000, -2000, 100, 100, 20), Box(3200, 2000, -2000, 100, 100, 20) },
+                P(3000, 2000, -2000), P(3000, 2000, -2000), 10.0, 20.0, 50, 1.0, 30.0, false, P(3000, 2000, -1500), new[] { 1, 2, 3 });
+            var pts = print.Out<Point3d>(0);
+            Assert.Equal(61, pts.Count);
+            Assert.Equal(new[] { P(3000, 2000, -1980), P(3000, 2000, -2000) }, pts.Take(2));
+            Assert.Equal(new[] { P(3000, 2050, -1980), P(3200, 2000, -1980), P(3200, 2000, -2000) }, pts.Skip(9).Take(3));
+            Assert.Equal(new[] { 9.0, 19, 29, 39, 49, 59 }, print.Out<double>(4));
+            Assert.Equal(new[] { 0.0, 10, 20, 30, 40, 50 }, print.Out<double>(5));
+            Assert.Equal(print.Out<double>(5), print.Out<double>(6));
+            Assert.Equal(print.Out<double>(4), print.Out<double>(7));
+            Assert.Equal(new[] { 19, 39, 59 }, print.Out<int>(8));
+        }
+
+        [Fact]
+        public void SelfDefinedPathsFollowUserCurves()
+        {
+            VelleNor.LicenseInfo.HasLicense = true;
+            var print = Host.Solve(new GhcSelfDefinedPaths(), Layers(Square(3000, 2000, -2000, 100), Square(3000, 2000, -1990, 100)),
+                20.0, 10, 1.0, 30.0, P(3000, 2000, -1500), new[] { 1, 2 });
+            var pts = print.Out<Point3d>(0);
+            Assert.Equal(81, pts.Count);
+            Assert.Equal(new[] { P(3000, 2010, -1995), P(3000, 2000, -1990) }, pts.Skip(39).Take(2));
+            Assert.Equal(P(3000, 2010, -1990), pts[79]);
+            Assert.Equal(new[] { 39, 79 }, print.Out<LayerInfo>(8).Select(l => l.LayerIndex));
+            Assert.Equal(new[] { 0.0 }, print.Out<double>(6));
+            Assert.Equal(new[] { 79.0 }, print.Out<double>(7));
+            Assert.Equal(270, print.Out<double>(3)[0]);
+
+            var single = Host.Solve(new GhcSelfDefinedPaths(), Layers(Square(3000, 2000, -2000, 100)), 20.0, 10, 1.0, 30.0, P(3000, 2000, -1500));
+            Assert.Equal(41, single.Out<Point3d>(0).Count);
+            Assert.Null(single.Error());
+        }
+
+        [Fact]
+        public void OnSurfacePrintingTiltsWithTheSurface()
+        {
+            VelleNor.LicenseInfo.HasLicense = true;
+            double cos = Math.Cos(Math.PI / 6), sin = 0.5;
+            Func<double, double, Point3d> on = (u, v) => P(3000 + u, 2000 + v * cos, -2000 + v * sin);
+            var surface = Brep.CreateFromCornerPoints(on(0, 0), on(200, 0), on(200, 200), on(0, 200), 0.01);
+            var print = Host.Solve(new GhcOnSrfPrinting(), surface, Layers(Polyline(on(50, 50), on(150, 50)), Polyline(on(50, 100), on(50, 150))),
+                20.0, 50, 1.0, 30.0, P(3000, 2000, -1500), new[] { 1, 2 });
+            var pts = print.Out<Point3d>(0);
+            Assert.Equal(10, pts.Count);
+            Assert.Equal(new Point3d(3050, 2043.3, -1975), pts[1]);
+            Assert.Equal(0, (pts[0] - pts[1] - new Vector3d(0, -10, 17.32)).Length, 2);
+            Assert.All(print.Out<double>(2), a => Assert.Equal(30, a));
+            Assert.All(print.Out<double>(1), c1 => Assert.Equal(0, c1));
+            Assert.Equal(new[] { 0.0, 0, 0, 0, 0, 270, 270, 270, 270, 270 }, print.Out<double>(3));
+            Assert.Equal(new[] { 0.0, 5 }, print.Out<double>(5));
+            Assert.Equal(new[] { 4.0, 8 }, print.Out<double>(4));
+        }
+
+        static GhcHeightToSpeed Speeds(double gap)
+        {
+            var pts = new[] { 0.0, 50, 100 }.Select(x => P(3000 + x, 2000, -2000)).Concat(new[] { 0.0, 50, 100 }.Select(x => P(3000 + x, 2000, -2000 + gap)));
+            var paths = Layers(Polyline(P(3000, 2000, -2000), P(3100, 2000, -2000)), Polyline(P(3000, 2000, -2000 + gap), P(3100, 2000, -2000 + gap)));
+            return Host.Solve(new GhcHeightToSpeed(), paths, pts.ToList(), new[] { 3, 6 }, 1000, 10.0);
+        }
+
+        [Fact]
+        public void HeightsToSpeedsScalesByLayerGap()
+        {
+            var speeds = Speeds(5);
+            Assert.Equal(new[] { 1000.0, 1000, 1000, 1500, 1500, 1500, 1500 }, speeds.Out<double>(0));
+            Assert.Empty(speeds.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+
+            var tooHigh = Speeds(20);
+            Assert.Equal(3, tooHigh.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Count);
+            Assert.StartsWith("Max layer height is 2 times of neutral layer height.", tooHigh.RuntimeMessages(GH_RuntimeMessageLevel.Warning)[0]);
+        }
+    }
+}
