@@ -27,8 +27,6 @@ namespace Grasshopper.Kernel.Types
         }
 
         public object ScriptVariable() { return Value; }
-
-        public override string ToString() { return Value == null ? "Null" : Value.ToString(); }
     }
 
     public class GH_Point : GH_Goo<Point3d>

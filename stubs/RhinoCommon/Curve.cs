@@ -119,10 +119,7 @@ namespace Rhino.Geometry
             var result = new List<double>();
             int last = IsClosed ? segmentCount - 1 : segmentCount;
             for (int k = 0; k <= last; k++)
-            {
-                if (!includeEnds && !IsClosed && (k == 0 || k == segmentCount)) continue;
                 result.Add(domainStart + Length * k / segmentCount);
-            }
             return result.ToArray();
         }
 

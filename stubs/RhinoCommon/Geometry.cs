@@ -49,7 +49,6 @@ namespace Rhino.Geometry
         public bool Equals(Point3d other) { return X == other.X && Y == other.Y && Z == other.Z; }
         public override bool Equals(object obj) { return obj is Point3d && Equals((Point3d)obj); }
         public override int GetHashCode() { return X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919); }
-        public override string ToString() { return string.Format("{0},{1},{2}", X, Y, Z); }
     }
 
     public struct Vector3d : IEquatable<Vector3d>
@@ -122,7 +121,6 @@ namespace Rhino.Geometry
         public bool Equals(Vector3d other) { return X == other.X && Y == other.Y && Z == other.Z; }
         public override bool Equals(object obj) { return obj is Vector3d && Equals((Vector3d)obj); }
         public override int GetHashCode() { return X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919); }
-        public override string ToString() { return string.Format("{0},{1},{2}", X, Y, Z); }
     }
 
     public struct Plane : IEquatable<Plane>
@@ -206,11 +204,6 @@ namespace Rhino.Geometry
         Transform(double[] values) { m = values; }
 
         double this[int row, int column] { get { return m == null ? (row == column ? 1.0 : 0.0) : m[row * 4 + column]; } }
-
-        public static Transform Identity
-        {
-            get { return new Transform(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 }); }
-        }
 
         internal double[] Apply(double x, double y, double z, double w)
         {

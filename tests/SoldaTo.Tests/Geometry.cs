@@ -24,6 +24,9 @@ namespace SoldaTo.Tests
             return Polyline(P(x, y, z), P(x + side, y, z), P(x + side, y + side, z), P(x, y + side, z), P(x, y, z));
         }
 
+        /// <summary>A world-aligned plane at (x, y, z).</summary>
+        public static Plane At(double x, double y, double z) { return new Plane(P(x, y, z), Vector3d.XAxis, Vector3d.YAxis); }
+
         public static List<double> Values(params double[] values) { return values.ToList(); }
     }
 }

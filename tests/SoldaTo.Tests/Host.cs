@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
+using Rhino.Geometry;
+using SoldaTo.Components;
 using Xunit;
 
 // The licence flag and the model folder are process-wide, so the tests run one at a time.
@@ -42,6 +44,14 @@ namespace SoldaTo.Tests
         public static void Wire(GH_Component from, GH_Component to, int firstInput, int count)
         {
             for (int i = 0; i < count; i++) to.Params.Input[firstInput + i].AddSource(from.Params.Output[i]);
+        }
+
+        /// <summary>The Grip Planner run licensed with approach vectors (0, 0, 100).</summary>
+        public static GhcGripPlanner Planner(Plane feed, params Plane[] placePlanes)
+        {
+            VelleNor.LicenseInfo.HasLicense = true;
+            var up = new Vector3d(0, 0, 100);
+            return Solve(new GhcGripPlanner(), new[] { feed }, new[] { 0 }, placePlanes, up, up);
         }
 
         public static List<T> Out<T>(this GH_Component component, int index)

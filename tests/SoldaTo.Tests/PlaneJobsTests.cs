@@ -13,15 +13,7 @@ namespace SoldaTo.Tests
 {
     public class PlaneJobsTests
     {
-        static readonly Vector3d Up = new Vector3d(0, 0, 100);
-
-        static Plane At(double x, double y, double z) { return new Plane(P(x, y, z), Vector3d.XAxis, Vector3d.YAxis); }
-
-        static GhcGripPlanner Planner(params Plane[] placePlanes)
-        {
-            VelleNor.LicenseInfo.HasLicense = true;
-            return Host.Solve(new GhcGripPlanner(), new[] { At(1000, 1000, -2000) }, new[] { 0 }, placePlanes, Up, Up);
-        }
+        static GhcGripPlanner Planner(params Plane[] placePlanes) { return Host.Planner(At(1000, 1000, -2000), placePlanes); }
 
         [Fact]
         public void OrientAPlaneRotatesEachPlane()

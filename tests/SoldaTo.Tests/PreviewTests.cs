@@ -95,9 +95,7 @@ namespace SoldaTo.Tests
         public void GripSimulationShowsGripperOpenOrClosed()
         {
             WriteModel();
-            VelleNor.LicenseInfo.HasLicense = true;
-            Plane feed = new Plane(P(2000, 1000, -2000), Vector3d.XAxis, Vector3d.YAxis), place = new Plane(P(3000, 1000, -2000), Vector3d.XAxis, Vector3d.YAxis);
-            var planner = Host.Solve(new GhcGripPlanner(), new[] { feed }, new[] { 0 }, new[] { place }, new Vector3d(0, 0, 100), new Vector3d(0, 0, 100));
+            var planner = Host.Planner(At(2000, 1000, -2000), At(3000, 1000, -2000));
             Func<double, GhcGripSimulation> simulate = slider =>
             {
                 var simulation = new GhcGripSimulation();

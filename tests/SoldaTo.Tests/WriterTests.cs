@@ -21,12 +21,7 @@ namespace SoldaTo.Tests
                 1500, 6000, 1.0, 2.0, 0.0, P(0, 0, 0), 0, null, dynamicSpeeds);
         }
 
-        static GhcGripPlanner Planner(double placeX)
-        {
-            VelleNor.LicenseInfo.HasLicense = true;
-            Plane feed = new Plane(P(2000, 1000, -2000), Vector3d.XAxis, Vector3d.YAxis), place = new Plane(P(placeX, 1000, -2000), Vector3d.XAxis, Vector3d.YAxis);
-            return Host.Solve(new GhcGripPlanner(), new[] { feed }, new[] { 0 }, new[] { place }, new Vector3d(0, 0, 100), new Vector3d(0, 0, 100));
-        }
+        static GhcGripPlanner Planner(double placeX) { return Host.Planner(At(2000, 1000, -2000), At(placeX, 1000, -2000)); }
 
         static T Wired<T>(T writer, GH_Component strategy, params object[] rest) where T : GH_Component
         {
@@ -88,7 +83,7 @@ namespace SoldaTo.Tests
         public void GripWriterSelfDefinedClosesThenOpens()
         {
             VelleNor.LicenseInfo.HasLicense = true;
-            var planes = new[] { new Plane(P(1000, 1000, -2000), Vector3d.XAxis, Vector3d.YAxis), new Plane(P(2000, 1000, -2000), Vector3d.XAxis, Vector3d.YAxis) };
+            var planes = new[] { At(1000, 1000, -2000), At(2000, 1000, -2000) };
             var grip = Host.Solve(new GhcSelfDefinedGripping(), planes, new[] { planes[0].Origin }, new[] { planes[1].Origin });
             var code = Wired(new GhcGripWriterSelfDefined(), grip, 1, 3000, new[] { ";custom" }).Out<string>(0);
             Assert.Equal(new[] { "G1 X1000 Y1000 Z-2000 ", "C1=0 A1=0 C2=-90", "GRIPPER_CLOSE", "G4F1", "G1 X2000 Y1000 Z-2000 ", "C1=0 A1=0 C2=-90", "GRIPPER_OPEN", "G4F1" },
