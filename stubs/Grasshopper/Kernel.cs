@@ -290,13 +290,13 @@ namespace Grasshopper.Kernel
         {
             messages.Clear();
             Params.Output.ForEach(p => p.ClearData());
-            foreach (GH_Param input in Params.Input) input.Collect();
-            foreach (IGH_Param input in Params.Input)
-                if (!input.Optional && input.VolatileData.DataCount == 0)
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input parameter " + input.Name + " failed to collect data");
-            if (messages.Count > 0) return;
             try
             {
+                foreach (GH_Param input in Params.Input) input.Collect();
+                foreach (IGH_Param input in Params.Input)
+                    if (!input.Optional && input.VolatileData.DataCount == 0)
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input parameter " + input.Name + " failed to collect data");
+                if (messages.Count > 0) return;
                 BeforeSolveInstance();
                 SolveInstance(new GH_DataAccess(Params));
             }

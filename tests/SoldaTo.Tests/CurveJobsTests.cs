@@ -13,10 +13,10 @@ namespace SoldaTo.Tests
 {
     public class CurveJobsTests
     {
-        static GhcVerticalPrinting Vertical(int resolution)
+        static GhcVerticalPrinting Vertical(int resolution, double height = 50)
         {
             VelleNor.LicenseInfo.HasLicense = true;
-            return Host.Solve(new GhcVerticalPrinting(), Box(3000, 2000, -2000, 100, 100, 50), P(3000, 2000, -2000), P(3000, 2000, -2000),
+            return Host.Solve(new GhcVerticalPrinting(), Box(3000, 2000, -2000, 100, 100, height), P(3000, 2000, -2000), P(3000, 2000, -2000),
                 10.0, 20.0, resolution, 1.0, 30.0, false, P(3000, 2000, -1500));
         }
 
@@ -46,6 +46,11 @@ namespace SoldaTo.Tests
             Assert.Equal(6, print.Params.Output[9].VolatileData.Paths.Count);
 
             Assert.Equal("Minimum resolution value is 5 mm", Vertical(4).Error());
+
+            var oneLayer = Vertical(10, 8);
+            Assert.Null(oneLayer.Error());
+            Assert.Equal(41, oneLayer.Out<Point3d>(0).Count);
+            Assert.Equal(new[] { 39 }, oneLayer.Out<LayerInfo>(8).Select(l => l.LayerIndex));
         }
 
         [Fact]
@@ -62,7 +67,13 @@ namespace SoldaTo.Tests
             Assert.Equal(new[] { 0.0, 10, 20, 30, 40, 50 }, print.Out<double>(5));
             Assert.Equal(print.Out<double>(5), print.Out<double>(6));
             Assert.Equal(print.Out<double>(4), print.Out<double>(7));
-            Assert.Equal(new[] { 19, 39, 59 }, print.Out<int>(8));
+            Assert.Equal(new[] { "0:19", "1:39", "2:59" }, print.Out<LayerInfo>(8).Select(l => l.Layer + ":" + l.LayerIndex));
+
+            var writer = new GhcPrintWriterAbs();
+            Host.Wire(print, writer, 0, 9);
+            var code = Host.Solve(writer, new object[9].Concat(new object[] { 1500, 6000, 1.0, 2.0, 0.0, P(0, 0, 0), 0 }).ToArray()).Out<string>(0);
+            Assert.Null(writer.Error());
+            Assert.Equal(new[] { "LAYER(1)", "LAYER(2)", "LAYER(3)", "LAYER(4)" }, code.Where(l => l.Contains("LAYER(")));
         }
 
         [Fact]
@@ -105,23 +116,27 @@ namespace SoldaTo.Tests
             Assert.Equal(new[] { 4.0, 8 }, print.Out<double>(4));
         }
 
-        static GhcHeightToSpeed Speeds(double gap)
+        static GhcHeightToSpeed Speeds(double neutralHeight)
         {
-            var pts = new[] { 0.0, 50, 100 }.Select(x => P(3000 + x, 2000, -2000)).Concat(new[] { 0.0, 50, 100 }.Select(x => P(3000 + x, 2000, -2000 + gap)));
-            var paths = Layers(Polyline(P(3000, 2000, -2000), P(3100, 2000, -2000)), Polyline(P(3000, 2000, -2000 + gap), P(3100, 2000, -2000 + gap)));
-            return Host.Solve(new GhcHeightToSpeed(), paths, pts.ToList(), new[] { 3, 6 }, 1000, 10.0);
+            var print = Vertical(10);
+            var speeds = new GhcHeightToSpeed();
+            speeds.Params.Input[0].AddSource(print.Params.Output[9]);
+            speeds.Params.Input[1].AddSource(print.Params.Output[0]);
+            speeds.Params.Input[2].AddSource(print.Params.Output[8]);
+            return Host.Solve(speeds, null, null, null, 1000, neutralHeight);
         }
 
         [Fact]
         public void HeightsToSpeedsScalesByLayerGap()
         {
-            var speeds = Speeds(5);
-            Assert.Equal(new[] { 1000.0, 1000, 1000, 1500, 1500, 1500, 1500 }, speeds.Out<double>(0));
-            Assert.Empty(speeds.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            var speeds = Speeds(10).Out<double>(0);
+            Assert.Equal(240, speeds.Count);
+            Assert.Equal(new[] { 39, 79, 119, 159, 199 }, Enumerable.Range(0, speeds.Count).Where(i => speeds[i] == 1500));
+            Assert.All(speeds.Where(v => v != 1500), v => Assert.Equal(1000, v));
 
-            var tooHigh = Speeds(20);
-            Assert.Equal(3, tooHigh.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Count);
-            Assert.StartsWith("Max layer height is 2 times of neutral layer height.", tooHigh.RuntimeMessages(GH_RuntimeMessageLevel.Warning)[0]);
+            var tooHigh = Speeds(5).RuntimeMessages(GH_RuntimeMessageLevel.Warning);
+            Assert.Equal(5 * 39, tooHigh.Count);
+            Assert.Equal("Max layer height is 2 times of neutral layer height. Layer height too high at index 40", tooHigh[0]);
         }
     }
 }

@@ -110,7 +110,7 @@ namespace SoldaTo.Tests
             Assert.Equal(new[] { 2.0 }, print.Out<double>(5));
             Assert.Equal(new[] { 0.0 }, print.Out<double>(6));
             Assert.Equal(new[] { 2.0 }, print.Out<double>(7));
-            Assert.Equal(new[] { 2, 5 }, print.Out<int>(8));
+            Assert.Equal(new[] { 2, 5 }, print.Out<LayerInfo>(8).Select(l => l.LayerIndex));
 
             var tilted = Vector3d.ZAxis;
             tilted.Transform(Transform.Rotation(RhinoMath.ToRadians(30), Vector3d.XAxis, Point3d.Origin));

@@ -38,7 +38,7 @@ namespace SoldaTo.Components
             // The indices are exclusive end bounds of each layer within the flat target list.
             // Layer 0 is points below NewLayer[0]; layer i is points from NewLayer[i-1] up to, but
             // not including, NewLayer[i].
-            pManager.AddIntegerParameter("NewLayer Indices", "NewLayerIndices", "Indices to insert new layer text. Layer starts from 1 not 0!", GH_ParamAccess.list);
+            pManager.AddGenericParameter("NewLayer Indices", "NewLayerIndices", "Indices to insert new layer text. Layer starts from 1 not 0!", GH_ParamAccess.list);
             pManager.AddIntegerParameter("Print Speed", "PrintSpeed", "Neutral print speed ", GH_ParamAccess.item);
             pManager.AddNumberParameter("Layer Height", "LayerHeight", "Neutral layer height ", GH_ParamAccess.item);
 
@@ -58,6 +58,7 @@ namespace SoldaTo.Components
             GH_Structure<GH_Curve> paths;
             List<Point3d> target = new List<Point3d>();
             List<int> newLayerIx = new List<int>();
+            List<Classes.LayerInfo> newLayers = new List<Classes.LayerInfo>();
             int rate = 0;
             double layerheight = double.NaN;
 
@@ -65,7 +66,8 @@ namespace SoldaTo.Components
 
             DA.GetDataTree<GH_Curve>("Print Paths", out paths);
             DA.GetDataList<Point3d>("TargetPts", target);
-            DA.GetDataList<int>("NewLayer Indices", newLayerIx);
+            DA.GetDataList<Classes.LayerInfo>("NewLayer Indices", newLayers);
+            newLayerIx.AddRange(newLayers.Select(layer => layer.LayerIndex));
             DA.GetData<int>("Print Speed", ref rate);
             DA.GetData<double>("Layer Height", ref layerheight);
 

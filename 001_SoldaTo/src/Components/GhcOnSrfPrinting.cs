@@ -72,7 +72,7 @@ namespace SoldaTo.Components
 
             pManager.AddNumberParameter("WiresON Indices", "WiresONIndices", "Indices to activate wire-feeder commands", GH_ParamAccess.list);
             pManager.AddNumberParameter("WiresOFF Indices", "WiresOFFIndices", "Indices to disactivate wire-feeder commands", GH_ParamAccess.list);
-            pManager.AddIntegerParameter("NewLayer Indices", "NewLayerIndices", "Indices to insert new layer text", GH_ParamAccess.list);
+            pManager.AddGenericParameter("NewLayer Indices", "NewLayerIndices", "Indices to insert new layer text", GH_ParamAccess.list);
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)
@@ -297,7 +297,7 @@ namespace SoldaTo.Components
             DA.SetDataList(5, commandsHopEnd_indices);
             DA.SetDataList(6, hopStart_indices);
             DA.SetDataList(7, hopEnd_indices);
-            DA.SetDataList(8, new_LayerText_indices);
+            DA.SetDataList(8, new_LayerText_indices.Select((index, layer) => new LayerInfo(layer, index, true)));
 
 
 

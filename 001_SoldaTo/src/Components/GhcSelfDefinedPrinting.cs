@@ -48,7 +48,7 @@ namespace SoldaTo.Components
             pManager.AddNumberParameter("HopEnd Indices", "HopEndIndices", "Indices to insert hop end commands", GH_ParamAccess.list);
             pManager.AddNumberParameter("WiresON Indices", "WiresONIndices", "Indices to activate wire-feeder commands", GH_ParamAccess.list);
             pManager.AddNumberParameter("WiresOFF Indices", "WiresOFFIndices", "Indices to disactivate wire-feeder commands", GH_ParamAccess.list);
-            pManager.AddIntegerParameter("NewLayer Indices", "NewLayerIndices", "Indices to insert new layer text", GH_ParamAccess.list);
+            pManager.AddGenericParameter("NewLayer Indices", "NewLayerIndices", "Indices to insert new layer text", GH_ParamAccess.list);
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)
@@ -284,7 +284,7 @@ namespace SoldaTo.Components
             DA.SetDataList(5, idxHopEnd);
             DA.SetDataList(6, idxWireOn_temp);
             DA.SetDataList(7, idxWireOff_temp);
-            DA.SetDataList(8, indexListLayers);             
+            DA.SetDataList(8, indexListLayers.Select((index, layer) => new LayerInfo(layer, index, true)));             
         }
 
         protected override System.Drawing.Bitmap Icon

@@ -65,7 +65,7 @@ namespace SoldaTo.Components
             pManager.AddNumberParameter("HopEnd Indices", "HopEndIndices", "Indices to insert hop end commands", GH_ParamAccess.list);
             pManager.AddNumberParameter("WiresON Indices", "WiresONIndices", "Indices to activate wire-feeder commands", GH_ParamAccess.list);
             pManager.AddNumberParameter("WiresOFF Indices", "WiresOFFIndices", "Indices to disactivate wire-feeder commands", GH_ParamAccess.list);
-            pManager.AddIntegerParameter("NewLayer Indices", "NewLayerIndices", "Indices to insert new layer text", GH_ParamAccess.list);
+            pManager.AddGenericParameter("NewLayer Indices", "NewLayerIndices", "Indices to insert new layer text", GH_ParamAccess.list);
            pManager.AddCurveParameter("LayerPath", "LayerPath", "LayerPath", GH_ParamAccess.tree);
         }
 
@@ -309,7 +309,7 @@ namespace SoldaTo.Components
             DA.SetDataList(5, idxHopEnd);
             DA.SetDataList(6, idxWireOn_temp);
             DA.SetDataList(7, idxWireOff_temp);
-            DA.SetDataList(8, indexListLayers);
+            DA.SetDataList(8, indexListLayers.Select((index, layer) => new LayerInfo(layer, index, true)));
             DA.SetDataTree(9, layer_toolPath);
         }
 

@@ -142,8 +142,7 @@ namespace SoldaTo.Components
             List<Vector3d> transitVector = new List<Vector3d>();
             // Each vector runs from the start point of the first curve in one layer to the same
             // point in the next layer. For N branches there are N-1 vectors plus a trailing zero
-            // vector, so transitVector[i] is valid for every i. With a single branch the loop
-            // never runs and the list stays empty.
+            // vector, so transitVector[i] is valid for every i.
             for (int v = 0; v < curvesByHeightTransit.BranchCount - 1; v++)
             {
                 Vector3d dir = curvesByHeightTransit.Branch(v + 1)[0].PointAtStart - curvesByHeightTransit.Branch(v)[0].PointAtStart;
@@ -152,6 +151,7 @@ namespace SoldaTo.Components
                 if (v == curvesByHeightTransit.BranchCount - 2)// Add last direction as zero
                     transitVector.Add(new Vector3d(0, 0, 0));
             }
+            if (curvesByHeightTransit.BranchCount == 1) transitVector.Add(new Vector3d(0, 0, 0));
 
             //Check Inputs for WiresON
             List<int> WiresOnAtLayer = new List<int>();
