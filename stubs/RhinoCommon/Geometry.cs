@@ -93,6 +93,14 @@ namespace Rhino.Geometry
             return new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         }
 
+        /// <summary>The angle between a and b, in [0, pi]; a zero vector gives UnsetValue.</summary>
+        public static double VectorAngle(Vector3d a, Vector3d b)
+        {
+            double lengths = a.Length * b.Length;
+            if (lengths <= RhinoMath.ZeroTolerance) return RhinoMath.UnsetValue;
+            return Math.Acos(Math.Max(-1.0, Math.Min(1.0, Multiply(a, b) / lengths)));
+        }
+
         /// <summary>
         /// Both vectors are projected on the plane's X and Y axes; the angle from a to b is measured
         /// positive about the plane's Z axis, in [0, 2pi). A zero projection gives UnsetValue.

@@ -27,6 +27,14 @@ namespace SoldaTo.Tests
             return tree;
         }
 
+        /// <summary>Two 100 mm towers 30 mm high in one brep, so every level has two contours.</summary>
+        static Brep TwoTowers()
+        {
+            Brep towers = Box(3000, 2000, -2000, 100, 100, 30);
+            towers.Faces.AddRange(Box(3200, 2000, -2000, 100, 100, 30).Faces);
+            return towers;
+        }
+
         [Fact]
         public void VerticalPrintingSlicesOneBrepIntoLayers()
         {
@@ -51,6 +59,10 @@ namespace SoldaTo.Tests
             Assert.Null(oneLayer.Error());
             Assert.Equal(41, oneLayer.Out<Point3d>(0).Count);
             Assert.Equal(new[] { 39 }, oneLayer.Out<LayerInfo>(8).Select(l => l.LayerIndex));
+
+            var trimmed = Host.Solve(new GhcVerticalPrinting(), TwoTowers(), P(3000, 2000, -2000), P(3000, 2000, -2000), 10.0, 20.0, 50, 1.0, 30.0, true, P(3000, 2000, -1500));
+            Assert.Null(trimmed.Error());
+            Assert.DoesNotContain(trimmed.Out<Point3d>(0), p => p.Z == -2000);
         }
 
         [Fact]
@@ -74,6 +86,10 @@ namespace SoldaTo.Tests
             var code = Host.Solve(writer, new object[9].Concat(new object[] { 1500, 6000, 1.0, 2.0, 0.0, P(0, 0, 0), 0 }).ToArray()).Out<string>(0);
             Assert.Null(writer.Error());
             Assert.Equal(new[] { "LAYER(1)", "LAYER(2)", "LAYER(3)", "LAYER(4)" }, code.Where(l => l.Contains("LAYER(")));
+
+            var trimmed = Host.Solve(new GhcVerticalMultiPrinting(), new[] { TwoTowers() }, P(3000, 2000, -2000), P(3000, 2000, -2000), 10.0, 20.0, 50, 1.0, 30.0, true, P(3000, 2000, -1500), new[] { 1, 2 });
+            Assert.Null(trimmed.Error());
+            Assert.DoesNotContain(trimmed.Out<Point3d>(0), p => p.Z == -2000);
         }
 
         [Fact]
@@ -94,6 +110,13 @@ namespace SoldaTo.Tests
             var single = Host.Solve(new GhcSelfDefinedPaths(), Layers(Square(3000, 2000, -2000, 100)), 20.0, 10, 1.0, 30.0, P(3000, 2000, -1500));
             Assert.Equal(41, single.Out<Point3d>(0).Count);
             Assert.Null(single.Error());
+
+            // An open path ends on a hop with print and wire off; the closed layer after it turns both on at its start.
+            var openThenClosed = Host.Solve(new GhcSelfDefinedPaths(), Layers(Polyline(P(3000, 2000, -2000), P(3100, 2000, -2000)), Square(3000, 2000, -1990, 100)),
+                20.0, 10, 1.0, 30.0, P(3000, 2000, -1500), new[] { 1, 2 });
+            Assert.Equal(P(3000, 2000, -1990), openThenClosed.Out<Point3d>(0)[13]);
+            Assert.Equal(new[] { 0.0, 13 }, openThenClosed.Out<double>(5));
+            Assert.Equal(new[] { 0.0, 13 }, openThenClosed.Out<double>(6));
         }
 
         [Fact]
@@ -114,6 +137,14 @@ namespace SoldaTo.Tests
             Assert.Equal(new[] { 0.0, 0, 0, 0, 0, 270, 270, 270, 270, 270 }, print.Out<double>(3));
             Assert.Equal(new[] { 0.0, 5 }, print.Out<double>(5));
             Assert.Equal(new[] { 4.0, 8 }, print.Out<double>(4));
+
+            print.ComputeData();
+            Assert.Equal(new[] { 4.0, 8 }, print.Out<double>(4));
+
+            var ring = Host.Solve(new GhcOnSrfPrinting(), surface, Layers(Polyline(on(50, 50), on(150, 50), on(150, 150), on(50, 150), on(50, 50))),
+                20.0, 50, 1.0, 30.0, P(3000, 2000, -1500), new[] { 0 });
+            Assert.Null(ring.Error());
+            Assert.Equal(9, ring.Out<Point3d>(0).Count);
         }
 
         static GhcHeightToSpeed Speeds(double neutralHeight)
@@ -137,6 +168,11 @@ namespace SoldaTo.Tests
             var tooHigh = Speeds(5).RuntimeMessages(GH_RuntimeMessageLevel.Warning);
             Assert.Equal(5 * 39, tooHigh.Count);
             Assert.Equal("Max layer height is 2 times of neutral layer height. Layer height too high at index 40", tooHigh[0]);
+
+            // The point lifted off its curve takes the speed of the last point on the curve.
+            var lifted = Host.Solve(new GhcHeightToSpeed(), Layers(Polyline(P(0, 0, 0), P(100, 0, 5)), Polyline(P(0, 0, 10), P(100, 0, 10))),
+                new[] { P(0, 0, 0), P(50, 0, 2.5), P(0, 0, 10), P(80, 0, 10), P(90, 0, 40), P(100, 0, 10) }, new[] { new LayerInfo(0, 2, true), new LayerInfo(1, 6, true) }, 1000, 10.0);
+            Assert.Equal(new[] { 1000.0, 1000, 1001, 1401, 1401, 1500, 1500 }, lifted.Out<double>(0));
         }
     }
 }

@@ -23,6 +23,10 @@ namespace SoldaTo.Tests
             Assert.All(planes, p => Assert.Equal(0, (p.XAxis - Vector3d.YAxis).Length, 9));
             Assert.Equal(P(0, 0, 0), planes[0].Origin);
             Assert.Equal(P(10, 0, 0), planes[1].Origin);
+
+            var shortLists = Host.Solve(new GhcOrientAPlane(), new[] { Plane.WorldXY, At(10, 0, 0) }, Values(0, 0), Values(90), Values(0)).Out<Plane>(0);
+            Assert.Equal(2, shortLists.Count);
+            Assert.All(shortLists, p => Assert.Equal(0, (p.ZAxis + Vector3d.YAxis).Length, 9));
         }
 
         [Fact]
@@ -72,7 +76,7 @@ namespace SoldaTo.Tests
         [Fact]
         public void GripPackagerPackagesPlannerOutput()
         {
-            var planner = Planner(At(2000, 1000, -2000));
+            var planner = Host.Planner(At(2000, 1000, -2000), At(3000, 1000, -2000));
             var packager = new GhcGripPackager();
             Host.Wire(planner, packager, 1, 6);
             Host.Solve(packager, 2);
@@ -82,6 +86,10 @@ namespace SoldaTo.Tests
             Assert.Equal(planner.Out<double>(3), gripper.C2s);
             Assert.Equal(new[] { 1 }, gripper.GripClose);
             Assert.Equal(new[] { 4 }, gripper.GripOpen);
+
+            var outside = new GhcGripPackager();
+            Host.Wire(Planner(At(2000, 1000, -2000)), outside, 1, 6);
+            Assert.StartsWith("X too small detected.", Host.Solve(outside, 2).Error());
         }
 
         static GhcSelfDefinedPrinting SelfPrint(Vector3d normal)

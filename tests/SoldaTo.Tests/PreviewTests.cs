@@ -113,6 +113,10 @@ namespace SoldaTo.Tests
 
             var start = simulate(0);
             Assert.Equal(Corner("Grip::C2::Off") + (P(2000, 1000, -1900) - P(-382.5, 0, -734)), start.Out<Mesh>(5).Single().Vertices[0]);
+
+            var zeros = new[] { 0, 0 };
+            var twoPoints = Host.Solve(new GhcGripSimulation(), new[] { P(2000, 1000, -1900), P(2010, 1000, -1900) }, zeros, zeros, zeros, new[] { 0 }, new[] { 1 }, 1.0);
+            Assert.Equal(new[] { P(2000, 1000, -1900), P(2010, 1000, -1900) }, Draw(twoPoints).Polylines.Single().Key);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using SoldaTo.Classes;
@@ -18,7 +20,7 @@ namespace SoldaTo.Tests
         {
             var zeros = Values(0, 0, 0);
             return Host.Solve(writer, Targets, zeros, zeros, zeros, new[] { -1 }, new[] { -1 }, new[] { 0 }, new[] { 2 }, new[] { new LayerInfo(0, 2, true) },
-                1500, 6000, 1.0, 2.0, 0.0, P(0, 0, 0), 0, null, dynamicSpeeds);
+                1500, 6000, 1.0, 2.0, 0.0, P(0, 0, 0), 0, new[] { ";custom" }, dynamicSpeeds);
         }
 
         static GhcGripPlanner Planner(double placeX) { return Host.Planner(At(2000, 1000, -2000), At(placeX, 1000, -2000)); }
@@ -48,9 +50,31 @@ namespace SoldaTo.Tests
         }
 
         [Fact]
+        public void GCodeKeepsDecimalPointsUnderCommaCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var zeros = Values(0, 0);
+                var code = Host.Solve(new GhcPrintWriterAbs(), new[] { P(3000, 2000, -2000), P(3010.25, 2000, -2000) }, zeros, zeros, zeros, new[] { -1 }, new[] { -1 }, new[] { 0 },
+                    new[] { 1 }, new[] { new LayerInfo(0, 1, true) }, 1500, 6000, 1.5, 2.0, 0.0, P(0, 0, 0), 0).Out<string>(0);
+                Assert.Contains("C_RATE=1.5  ; MAI_PUMP_SPEED(l/ min)", code);
+                Assert.Contains("G1 X3010.25 Y2000 Z-2000 C1=0 A1=0", code);
+                var pause = Host.Solve(new GhcPrintPause(), new[] { "LAYER(1)" }, new[] { 1 }, new Vector3d(0.5, 0, 0)).Out<string>(0);
+                Assert.Contains("G1 X0.5 Y0 Z0 ", pause);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void PrintWriterIncWritesIncrementalMoves()
         {
             var code = Print(new GhcPrintWriterInc()).Out<string>(0);
+            Assert.Equal(";custom", code[0]);
             Assert.Contains("G1F = RAPID_FEED X3000 Y2000 Z-2000 C1=0 A1=0", code);
             Assert.Equal(2, code.Count(l => l == "G1 X10 Y0 Z0 C1=0 A1=0"));
             Assert.Contains("G91; Incremental mode", code);
@@ -95,7 +119,7 @@ namespace SoldaTo.Tests
             var packager = new GhcGripPackager();
             Host.Wire(Planner(3000), packager, 1, 6);
             Host.Solve(packager, 1);
-            var print = new[] { "LAYER(1)", "G1 X1", "G1 X2", "LAYER(2)", "G1 X3" };
+            var print = new[] { "LAYER(1)", "G1 X1", "G1 X2", "PRINT_OFF", "M69; CONRETE_EXTRUDER_STOP", "G1F=RAPID_FEED", ";", "LAYER(2)", "G1 X3" };
             var collaboration = new GhcPrintAndGrip();
             collaboration.Params.Input[2].AddSource(packager.Params.Output[0]);
             return Host.Solve(collaboration, print, new[] { P(printX, 2000, -2000) }, null, P(2000, 0, 0), P(2500, 0, 0), P(3000, 0, 0), 3000, 1, "/_N_WKS_DIR/", "PART", new[] { ";custom" });
@@ -109,6 +133,10 @@ namespace SoldaTo.Tests
             var grip = collaboration.Out<string>(1);
             int handOver = print.IndexOf(";---------- START COL ---------");
             Assert.True(handOver > print.IndexOf("LAYER(1)") && handOver < print.IndexOf("LAYER(2)"));
+            // The block replaces the hop's extruder stop and ends by resuming in G54 before the hop goes on.
+            Assert.Equal(new[] { "G1 X2", "PRINT_OFF", "" }, print.Skip(handOver - 3).Take(3));
+            Assert.Equal(new[] { "G54 G90 G1 F=PRINT_FEED", "G1F=RAPID_FEED", ";", "LAYER(2)" }, print.Skip(handOver + 7).Take(4));
+            Assert.Contains("PRINT_X_MAX=1000 ;maximum x position of overall printing reference to G54 X0", print);
             Assert.Contains("WAITM(2,1,2);trig gripper to continue", print);
             int insert = grip.IndexOf(";INSERT AT LAYER(1)");
             Assert.True(insert > grip.IndexOf(";custom"));

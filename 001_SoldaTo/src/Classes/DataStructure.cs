@@ -13,8 +13,8 @@ namespace SoldaTo.Classes
     internal class DataStructure
     {
         /// <summary>
-        /// Flattened index of the last item in each group; each call of TreeToListPt or
-        /// TreeToListAngle replaces it with a new list.
+        /// Flattened index of the last item in each group; each call of TreeToListPt replaces
+        /// subBranchCounts, and each call of TreeToListAngle replaces subBranchAngleCountsAngle.
         /// </summary>
         public static List<int> subBranchCounts;
         public static List<int> subBranchAngleCountsAngle;
@@ -114,9 +114,8 @@ namespace SoldaTo.Classes
 
             // record each sub-tree count
             int subCountTotal = 0;
-            // This writes to the same subBranchCounts field as TreeToListPt, so calling one
-            // function replaces the other's result.
-            subBranchCounts = new List<int>();
+            // The angle groups have a field of their own, so the point groups are kept.
+            subBranchAngleCountsAngle = new List<int>();
             // The last branch is never compared here either.
             for (int i = 0; i < count - 1; i++)
             {
@@ -137,7 +136,7 @@ namespace SoldaTo.Classes
                         else
                         {
                             subCountTotal = subCountTotal + numPoints;
-                            subBranchCounts.Add(subCountTotal - 1);
+                            subBranchAngleCountsAngle.Add(subCountTotal - 1);
                         }
                     }
                 }
@@ -155,7 +154,7 @@ namespace SoldaTo.Classes
                     else
                     {
                         subCountTotal = subCountTotal + numPoints;
-                        subBranchCounts.Add(subCountTotal - 1);
+                        subBranchAngleCountsAngle.Add(subCountTotal - 1);
                     }
                 }
                 else

@@ -58,9 +58,10 @@ namespace SoldaTo.Classes
 
             if (res.Count() > 0)
             {
-                // Only the first value is lifted, and only by one turn. A start of -30 becomes
-                // 330, but -400 stays negative. The rest of the list is not shifted to match.
-                if (res[0] < 0) res[0] += 360;
+                // A negative start lifts the whole list by one turn, so the steps stay the same.
+                // A start of -30 becomes 330, but -400 stays negative.
+                if (res[0] < 0)
+                    for (int i = 0; i < res.Count; i++) res[i] += 360;
             }
 
             return res;
@@ -1433,10 +1434,8 @@ namespace SoldaTo.Classes
         /// <returns></returns>
         public List<String> CheckRotSpeedLimit(int speed, List<Point3d> pts, List<double> C1s, List<double> As, List<double> C2s)
         {
-            // Integer division. A speed of 90 becomes 1, and any speed under 60 becomes 0. With 0,
-            // a nonzero distance gives an infinite freq, the rate becomes 0 and nothing is
-            // flagged.
-            speed = speed / 60;
+            // The feed in mm/min becomes mm/s; a speed of 90 becomes 1.5.
+            double speedPerSecond = speed / 60.0;
             List<String> res = new List<String>();
             // The first and last index are never checked. The angle lists must be at least as long
             // as pts.
@@ -1449,10 +1448,9 @@ namespace SoldaTo.Classes
                 else
                 {
                     double dist = pts[i].DistanceTo(pts[i - 1]);
-                    // freq is the time to travel the segment in speed's units per second, for
-                    // example 30 / 2 = 15. A zero distance makes freq 0, and the rate is then
-                    // infinite or NaN.
-                    double freq = dist / speed;
+                    // freq is the time to travel the segment in seconds, for example 30 / 2 = 15.
+                    // A zero distance makes freq 0, and the rate is then infinite or NaN.
+                    double freq = dist / speedPerSecond;
                     // Each entry is treated as an already incremental rotation, so it is divided
                     // directly by the segment time.
                     double rotSpeedC1 = Math.Abs(C1s[i] / freq);
@@ -1469,7 +1467,7 @@ namespace SoldaTo.Classes
 
         public List<String> CheckRotSpeedLimitAbs(int speed, List<Point3d> pts, List<double> C1s, List<double> As, List<double> C2s)
         {
-            speed = speed / 60;
+            double speedPerSecond = speed / 60.0;
             List<String> res = new List<String>();
             for (int i = 0; i < pts.Count - 1; i++)
             {
@@ -1480,7 +1478,7 @@ namespace SoldaTo.Classes
                 else
                 {
                     double dist = pts[i].DistanceTo(pts[i - 1]);
-                    double freq = dist / speed;
+                    double freq = dist / speedPerSecond;
 
                     double rawC1 = C1s[i] - C1s[i - 1];
                     double rawA = As[i] - As[i - 1];

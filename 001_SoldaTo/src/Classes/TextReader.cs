@@ -5,6 +5,7 @@ using System.Text;
 using System.Security.Cryptography;
 using System.Windows;
 using System.IO;
+using System.Globalization;
 using Rhino.Geometry;
 
 namespace SoldaTo.Classes
@@ -61,7 +62,7 @@ namespace SoldaTo.Classes
                 {
 
 
-                    current = string.Format("G1F = RAPID_FEED X{0} Y{1} Z{2} C1={3} A1={4} C2={5}", pt.X, pt.Y, pt.Z, C1[i], A[i], C2[i]);
+                    current = string.Format(CultureInfo.InvariantCulture, "G1F = RAPID_FEED X{0} Y{1} Z{2} C1={3} A1={4} C2={5}", pt.X, pt.Y, pt.Z, C1[i], A[i], C2[i]);
                     myComposite.Add(current);
 
 
@@ -71,7 +72,7 @@ namespace SoldaTo.Classes
                 // "i < count" always holds inside the foreach, so this branch only needs i > 0.
                 if (i > 0 && i < count)
                 {
-                    current = string.Format("G1 X{0} Y{1} Z{2} C1={3} A1={4} C2={5}", pt.X, pt.Y, pt.Z, C1[i], A[i], C2[i]);
+                    current = string.Format(CultureInfo.InvariantCulture, "G1 X{0} Y{1} Z{2} C1={3} A1={4} C2={5}", pt.X, pt.Y, pt.Z, C1[i], A[i], C2[i]);
                     myComposite.Add(current);
                 }
 
@@ -101,7 +102,7 @@ namespace SoldaTo.Classes
                 {
 
 
-                    current = string.Format("G1F = RAPID_FEED X{0} Y{1} Z{2} C1={3} A1={4}", pt.X, pt.Y, pt.Z, C1[i], A[i]);
+                    current = string.Format(CultureInfo.InvariantCulture, "G1F = RAPID_FEED X{0} Y{1} Z{2} C1={3} A1={4}", pt.X, pt.Y, pt.Z, C1[i], A[i]);
                     myComposite.Add(current);
 
 
@@ -110,7 +111,7 @@ namespace SoldaTo.Classes
 
                 if (i > 0 && i < count)
                 {
-                    current = string.Format("G1 X{0} Y{1} Z{2} C1={3} A1={4}", pt.X, pt.Y, pt.Z, C1[i], A[i]);
+                    current = string.Format(CultureInfo.InvariantCulture, "G1 X{0} Y{1} Z{2} C1={3} A1={4}", pt.X, pt.Y, pt.Z, C1[i], A[i]);
                     myComposite.Add(current);
                 }
 
@@ -135,7 +136,7 @@ namespace SoldaTo.Classes
 
                 string current = null;
 
-                current = string.Format("G1 X{0} Y{1} Z{2} C1={3} A1={4} C2={5}", pt.X, pt.Y, pt.Z, C1[i], A[i], C2[i]);
+                current = string.Format(CultureInfo.InvariantCulture, "G1 X{0} Y{1} Z{2} C1={3} A1={4} C2={5}", pt.X, pt.Y, pt.Z, C1[i], A[i], C2[i]);
                     
                     myComposite.Add(current);
 
@@ -169,7 +170,7 @@ namespace SoldaTo.Classes
                 {
 
 
-                    current = string.Format("G1 X{0} Y{1} Z{2}", pt.X, pt.Y, pt.Z);
+                    current = string.Format(CultureInfo.InvariantCulture, "G1 X{0} Y{1} Z{2}", pt.X, pt.Y, pt.Z);
                     myComposite.Add(current);
 
 
@@ -178,7 +179,7 @@ namespace SoldaTo.Classes
 
                 if (i > 0 && i < count)
                 {
-                    current = string.Format("G1 X{0} Y{1} Z{2}", pt.X, pt.Y, pt.Z);
+                    current = string.Format(CultureInfo.InvariantCulture, "G1 X{0} Y{1} Z{2}", pt.X, pt.Y, pt.Z);
                     myComposite.Add(current);
                 }
 

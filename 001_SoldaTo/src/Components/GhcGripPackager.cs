@@ -43,11 +43,9 @@ namespace SoldaTo.Components
             var gripCloseIndices = new List<int>();
             var gripOpenIndices = new List<int>();
 
-            // This runs before any input is read, so it always sees an empty list.
-            Configs.CheckCollaborativeRange(pts);
-
             DA.GetData(0, ref layer);
             DA.GetDataList(1, pts);
+            Configs.CheckCollaborativeRange(pts);
             DA.GetDataList(2, c1s);
             DA.GetDataList(3, aValues);
             DA.GetDataList(4, c2s);

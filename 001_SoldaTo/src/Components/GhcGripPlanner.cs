@@ -15,8 +15,8 @@ namespace SoldaTo.Components
     public class GhcGripPlanner : GH_Component
     {
         /// <summary>
-        /// These lists are fields, so they keep growing across solves and are never read in the
-        /// shown code.
+        /// These lists are fields, never read in the shown code; BeforeSolveInstance clears them
+        /// so they do not grow across solves.
         /// </summary>
         List<Point3d> gripClose_pts = new List<Point3d>();
         List<Point3d> gripOpen_pts = new List<Point3d>();
@@ -152,9 +152,13 @@ namespace SoldaTo.Components
                 var A = Vector3d.VectorAngle(d2Plane.XAxis, p.ZAxis, d2Plane);
                 var C1 = Vector3d.VectorAngle(-plane2.YAxis, dp2, plane2);
 
-                // With a near-vertical tool axis the heading is undefined, so C1 is forced to 0.
+                // With a near-vertical tool axis the heading is undefined, so C1 is forced to 0,
+                // and d2Plane has no second axis, so A is the tool axis's angle from vertical.
                 if (dp2.Length < 0.001)
+                {
                     C1 = 0;
+                    A = Vector3d.VectorAngle(angle, p.ZAxis);
+                }
 
                 Transform rotA = Transform.Rotation(A, aAxis.ZAxis, aAxis.Origin);
                 Transform rotC1 = Transform.Rotation(C1, c1Axis.ZAxis, c1Axis.Origin);
@@ -205,6 +209,12 @@ namespace SoldaTo.Components
             DA.SetDataList(3, c2s);
             DA.SetDataList(4, gripCloseIndices);
             DA.SetDataList(5, gripOpenIndices);
+        }
+
+        protected override void BeforeSolveInstance()
+        {
+            gripClose_pts.Clear();
+            gripOpen_pts.Clear();
         }
 
         protected override System.Drawing.Bitmap Icon => SoldaTo.Properties.Resources.roadmap;

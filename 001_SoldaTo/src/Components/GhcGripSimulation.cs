@@ -90,9 +90,8 @@ namespace SoldaTo.Components
             var GripOpen = new List<int>(GripOpen_untranslated);
             var targetPts_count = new List<int>() { };
 
-            // The final point is only appended from inside this loop when there are more than two
-            // points, so two inputs produce just the first point, and a single point or an empty
-            // list produces an empty path.
+            // Each pass adds an original point and the points inserted after it; the final point
+            // is appended once after the loop.
             for (int i = 0; i < targetPts_untranslated.Count - 1; i++)
             {
                 
@@ -156,15 +155,15 @@ namespace SoldaTo.Components
                         }
                     }
                 }
-                // Appends the last original point once, on the final pass, together with its
-                // angles.
-                if (targetPts_untranslated.Count > 2 && i == targetPts_untranslated.Count - 2)
-                {
-                    targetPts.Add(targetPts_untranslated[i + 1]);
-                    C1.Add(C1_untranslated[i + 1]);
-                    A.Add(A_untranslated[i + 1]);
-                    C2.Add(C2_untranslated[i + 1]);
-                }
+            }
+            // Appends the last original point once, together with its angles.
+            int last = targetPts_untranslated.Count - 1;
+            if (last >= 0)
+            {
+                targetPts.Add(targetPts_untranslated[last]);
+                C1.Add(C1_untranslated[last]);
+                A.Add(A_untranslated[last]);
+                C2.Add(C2_untranslated[last]);
             }
             // Holds one open/closed state per densified point: 1 after a close index, 0 after an
             // open index, otherwise the previous point's state is carried forward.

@@ -121,6 +121,9 @@ namespace SoldaTo.Components
                 double minH = double.NaN;
                 for (int mLayer = 0; mLayer < cs.Branch(i).Count; mLayer++)
                 {
+                    // ix keeps the last point found on the curve, so a point that is off its curve
+                    // is measured using that point, or the layer's first point before any.
+                    int ix = 0;
                     for (int j1 = 0; j1 < tr_targetPts.Branch(i).Count; j1++)
                     {
                         // The first layer has no layer below it, so every one of its points gets
@@ -137,9 +140,6 @@ namespace SoldaTo.Components
                             midCurve.ClosestPoint(tr_targetPts.Branch(i)[j1], out midCurve_t);
 
                             Point3d middle_pt = midCurve.PointAt(midCurve_t);
-                            // ix is reset to 0 for every point, so a point that is off its curve
-                            // is measured using the layer's first point instead.
-                            int ix = 0;
 
 
                             if (IsPtOnCurve(cs.Branch(i)[mLayer],tr_targetPts.Branch(i)[j1])) 

@@ -22,8 +22,8 @@ namespace SoldaTo.Components
 
     {
         /// <summary>
-        /// These lists are instance fields and are never cleared in SolveInstance, so they keep
-        /// growing across solves of the same component.
+        /// These lists are instance fields; BeforeSolveInstance clears them so each solve
+        /// searches only its own points.
         /// </summary>
         private List<GH_Point> normal_pt = new List<GH_Point>();
         private List<Point3d> hopStart_pt = new List<Point3d>();
@@ -161,6 +161,9 @@ namespace SoldaTo.Components
                 // is valid for the last layer.
                 if (i == interpolated_curves.Count - 2) { hops_speed.Add(0); }
             }
+            // With a single layer the loop above adds nothing, so the trailing 0 is added here
+            // instead.
+            if (interpolated_curves.Count == 1) hops_speed.Add(0);
             List<Point3d> extra_hopStart = new List<Point3d>();
             List<Point3d> extra_hopEnd = new List<Point3d>();
 
@@ -318,6 +321,13 @@ namespace SoldaTo.Components
         public override Guid ComponentGuid
         {
             get { return new Guid("E639B4C7-43D8-4EB4-9E2F-44686552DAA2"); }
+        }
+
+        protected override void BeforeSolveInstance()
+        {
+            normal_pt.Clear();
+            hopStart_pt.Clear();
+            hopEnd_pt.Clear();
         }
     }
 }

@@ -74,16 +74,16 @@ namespace SoldaTo.Components
             {
                 Plane pl = planes[i];
 
-                // Only the XY list length is checked here, so the YZ and ZX lists must be at least
-                // as long as the XY list or the indexing below throws.
+                // Only the XY list length is checked here; a shorter YZ or ZX list reuses its own
+                // last angle.
                 if (i < rotateXYs.Count)
                 {
                     lastIndex = i;
                     // Rotations are about world axes through the world origin rather than the
                     // plane's own frame, so the order Z, then X, then Y changes the result.
                     pl.Rotate(RhinoMath.ToRadians(rotateXYs[i]), Vector3d.ZAxis);
-                    pl.Rotate(RhinoMath.ToRadians(rotateYZs[i]), Vector3d.XAxis);
-                    pl.Rotate(RhinoMath.ToRadians(rotateZXs[i]), Vector3d.YAxis);
+                    pl.Rotate(RhinoMath.ToRadians(rotateYZs[Math.Min(i, rotateYZs.Count - 1)]), Vector3d.XAxis);
+                    pl.Rotate(RhinoMath.ToRadians(rotateZXs[Math.Min(i, rotateZXs.Count - 1)]), Vector3d.YAxis);
                     updatedPlanes.Add(pl);
                 }
 
@@ -100,8 +100,8 @@ namespace SoldaTo.Components
                 {
                     // With an empty XY list lastIndex stays 0 and indexing the empty lists throws.
                     pl.Rotate(RhinoMath.ToRadians(rotateXYs[lastIndex]), Vector3d.ZAxis);
-                    pl.Rotate(RhinoMath.ToRadians(rotateYZs[lastIndex]), Vector3d.XAxis);
-                    pl.Rotate(RhinoMath.ToRadians(rotateZXs[lastIndex]), Vector3d.YAxis);
+                    pl.Rotate(RhinoMath.ToRadians(rotateYZs[Math.Min(lastIndex, rotateYZs.Count - 1)]), Vector3d.XAxis);
+                    pl.Rotate(RhinoMath.ToRadians(rotateZXs[Math.Min(lastIndex, rotateZXs.Count - 1)]), Vector3d.YAxis);
                     updatedPlanes.Add(pl);
                 }
             }

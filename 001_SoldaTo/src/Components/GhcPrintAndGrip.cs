@@ -7,6 +7,7 @@ using Rhino;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
@@ -169,7 +170,7 @@ namespace SoldaTo.Components
                         // Inserts the stop block ahead of the last two lines written so far, then
                         // removes the line that now sits just before the block.
                         updatePrint.InsertRange(updatePrint.Count - redundant, PrintStop(indexLayerYesPauseIter[ii]));
-                        updatePrint.RemoveAt(updatePrint.Count - 3);
+                        updatePrint.RemoveAt(updatePrint.Count - redundant - PrintStop(indexLayerYesPauseIter[ii]).Count - 1);
                     }
                     else
                     {
@@ -302,8 +303,8 @@ namespace SoldaTo.Components
         public List<string> ProgramInsert(Vector3d vec, string gripFileName)
         {
 
-            var moveDistanceToGrip = string.Format("G1 X{0} Y{1} Z{2} ", vec.X, vec.Y, vec.Z);
-            var moveDistanceToZero = string.Format("G1 X{0} Y{1} Z{2} ", -vec.X, -vec.Y, -vec.Z);
+            var moveDistanceToGrip = string.Format(CultureInfo.InvariantCulture, "G1 X{0} Y{1} Z{2} ", vec.X, vec.Y, vec.Z);
+            var moveDistanceToZero = string.Format(CultureInfo.InvariantCulture, "G1 X{0} Y{1} Z{2} ", -vec.X, -vec.Y, -vec.Z);
             var initSubFile = string.Format("INIT(HANDLING_CHANNEL,\"/_N_SPF_DIR/_N_{0}_SPF", gripFileName);
             List<string> outData = new List<string>()
                 {
@@ -372,8 +373,8 @@ namespace SoldaTo.Components
             // Origins are rounded to one decimal place; the range values are written without
             // rounding.
             int round = 1;
-            var paraOri = string.Format("X{0} Y{1} Z{2}", Math.Round(workOriginPrint.X, round), Math.Round(workOriginPrint.Y, round), Math.Round(workOriginPrint.Z, round));
-            var paraOri2 = string.Format("X{0} Y{1} Z{2}", Math.Round(workOriginPPark.X, round), Math.Round(workOriginPPark.Y, round), Math.Round(workOriginPPark.Z, round));
+            var paraOri = string.Format(CultureInfo.InvariantCulture, "X{0} Y{1} Z{2}", Math.Round(workOriginPrint.X, round), Math.Round(workOriginPrint.Y, round), Math.Round(workOriginPrint.Z, round));
+            var paraOri2 = string.Format(CultureInfo.InvariantCulture, "X{0} Y{1} Z{2}", Math.Round(workOriginPPark.X, round), Math.Round(workOriginPPark.Y, round), Math.Round(workOriginPPark.Z, round));
             List<string> print = new List<string>();
             using (StringReader reader = new StringReader(decodedString))
             {
@@ -391,18 +392,18 @@ namespace SoldaTo.Components
                     if (i == 2) line = line.Insert(7, "\"" + folderPath + "_N_" + fileName + "_MPF\"");
                     // Offset 12 lands right after "PRINT_X_MAX=", and 14 after the longer
                     // "GRIPPER_X_MAX=" names.
-                    if (i == 4) line = line.Insert(12, printRange["x"].Max.ToString());
-                    if (i == 5) line = line.Insert(12, printRange["x"].Min.ToString());
-                    if (i == 6) line = line.Insert(12, printRange["y"].Max.ToString());
-                    if (i == 7) line = line.Insert(12, printRange["y"].Min.ToString());
-                    if (i == 8) line = line.Insert(12, printRange["z"].Max.ToString());
-                    if (i == 9) line = line.Insert(12, printRange["z"].Min.ToString());
-                    if (i == 10) line = line.Insert(14, gripRange["x"].Max.ToString());
-                    if (i == 11) line = line.Insert(14, gripRange["x"].Min.ToString());
-                    if (i == 12) line = line.Insert(14, gripRange["y"].Max.ToString());
-                    if (i == 13) line = line.Insert(14, gripRange["y"].Min.ToString());
-                    if (i == 14) line = line.Insert(14, gripRange["z"].Max.ToString());
-                    if (i == 15) line = line.Insert(14, gripRange["z"].Min.ToString());
+                    if (i == 4) line = line.Insert(12, printRange["x"].Max.ToString(CultureInfo.InvariantCulture));
+                    if (i == 5) line = line.Insert(12, printRange["x"].Min.ToString(CultureInfo.InvariantCulture));
+                    if (i == 6) line = line.Insert(12, printRange["y"].Max.ToString(CultureInfo.InvariantCulture));
+                    if (i == 7) line = line.Insert(12, printRange["y"].Min.ToString(CultureInfo.InvariantCulture));
+                    if (i == 8) line = line.Insert(12, printRange["z"].Max.ToString(CultureInfo.InvariantCulture));
+                    if (i == 9) line = line.Insert(12, printRange["z"].Min.ToString(CultureInfo.InvariantCulture));
+                    if (i == 10) line = line.Insert(14, gripRange["x"].Max.ToString(CultureInfo.InvariantCulture));
+                    if (i == 11) line = line.Insert(14, gripRange["x"].Min.ToString(CultureInfo.InvariantCulture));
+                    if (i == 12) line = line.Insert(14, gripRange["y"].Max.ToString(CultureInfo.InvariantCulture));
+                    if (i == 13) line = line.Insert(14, gripRange["y"].Min.ToString(CultureInfo.InvariantCulture));
+                    if (i == 14) line = line.Insert(14, gripRange["z"].Max.ToString(CultureInfo.InvariantCulture));
+                    if (i == 15) line = line.Insert(14, gripRange["z"].Min.ToString(CultureInfo.InvariantCulture));
 
                     print.Add(line);
                     i++; // Keep track of lines read
@@ -546,11 +547,11 @@ namespace SoldaTo.Components
             List<double> zpos = new List<double>();
             for (int i = 0; i < pts.Count; i++)
             {
-                // Measures origin minus point, so the sign is reversed from the point's offset;
-                // for example origin X 100 and point X 130 gives -30.
-                xpos.Add(G54.X-pts[i].X);
-                ypos.Add(G54.Y-pts[i].Y);
-                zpos.Add(G54.Z-pts[i].Z);
+                // Measures point minus origin, the point's offset from G54; for example origin X 100
+                // and point X 130 gives 30.
+                xpos.Add(pts[i].X-G54.X);
+                ypos.Add(pts[i].Y-G54.Y);
+                zpos.Add(pts[i].Z-G54.Z);
             }
 
             Interval xint = new Interval(xpos.Min(),xpos.Max());

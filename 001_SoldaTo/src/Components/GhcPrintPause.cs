@@ -3,6 +3,7 @@ using SoldaTo.Classes;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 
@@ -107,8 +108,8 @@ namespace SoldaTo.Components
         public List<string> ProgramStop(Vector3d vec)
         {
 
-            var moveDistanceToExtrude = string.Format("G1 X{0} Y{1} Z{2} ", vec.X, vec.Y, vec.Z);
-            var moveDistanceToZero = string.Format("G1 X{0} Y{1} Z{2} ", -vec.X, -vec.Y, -vec.Z);
+            var moveDistanceToExtrude = string.Format(CultureInfo.InvariantCulture, "G1 X{0} Y{1} Z{2} ", vec.X, vec.Y, vec.Z);
+            var moveDistanceToZero = string.Format(CultureInfo.InvariantCulture, "G1 X{0} Y{1} Z{2} ", -vec.X, -vec.Y, -vec.Z);
             List<string> outData = new List<string>()
                 {
                     "G1 Z250",

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using Grasshopper.Kernel;
 using Rhino.Geometry;
@@ -126,7 +127,7 @@ namespace SoldaTo.Components
       if (C2Activation < -0.001 || C2Activation > 1.001)
         throw new Exception("C2 mode must be either 0 or 1");
 
-      List<string> header = textReader.PrintHeaderAbs(printSpeed.ToString(), travelSpeed.ToString(), mPumpSpeed.ToString(), aPumpSpeed.ToString(), c2.ToString(), mPumpMode);
+      List<string> header = textReader.PrintHeaderAbs(printSpeed.ToString(), travelSpeed.ToString(), mPumpSpeed.ToString(CultureInfo.InvariantCulture), aPumpSpeed.ToString(CultureInfo.InvariantCulture), c2.ToString(CultureInfo.InvariantCulture), mPumpMode);
 
       // Per-point offset vectors from the C1 and A rotations turn the target points into absolute
       // machine coordinates relative to the work origin.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System.Linq;
@@ -134,8 +135,8 @@ namespace SoldaTo.Components
             DA.GetData(10, ref travelSpeed);
             DA.GetData(11, ref a_pumpSpeed);
             DA.GetData(12, ref C2_selector);
-            // Input 13 goes into c2Mode, not m_pumpSpeed, so the MAI pump speed in the header is
-            // always the default of 10.
+            // Input 13 goes into c2Mode. m_pumpSpeed keeps 10 and fills the header's CTOL, while
+            // inputs 11 and 12 fill its C_RATE (MAI) and A_RATE (additive) through PrintHeaderInc.
             DA.GetData(13, ref c2Mode);
 
             DA.GetData(14, ref workOrigin);
@@ -163,7 +164,7 @@ namespace SoldaTo.Components
                 throw new Exception("C2 mode must be either 0 or 1");
 
 
-            var headerText = reader.PrintHeaderInc(robotSpeed.ToString(), travelSpeed.ToString(), m_pumpSpeed.ToString(), a_pumpSpeed.ToString(), C2_selector.ToString(), MAIPumpModeSelector);
+            var headerText = reader.PrintHeaderInc(robotSpeed.ToString(), travelSpeed.ToString(), m_pumpSpeed.ToString(CultureInfo.InvariantCulture), a_pumpSpeed.ToString(CultureInfo.InvariantCulture), C2_selector.ToString(CultureInfo.InvariantCulture), MAIPumpModeSelector);
             // The transformation is computed from the absolute angles, before they are turned into
             // increments below.
             var transformation = math.ComputePrintTransformation(targetPts, C1, A);
@@ -210,6 +211,8 @@ namespace SoldaTo.Components
             targetG = reader.InsertHopper(targetG, indicesOfHopStart, indicesOfHopEnd, indicesOfWireON, indicesOfWireOFF, newLayerList, robotSpeed);
             targetG = reader.InsertEndOption(targetG, endOption);
             gStrings = reader.InsertPrintBody(headerText, targetG);
+            // Custom header lines go in ahead of the generated header, at the very start of the output.
+            gStrings.InsertRange(0, parameterDeclaration);
 
 
             // The cubic interpolated curve through the points only approximates the length of the

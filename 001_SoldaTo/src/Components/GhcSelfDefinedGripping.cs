@@ -145,6 +145,8 @@ namespace SoldaTo.Components
                 if (projectedVector.Length < 0.001)
                 {
                     aAngle = 0;
+                    // macPlane has no second axis then, so the tilt is the angle from vertical.
+                    cAngle = Vector3d.VectorAngle(vector, normal);
                 }
 
 

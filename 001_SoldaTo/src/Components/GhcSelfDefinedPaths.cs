@@ -181,12 +181,15 @@ namespace SoldaTo.Components
                     {
                         Tuple<List<GH_Point>, List<double>> targetPt_twoBranches = SM.GetPointC2Transit(selfDefinedCurves.Branch(i)[0], transitionLen, divisions, moveDir[i],selfDefinedCurves.BranchCount, i, Tol_to_Corner);
                         // The feeder switches on at the first point of the first layer, and at the
-                        // first point of any layer that follows a wire-off layer.
+                        // first point of any layer that follows a wire-off layer or a layer of
+                        // open or several curves, which ends on a hop with print and wire off.
+                        bool hopsFromBelow = i > 0 && (selfDefinedCurves.Branch(i - 1).Count > 1 || !selfDefinedCurves.Branch(i - 1)[0].IsClosed);
                         if (i == 0) wiresOn_pt.Add(targetPt_twoBranches.Item1[0].Value);
-                        if (i > 0 && wireOffLayers.Contains(i - 1))
+                        if (i > 0 && (wireOffLayers.Contains(i - 1) || hopsFromBelow))
                         {
                             wiresOn_pt.Add(targetPt_twoBranches.Item1[0].Value);
                         }
+                        if (hopsFromBelow) hopEnd_pt.Add(targetPt_twoBranches.Item1[0].Value);
 
                         targetPt_all_List.AddRange(targetPt_twoBranches.Item1, new Grasshopper.Kernel.Data.GH_Path(i));
                         C2_all_List.AddRange(targetPt_twoBranches.Item2);
@@ -195,8 +198,9 @@ namespace SoldaTo.Components
                         if (i < selfDefinedCurves.BranchCount - 1)
                         {
                             // If the next layer is not a single closed curve, lift off the last
-                            // point so the machine can hop to it.
-                            if (selfDefinedCurves.Branch(i + 1).Count > 1 || !(selfDefinedCurves.Branch(i + 1)[0].IsClosed))
+                            // point so the machine can hop to it; a wire-off next layer gets that
+                            // point from the block below.
+                            if ((selfDefinedCurves.Branch(i + 1).Count > 1 || !(selfDefinedCurves.Branch(i + 1)[0].IsClosed)) && !wireOffLayers.Contains(i + 1))
                             {
                                 
                                 int ri = targetPt_twoBranches.Item1.Count;
@@ -212,8 +216,7 @@ namespace SoldaTo.Components
                         }
 
                         // When the next layer is wire-off, a lifted point is added and used as
-                        // both a hop start and a wire-off position. This can add a second lifted
-                        // point after the one added just above.
+                        // both a hop start and a wire-off position.
                         if (i < selfDefinedCurves.BranchCount - 1 && wireOffLayers.Contains(i + 1))
                         {
                             int ri_off = targetPt_twoBranches.Item1.Count;

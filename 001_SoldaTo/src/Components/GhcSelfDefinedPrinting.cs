@@ -191,6 +191,9 @@ namespace SoldaTo.Components
                     if (norc1.Length < 0.001)
                     {
                         c1_deg = 0;
+                        // c1Plane_projected has no second axis then, so the tilt is the angle
+                        // from vertical.
+                        c1_rad = Vector3d.VectorAngle(normalVec_layer, norVec_RHTree.Branch(m)[n]);
                     }
                     
                     #endregion Find c1

@@ -132,9 +132,8 @@ namespace SoldaTo.Components
 
                 if (removeFirstLayer)
                 {
-                    // Drops every curve reference-equal to the lowest one; with an empty array,
-                    // curves[0] would throw.
-                    curves = (from w in curves where w != curves[0] select w).ToArray();
+                    // Drops every curve at the height of the lowest one.
+                    curves = (from w in curves where w.PointAtStart.Z > curves[0].PointAtStart.Z + 0.01 select w).ToArray();
                 }
 
 

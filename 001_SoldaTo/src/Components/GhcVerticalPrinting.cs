@@ -124,9 +124,9 @@ namespace SoldaTo.Components
             // the layer numbering all depend on this order.
             curves = simpleMath.SortCurvesByHeight(curves);
 
-            //Remove first layer if necessary
+            //Remove first layer if necessary: every curve at the lowest height
             if (removefirstLayer)
-                curves = curves.Where(w => w != curves[0]).ToArray();
+                curves = curves.Where(w => w.PointAtStart.Z > curves[0].PointAtStart.Z + 0.01).ToArray();
 
             //Group separated curves with the same Z YCoordinate for Hopping
             for (int l = 0; l < curves.Length; l++)
@@ -206,11 +206,13 @@ namespace SoldaTo.Components
                         //Add start and end position 
                         if (i == 0) printHopStart.Add(result.Item1[0].Value);
                         // A wire-on segment starts on the first layer, or when the layer below had
-                        // the wire off.
-                        if (i > 0 && WiresOffAtLayer.Contains(i - 1))
+                        // the wire off or was open paths, which end on a hop with print and wire off.
+                        bool hopsFromBelow = i > 0 && (curvesByHeightTransit.Branch(i - 1).Count > 1 || !curvesByHeightTransit.Branch(i - 1)[0].IsClosed);
+                        if (i > 0 && (WiresOffAtLayer.Contains(i - 1) || hopsFromBelow))
                         {
                             printHopStart.Add(result.Item1[0].Value);
                         }
+                        if (hopsFromBelow) hopEnd_pt.Add(result.Item1[0].Value);
 
                         //Append data to storage variables
                         targetPts.AddRange(result.Item1, new Grasshopper.Kernel.Data.GH_Path(i));
@@ -223,8 +225,9 @@ namespace SoldaTo.Components
                             // The next layer holds several curves or an open one. The head is
                             // lifted by hopHeight + layerHeight above the last point, clearing the
                             // layer about to be printed. The C2 value of the last point is reused
-                            // so valuesC2 stays the same length as the points.
-                            if ((curvesByHeightTransit.Branch(i + 1).Count > 1) || (!curvesByHeightTransit.Branch(i + 1)[0].IsClosed)) //There is other path left
+                            // so valuesC2 stays the same length as the points. A wire-off next
+                            // layer gets that point from the block below.
+                            if (((curvesByHeightTransit.Branch(i + 1).Count > 1) || (!curvesByHeightTransit.Branch(i + 1)[0].IsClosed)) && !WiresOffAtLayer.Contains(i + 1)) //There is other path left
                             {
                                 int closedCurveskipCount = result.Item1.Count;
                                 // Example: with hopHeight 20 and layerHeight 10, the hop target
