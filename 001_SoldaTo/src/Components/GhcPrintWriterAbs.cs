@@ -85,9 +85,9 @@ namespace SoldaTo.Components
       Point3d workOrigin = new Point3d(0.0,0.0,0.0);
       int printSpeed = 10;
       int travelSpeed = 10;
-      double mPumpSpeed = 10;
+      double tolerance = 10;
+      double mPumpSpeed = double.NaN;
       double aPumpSpeed = double.NaN;
-      double c2 = double.NaN;
       int mPumpMode = 0;
       double C2Activation = 0.0;
       int EndOption = 0;
@@ -105,10 +105,9 @@ namespace SoldaTo.Components
       DA.GetDataList(8, layerInfos);
       DA.GetData(9, ref printSpeed);
       DA.GetData(10, ref travelSpeed);
-      // Input 11 (MAI pump speed) goes into aPumpSpeed and input 12 (additive pump speed) goes
-      // into c2, so mPumpSpeed stays 10 and mPumpMode stays 0.
-      DA.GetData(11, ref aPumpSpeed);
-      DA.GetData(12, ref c2);
+      // No input sets the contour tolerance or the pump mode, so they stay 10 and 0.
+      DA.GetData(11, ref mPumpSpeed);
+      DA.GetData(12, ref aPumpSpeed);
       DA.GetData(13, ref C2Activation);
       DA.GetData(14, ref workOrigin);
       DA.GetData(15, ref EndOption);
@@ -117,8 +116,6 @@ namespace SoldaTo.Components
 
       var textReader = new SoldaTo.Classes.TextReader();
       var simpleMath = new SoldaTo.Classes.SimpleMath();
-      List<string> gCode = new List<string>();
-      List<string> warnings = new List<string>();
 
       // The bounds of 0 to 2 and 0 to 1 are checked with small tolerances; throwing an exception
       // stops the solve and shows an error on the component.
@@ -127,7 +124,7 @@ namespace SoldaTo.Components
       if (C2Activation < -0.001 || C2Activation > 1.001)
         throw new Exception("C2 mode must be either 0 or 1");
 
-      List<string> header = textReader.PrintHeaderAbs(printSpeed.ToString(), travelSpeed.ToString(), mPumpSpeed.ToString(CultureInfo.InvariantCulture), aPumpSpeed.ToString(CultureInfo.InvariantCulture), c2.ToString(CultureInfo.InvariantCulture), mPumpMode);
+      List<string> header = textReader.PrintHeaderAbs(printSpeed.ToString(), travelSpeed.ToString(), tolerance.ToString(CultureInfo.InvariantCulture), mPumpSpeed.ToString(CultureInfo.InvariantCulture), aPumpSpeed.ToString(CultureInfo.InvariantCulture), mPumpMode);
 
       // Per-point offset vectors from the C1 and A rotations turn the target points into absolute
       // machine coordinates relative to the work origin.
@@ -160,7 +157,7 @@ namespace SoldaTo.Components
       movementData = textReader.InsertHopper(movementData, hopsStart, hopsEnd, wireON, wireOFF, layerInfos, printSpeed);
       movementData = textReader.InsertEndOption(movementData, EndOption);
 
-      gCode = textReader.InsertPrintBody(header,movementData);
+      List<string> gCode = textReader.InsertPrintBody(header,movementData);
       // Custom header lines go in ahead of the generated header, at the very start of the output.
       gCode.InsertRange(0, customHeaderComments);
 
@@ -171,7 +168,6 @@ namespace SoldaTo.Components
       var curve = Curve.CreateInterpolatedCurve(pts, 3);
       var length = curve.GetLength();
       var printTime = (length / printSpeed);
-      var footer = textReader.PrintFooter();
 
       DA.SetDataList(0, gCode);
       DA.SetDataList(1, warning);

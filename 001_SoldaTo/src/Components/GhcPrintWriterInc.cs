@@ -107,11 +107,11 @@ namespace SoldaTo.Components
             Point3d workOrigin = new Point3d(0, 0, 0);
             int robotSpeed = 10;
             int travelSpeed = 10;
-            double m_pumpSpeed = 10;
+            double tolerance = 10;
             // NaN is kept when nothing is connected, and it is then written into the header as
             // text through ToString.
+            double m_pumpSpeed = double.NaN;
             double a_pumpSpeed = double.NaN;
-            double C2_selector = double.NaN;
             int endOption = 0;
             double c2Mode = 0;
             // Nothing assigns this, so the header is always built with mode 0, and the range check
@@ -133,10 +133,9 @@ namespace SoldaTo.Components
 
             DA.GetData(9, ref robotSpeed);
             DA.GetData(10, ref travelSpeed);
-            DA.GetData(11, ref a_pumpSpeed);
-            DA.GetData(12, ref C2_selector);
-            // Input 13 goes into c2Mode. m_pumpSpeed keeps 10 and fills the header's CTOL, while
-            // inputs 11 and 12 fill its C_RATE (MAI) and A_RATE (additive) through PrintHeaderInc.
+            DA.GetData(11, ref m_pumpSpeed);
+            DA.GetData(12, ref a_pumpSpeed);
+            // No input sets the tolerance, so the header's CTOL is always 10.
             DA.GetData(13, ref c2Mode);
 
             DA.GetData(14, ref workOrigin);
@@ -153,9 +152,6 @@ namespace SoldaTo.Components
             TextReader reader = new TextReader();
             SimpleMath math = new SimpleMath();
 
-            List<string> gStrings = new List<string>();
-            List<string> warnings = new List<string>();
-
             // Each mode is checked against a small tolerance around its range, so values just
             // outside the range, such as -0.0005, are still accepted.
             if (MAIPumpModeSelector < -0.001 || MAIPumpModeSelector > 2.001)
@@ -164,13 +160,12 @@ namespace SoldaTo.Components
                 throw new Exception("C2 mode must be either 0 or 1");
 
 
-            var headerText = reader.PrintHeaderInc(robotSpeed.ToString(), travelSpeed.ToString(), m_pumpSpeed.ToString(CultureInfo.InvariantCulture), a_pumpSpeed.ToString(CultureInfo.InvariantCulture), C2_selector.ToString(CultureInfo.InvariantCulture), MAIPumpModeSelector);
+            var headerText = reader.PrintHeaderInc(robotSpeed.ToString(), travelSpeed.ToString(), tolerance.ToString(CultureInfo.InvariantCulture), m_pumpSpeed.ToString(CultureInfo.InvariantCulture), a_pumpSpeed.ToString(CultureInfo.InvariantCulture), MAIPumpModeSelector);
             // The transformation is computed from the absolute angles, before they are turned into
             // increments below.
             var transformation = math.ComputePrintTransformation(targetPts, C1, A);
             //the following steps convert them in a incremental matrix
-            List<Point3d> xyzPts = new List<Point3d>();
-            xyzPts = math.ComputeIncrementalValuePts(targetPts, transformation, workOrigin);
+            List<Point3d> xyzPts = math.ComputeIncrementalValuePts(targetPts, transformation, workOrigin);
 
             // Only the first item of each tuple, the incremental values, is used here.
             List<double> c1Pts = math.ComputeIncrementalValueRots(C1).Item1;
@@ -210,7 +205,7 @@ namespace SoldaTo.Components
             // line may be added or removed before this step or the indices shift.
             targetG = reader.InsertHopper(targetG, indicesOfHopStart, indicesOfHopEnd, indicesOfWireON, indicesOfWireOFF, newLayerList, robotSpeed);
             targetG = reader.InsertEndOption(targetG, endOption);
-            gStrings = reader.InsertPrintBody(headerText, targetG);
+            List<string> gStrings = reader.InsertPrintBody(headerText, targetG);
             // Custom header lines go in ahead of the generated header, at the very start of the output.
             gStrings.InsertRange(0, parameterDeclaration);
 
@@ -222,8 +217,6 @@ namespace SoldaTo.Components
             // The feed rate is in mm/min, so mm / (mm/min) gives minutes, for example a 3000 mm
             // path at 1500 mm/min takes 2 min. Travel moves and hops are not counted.
             double printDuration = printPathLength / robotSpeed; //in mins
-
-            string footerText = reader.PrintFooter();
 
 
             DA.SetDataList(0, gStrings);
