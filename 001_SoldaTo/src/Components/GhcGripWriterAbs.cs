@@ -52,28 +52,28 @@ namespace SoldaTo.Components
         protected override void SolveInstance(IGH_DataAccess DA)
         {   
             List<Point3d> targetPts = new List<Point3d>() { };
-            List<double> C1radians = new List<double>() { };
-            List<double> Aradians = new List<double>() { };
-            List<double> C2radians = new List<double>() { };
-            List<int> GripClose_Indicies = new List<int>() { };
-            List<int> GripOpen_Indicies = new List<int>() { };
+            List<double> C1s = new List<double>() { };
+            List<double> As = new List<double>() { };
+            List<double> C2s = new List<double>() { };
+            List<int> GripClose_Indices = new List<int>() { };
+            List<int> GripOpen_Indices = new List<int>() { };
             int delayTime = 0;
             Point3d gripOrigin = new Point3d(0, 0, 0);
             Point3d printOrigin = new Point3d(0, 0, 0);
             // Travel feedrate in mm/min, and it also divides the path length for the duration. A
             // value of 0 makes the duration infinite.
-            int FR03 = 10;
+            int travelSpeed = 10;
 
             List<string> headers = new List<string>() { };
 
             DA.GetDataList(0, targetPts);
-            DA.GetDataList(1, C1radians);
-            DA.GetDataList(2, Aradians);
-            DA.GetDataList(3, C2radians);
-            DA.GetDataList(4, GripClose_Indicies);
-            DA.GetDataList(5, GripOpen_Indicies);
+            DA.GetDataList(1, C1s);
+            DA.GetDataList(2, As);
+            DA.GetDataList(3, C2s);
+            DA.GetDataList(4, GripClose_Indices);
+            DA.GetDataList(5, GripOpen_Indices);
             DA.GetData(6, ref delayTime);
-            DA.GetData(7, ref FR03);
+            DA.GetData(7, ref travelSpeed);
             DA.GetData(8,ref gripOrigin);
             DA.GetData(9, ref printOrigin);
             DA.GetDataList(10, headers);
@@ -86,18 +86,18 @@ namespace SoldaTo.Components
 
             var textreader = new TextReader();
             var simpleMath = new SimpleMath();
-            double FR01 = 10;
+            double tolerance = 10;
             // The program template is built first; the move lines are spliced into it at position
             // 10, and the headers are then put in front.
-            List<string> g_codes = textreader.GripProgramAbs(FR03.ToString(), FR01.ToString());
-            var translationInfo = simpleMath.ComputeGripTransformation(C1radians, Aradians);
+            List<string> g_codes = textreader.GripProgramAbs(travelSpeed.ToString(), tolerance.ToString());
+            var translationInfo = simpleMath.ComputeGripTransformation(C1s, As);
             var printPts = simpleMath.ComputeAbsolutelValuePtsWithGripPrintOrigin(targetPts, translationInfo, printOrigin, gripOrigin);
-            var outputWarning = simpleMath.CheckRotSpeedLimitAbs(FR03, targetPts, C1radians, Aradians, C2radians);
-            var pts_composite_str = textreader.CompositeAbs(printPts, C1radians, Aradians, C2radians);
+            var outputWarning = simpleMath.CheckRotSpeedLimitAbs(travelSpeed, targetPts, C1s, As, C2s);
+            var pts_composite_str = textreader.CompositeAbs(printPts, C1s, As, C2s);
 
            // Grip indices refer to positions in the composite move list, so commands are inserted
            // before the G54/G55 pass and before anything is placed ahead of the template.
-           pts_composite_str = textreader.InsertGrip(pts_composite_str, GripClose_Indicies, GripOpen_Indicies, delayTime);
+           pts_composite_str = textreader.InsertGrip(pts_composite_str, GripClose_Indices, GripOpen_Indices, delayTime);
            pts_composite_str = textreader.InsertGripG54G55(pts_composite_str);
            g_codes.InsertRange(10, pts_composite_str);
            g_codes.InsertRange(0, headers);
@@ -105,9 +105,9 @@ namespace SoldaTo.Components
             // Degree-1 interpolation gives the polyline through the targets. Example: 3000 mm of
             // path at 1500 mm/min gives a duration of 2 minutes.
             var nurbsCurve = Curve.CreateInterpolatedCurve(targetPts, 1);
-            var curveLenth = nurbsCurve.GetLength();
+            var curveLength = nurbsCurve.GetLength();
             g_codes = textreader.SplitAtC1(g_codes);
-            var duration = curveLenth / FR03;
+            var duration = curveLength / travelSpeed;
 
 
             DA.SetDataList(0, g_codes);

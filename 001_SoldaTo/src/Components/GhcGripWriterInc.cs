@@ -45,7 +45,7 @@ namespace SoldaTo.Components
             // Fallback of 10 mm/min applies when the Travel Speed input is empty.
             int robotSpeed = 10;
             List<string> headerCustomization = new List<string>();
-            List<string> errCode = new List<string>();
+            List<string> warnings = new List<string>();
 
 
             DA.GetDataList(0, pts);
@@ -62,9 +62,9 @@ namespace SoldaTo.Components
 
             TextReader textR = new TextReader();
             SimpleMath mathUtil = new SimpleMath();
-            double feedRate = 10;
+            double tolerance = 10;
 
-            List<string> header = textR.GripProgramInc(robotSpeed.ToString(), feedRate.ToString());
+            List<string> header = textR.GripProgramInc(robotSpeed.ToString(), tolerance.ToString());
 
             List<Point3d> incPts = mathUtil.ComputeIncrementalValuePts(pts, mathUtil.ComputeGripTransformation(C1s, As), origin);
 
@@ -74,7 +74,7 @@ namespace SoldaTo.Components
             List<double> rotationsC2 = mathUtil.ComputeIncrementalValueRots(C2s).Item1;
             // The absolute points go in here, not the incremental ones, together with the
             // incremental rotations.
-            errCode = mathUtil.CheckRotSpeedLimit(robotSpeed,pts, rotationsC1, rotationsA, rotationsC2);
+            warnings = mathUtil.CheckRotSpeedLimit(robotSpeed,pts, rotationsC1, rotationsA, rotationsC2);
 
 
 
@@ -108,7 +108,7 @@ namespace SoldaTo.Components
             double duration = length / robotSpeed;
 
             DA.SetDataList(0, header);
-            DA.SetDataList(1, errCode);
+            DA.SetDataList(1, warnings);
             DA.SetData(2, duration);
 
 

@@ -67,9 +67,9 @@ namespace SoldaTo.Components
             // These defaults stay in place when an input provides no data, because GetData leaves
             // the ref argument untouched on failure.
             int gripperDelayTime = 0;
-            Point3d dummy = new Point3d(0, 0, 0);
+            Point3d workOrigin = new Point3d(0, 0, 0);
             int speedSetting = 10;
-            List<string> headeCustom = new List<string>();
+            List<string> headerCustom = new List<string>();
 
 
             DA.GetDataList(0, target);
@@ -80,7 +80,7 @@ namespace SoldaTo.Components
             DA.GetDataList(5, gripOpen);
             DA.GetData(6, ref gripperDelayTime);
             DA.GetData(7, ref speedSetting);
-            DA.GetDataList(8, headeCustom);
+            DA.GetDataList(8, headerCustom);
 
             // A negative delay aborts the solve. An exception thrown here appears as an error on
             // the component.
@@ -91,15 +91,15 @@ namespace SoldaTo.Components
             SimpleMath sp = new SimpleMath();
 
             // Computing instructions
-            double gripFeedrate = 10;
+            double tolerance = 10;
             // The header template comes from TextReader; the program body is inserted into it at
             // position 10 further down.
-            List<string> header = txt.GripProgramAbs(speedSetting.ToString(), gripFeedrate.ToString());
+            List<string> header = txt.GripProgramAbs(speedSetting.ToString(), tolerance.ToString());
             // Gripper directions come only from C1 and A; C2 is not used for this correction.
-            List<Vector3d> gripDirection = sp.ComputeGripTransformation(c1, a);
+            List<Vector3d> gripMoves = sp.ComputeGripTransformation(c1, a);
 
             // Correct the target points - current points result in (x = 0, y =0, z = 0) and will move to 4 axies positions (C1 = 0, A = 0, C2 = 0) 
-            List<Point3d> correctedPoints = sp.ComputeAbsolutelValuePtsWithWorkOrigin(target, gripDirection, dummy);
+            List<Point3d> correctedPoints = sp.ComputeAbsolutelValuePtsWithWorkOrigin(target, gripMoves, workOrigin);
 
             // Check rotation limition
             List<string> warnings = sp.CheckRotSpeedLimitAbs(speedSetting, target, c1, a, c2); 
@@ -116,7 +116,7 @@ namespace SoldaTo.Components
             header.InsertRange(10, program);
             // The custom header lines go in after the program insertion, so they sit above the
             // template and do not shift the index 10 insertion point.
-            header.InsertRange(0,headeCustom);
+            header.InsertRange(0,headerCustom);
 
             // Duration time (minutes) calculation - bulit for each M code.
             Curve c = Curve.CreateInterpolatedCurve(target, 1);
