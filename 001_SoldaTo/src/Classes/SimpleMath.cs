@@ -75,29 +75,28 @@ namespace SoldaTo.Classes
         }
 
         /// <summary>
-        /// Input angles are in degrees despite the parameter names. Returns one compensation vector
-        /// per angle pair.
+        /// Input angles are in degrees. Returns one compensation vector per angle pair.
         /// </summary>
-        public List<Vector3d> ComputeGripTransformation(List<double> C1radians, List<double> Aradians)
+        public List<Vector3d> ComputeGripTransformation(List<double> C1degrees, List<double> Adegrees)
         {
             Plane gripBaseC1Plane = Configs.GetGripC1Aligned();
             Plane gripBaseAPlane = Configs.GetGripA();
             List<Vector3d> gripRealMoves = new List<Vector3d>();
-            Point3d gripSeriaMoves = Configs.GetGripTCP();
-            for (int i = 0; i < C1radians.Count; i++)
+            Point3d gripBaseTCP = Configs.GetGripTCP();
+            for (int i = 0; i < C1degrees.Count; i++)
             {
                 // A fresh TCP is taken every iteration, so each move depends only on that point's
                 // own angles.
                 Point3d TCP = Configs.GetGripTCP();
-                Transform C1trans = Transform.Rotation(RhinoMath.ToRadians(C1radians[i]), gripBaseC1Plane.ZAxis, gripBaseC1Plane.Origin);
-                Transform Atrans = Transform.Rotation(RhinoMath.ToRadians(Aradians[i]), gripBaseAPlane.ZAxis, gripBaseAPlane.Origin);
+                Transform C1trans = Transform.Rotation(RhinoMath.ToRadians(C1degrees[i]), gripBaseC1Plane.ZAxis, gripBaseC1Plane.Origin);
+                Transform Atrans = Transform.Rotation(RhinoMath.ToRadians(Adegrees[i]), gripBaseAPlane.ZAxis, gripBaseAPlane.Origin);
                 // RhinoCommon applies the right-hand factor first, so A is rotated before C1.
                 // Swapping the factors changes the result whenever the two axes are not parallel.
                 Transform ABtrans = C1trans * Atrans;
                 TCP.Transform(ABtrans);
                 // The sign is base minus rotated, the opposite of the print version. The result is
                 // the offset that brings the rotated tip back onto the base position.
-                gripRealMoves.Add(gripSeriaMoves - TCP);
+                gripRealMoves.Add(gripBaseTCP - TCP);
             }
             return gripRealMoves;
         }
@@ -108,7 +107,7 @@ namespace SoldaTo.Classes
             Plane printBaseC1Plane = Configs.GetPrintC1();
             Plane printBaseAPlane = Configs.GetPrintA();
             List<Vector3d> printRealMoves = new List<Vector3d>();
-            Point3d printSeriaMoves = printTCP;
+            Point3d printBaseTCP = printTCP;
             // C1radians and Aradians must have at least pts.Count entries.
             for (int i = 0; i < pts.Count; i++)
             {
@@ -120,7 +119,7 @@ namespace SoldaTo.Classes
                 // printTCP is not reset inside the loop, so each point's rotation is applied on
                 // top of all earlier ones. The move is measured from the unrotated nozzle point.
                 printTCP.Transform(CA);
-                printRealMoves.Add(printTCP - printSeriaMoves);
+                printRealMoves.Add(printTCP - printBaseTCP);
             }
             return printRealMoves;
         }
@@ -276,13 +275,13 @@ namespace SoldaTo.Classes
         public DataTree<Curve> GroupCurvesByHeight(Curve[] curves, Point3d basePt, double layerHt)
         {
             DataTree<Curve> tree = new DataTree<Curve>();
-            double orginHeight = basePt.Z;
+            double originHeight = basePt.Z;
             int tp = 0;
             for (int i = 0; i < curves.Length; i++)
             {
                 // A curve counts as the current layer if its start Z is within ±0.01 of the
                 // expected height. Curves must arrive sorted by height.
-                if (curves[i].PointAt(0).Z < orginHeight + 0.01 && curves[i].PointAt(0).Z > orginHeight - 0.01)
+                if (curves[i].PointAt(0).Z < originHeight + 0.01 && curves[i].PointAt(0).Z > originHeight - 0.01)
                 {
                     tree.Add(curves[i], new GH_Path(tp));
                 }
@@ -293,7 +292,7 @@ namespace SoldaTo.Classes
                     // layerHt 2, curves at 0, 2, 2, 4 give branches 0, 1, 1, 2.
                     tp++;
                     tree.Add(curves[i], new GH_Path(tp));
-                    orginHeight += layerHt;
+                    originHeight += layerHt;
                 }
             }
             return tree;
@@ -302,11 +301,11 @@ namespace SoldaTo.Classes
         public DataTree<Curve> GroupCurvesByHeight(Curve[] curves, Point3d basePt, double layerHt, Point3d guide_pt)
         {
             DataTree<Curve> tree = new DataTree<Curve>();
-            double orginHeight = basePt.Z;
+            double originHeight = basePt.Z;
             int tp = 0;
             for (int i = 0; i < curves.Length; i++)
             {
-                if (curves[i].PointAt(0).Z < orginHeight + 0.01 && curves[i].PointAt(0).Z > orginHeight - 0.01)
+                if (curves[i].PointAt(0).Z < originHeight + 0.01 && curves[i].PointAt(0).Z > originHeight - 0.01)
                 {
                     tree.Add(curves[i], new GH_Path(tp));
                 }
@@ -314,7 +313,7 @@ namespace SoldaTo.Classes
                 {
                     tp++;
                     tree.Add(curves[i], new GH_Path(tp));
-                    orginHeight += layerHt;
+                    originHeight += layerHt;
                 }
             }
 
@@ -324,17 +323,17 @@ namespace SoldaTo.Classes
             {
 
                 Curve[] branchItems = tree.Branch(i).ToArray();
-                double[] semValues = new double[tree.Branch(i).Count];
+                double[] distances = new double[tree.Branch(i).Count];
 
                 for (int j = 0; j < tree.Branch(i).Count; j++)
                 {
                     double dis = tree.Branch(i)[j].PointAtStart.DistanceTo(guide_pt);
-                    semValues[j] = dis;
+                    distances[j] = dis;
                 }
 
                 // Sorts the curves of each layer in place by their start point's distance to
                 // guide_pt, nearest first.
-                Array.Sort(semValues, branchItems);
+                Array.Sort(distances, branchItems);
 
                 for (int j = 0; j < tree.Branch(i).Count; j++)
                 {
@@ -446,22 +445,21 @@ namespace SoldaTo.Classes
 
             List<double> sortedParameters = SortParameter(parameters_seg, parameters_div, curve, tol);
 
-            double a = 0;
+            double transitCount = 0;
 
             foreach (double p in sortedParameters)
             {
-                // a counts the samples inside the transit. It is the divisor for the per-point
-                // rise.
-                if (p > transiEndParam) a++;
+                // transitCount counts the samples inside the transit. It is the divisor for the
+                // per-point rise.
+                if (p > transiEndParam) transitCount++;
             }
 
             // The rise per point is rounded to 0.1. For example, 2 / 3 gives 0.7, so the total
             // rise drifts from layerHeight.
-            double perLayerHeight = Math.Round((layerHeight / a), 1);
+            double perLayerHeight = Math.Round((layerHeight / transitCount), 1);
 
             double dt = 0;
 
-            int i = 0;
 
             foreach (double p in sortedParameters)
             {
@@ -469,8 +467,8 @@ namespace SoldaTo.Classes
                 // Points are snapped to 0.1 before any rise is added.
                 ptAt = new Point3d(Math.Round(ptAt.X, 1), Math.Round(ptAt.Y, 1), Math.Round(ptAt.Z, 1));
 
-                // The last layer gets no transit rise. Elsewhere the rise runs 0, h/a, 2h/a, …, so
-                // the final point reaches (a−1)·h/a, not h.
+                // The last layer gets no transit rise. Elsewhere the rise runs 0, h/n, 2h/n, …, with
+                // n = transitCount, so the final point reaches (n−1)·h/n, not h.
                 if (current_layer < total_layers - 1 && p > transiEndParam)
                 {
                     Point3d moveConst = new Point3d(0, 0, dt);
@@ -483,7 +481,6 @@ namespace SoldaTo.Classes
                 GH_Point Ghpt = new GH_Point(ptAt);
                 ghPts.Add(Ghpt);
                 C2s.Add(c2);
-                i++;
             }
             return Tuple.Create(ghPts, C2s);
         }
@@ -521,18 +518,17 @@ namespace SoldaTo.Classes
 
             List<double> sortedParameters = SortParameter(parameters_seg, parameters_div, curve, tol);
 
-            double a = 0;
+            double transitCount = 0;
 
             foreach (double p in sortedParameters)
             {
-                if (p > transiEndParam) a++;
+                if (p > transiEndParam) transitCount++;
             }
 
-            double perLayerHeight = Math.Round((layerHeight / a), 1);
+            double perLayerHeight = Math.Round((layerHeight / transitCount), 1);
 
             double dt = 0;
 
-            int i = 0;
             
 
             foreach (double p in sortedParameters)
@@ -551,7 +547,6 @@ namespace SoldaTo.Classes
                 GH_Point Ghpt = new GH_Point(ptAt);
                 ghPts.Add(Ghpt);
                 C2s.Add(c2);
-                i++;
             }
             return Tuple.Create(ghPts, C2s);
         }
@@ -592,19 +587,18 @@ namespace SoldaTo.Classes
 
             List<double> sortedParameters = SortParameter(parameters_seg, parameters_div, curve, tol);
 
-            double a = 0;
+            double transitCount = 0;
 
             foreach (double p in sortedParameters)
             {
-                if (p > transiEndParam) a++;
+                if (p > transiEndParam) transitCount++;
             }
 
             // The rise follows layerVec rather than world Z, and the step is not rounded.
-            Vector3d perLayerVec = layerVec / a;
+            Vector3d perLayerVec = layerVec / transitCount;
 
             Vector3d moveConst = Vector3d.Zero;
 
-            int i = 0;
 
 
             foreach (double p in sortedParameters)
@@ -622,7 +616,6 @@ namespace SoldaTo.Classes
                 GH_Point Ghpt = new GH_Point(ptAt);
                 ghPts.Add(Ghpt);
                 C2s.Add(c2);
-                i++;
             }
             return Tuple.Create(ghPts, C2s);
         }
@@ -761,7 +754,6 @@ namespace SoldaTo.Classes
             List<double> C1s = new List<double>();
             List<double> As = new List<double>();
             List<double> C2s = new List<double>();
-            List<Plane> PLs = new List<Plane>();
 
             double length = curve.GetLength();
 
@@ -783,18 +775,17 @@ namespace SoldaTo.Classes
 
             List<double> sortedParameters = SortParameter(parameters_seg, parameters_div, curve, tol);
 
-            double a = 0;
+            double transitCount = 0;
 
             foreach (double p in sortedParameters)
             {
-                if (p > transiEndParam) a++;
+                if (p > transiEndParam) transitCount++;
             }
 
-            double perLayerHeight = Math.Round((layerHeight / a), 1);
+            double perLayerHeight = Math.Round((layerHeight / transitCount), 1);
 
             double dt = 0;
 
-            int i = 0;
 
             foreach (double p in sortedParameters)
             {
@@ -820,23 +811,22 @@ namespace SoldaTo.Classes
                     dt += perLayerHeight;
                 }
 
-                Plane gripBaseC1Plane = Configs.GetPrintC1();
-                Plane gripBaseAPlane = Configs.GetPrintA();
-                Plane gripBaseC2Plane = Configs.GetPrintC2();
+                Plane printBaseC1Plane = Configs.GetPrintC1();
+                Plane printBaseAPlane = Configs.GetPrintA();
                 Point3d TCP = Configs.GetPrintNozzleTCP();
 
                 // Projection =================
 
-                Point3d pt7a = new Point3d(ptAt.X, ptAt.Y, ptAt.Z + 50);
+                Point3d ptAbove = new Point3d(ptAt.X, ptAt.Y, ptAt.Z + 50);
 
-                Vector3d v = pt7a - ptAt;
+                Vector3d v = ptAbove - ptAt;
 
-                Plane pl0 = new Plane(ptAt, v);
+                Plane horizontalPlane = new Plane(ptAt, v);
 
 
                 // Projects onto the horizontal plane through the point, leaving only the XY part
                 // of the face normal.
-                Transform AngleTransform = Transform.PlanarProjection(pl0);
+                Transform AngleTransform = Transform.PlanarProjection(horizontalPlane);
 
                 Vector3d faceNormalOnCPlane = new Vector3d(pl.Normal);
 
@@ -844,17 +834,17 @@ namespace SoldaTo.Classes
 
                 faceNormalOnCPlane.Transform(AngleTransform);
 
-                // pl8's X axis is world +Z, so A is the tilt of the surface normal away from
+                // tiltPlane's X axis is world +Z, so A is the tilt of the surface normal away from
                 // vertical, measured in the vertical plane that contains it.
-                Plane pl8 = new Plane(ptAt, v, faceNormalOnCPlane);
+                Plane tiltPlane = new Plane(ptAt, v, faceNormalOnCPlane);
 
 
 
 
-                double projectAngleA = Vector3d.VectorAngle(pl8.XAxis, pl.Normal, pl8);
+                double projectAngleA = Vector3d.VectorAngle(tiltPlane.XAxis, pl.Normal, tiltPlane);
 
                 // C1 is the heading of the horizontal normal, measured from -Y about world Z.
-                double projectAngleC1 = Vector3d.VectorAngle(-pl0.YAxis, faceNormalOnCPlane, pl0);
+                double projectAngleC1 = Vector3d.VectorAngle(-horizontalPlane.YAxis, faceNormalOnCPlane, horizontalPlane);
 
                 // When the surface is flat, the projected normal vanishes and its heading is
                 // undefined, so C1 is forced to 0.
@@ -865,8 +855,8 @@ namespace SoldaTo.Classes
 
 
 
-                Transform aRotTran = Transform.Rotation(projectAngleA, gripBaseAPlane.ZAxis, gripBaseAPlane.Origin);
-                Transform c1RotTran = Transform.Rotation(projectAngleC1, gripBaseC1Plane.ZAxis, gripBaseC1Plane.Origin);
+                Transform aRotTran = Transform.Rotation(projectAngleA, printBaseAPlane.ZAxis, printBaseAPlane.Origin);
+                Transform c1RotTran = Transform.Rotation(projectAngleC1, printBaseC1Plane.ZAxis, printBaseC1Plane.Origin);
 
                 Transform calRotTran = c1RotTran * aRotTran;
 
@@ -882,17 +872,14 @@ namespace SoldaTo.Classes
 
                 Plane orientPlane = new Plane(calOffsetPlane.Origin, crvTangent, calOffsetPlane.XAxis);
 
-                PLs.Add(orientPlane);
 
-
-                int round = 2;
-                projectAngleA = Math.Round(RhinoMath.ToDegrees(projectAngleA), round);
+                projectAngleA = Math.Round(RhinoMath.ToDegrees(projectAngleA), level);
 
                 As.Add(projectAngleA);
 
 
 
-                projectAngleC1 = Math.Round(RhinoMath.ToDegrees(projectAngleC1), round);
+                projectAngleC1 = Math.Round(RhinoMath.ToDegrees(projectAngleC1), level);
 
 
                 // Angles above the C1 upper limit are wrapped down one turn. This assumes the
@@ -902,17 +889,16 @@ namespace SoldaTo.Classes
                 C1s.Add(projectAngleC1);
 
                 // C2 is the angle from the rotated nozzle X axis to the curve tangent.
-                double projectAnglCo = Vector3d.VectorAngle(calOffsetPlane.XAxis, crvTangent, orientPlane);
+                double projectAngleC2 = Vector3d.VectorAngle(calOffsetPlane.XAxis, crvTangent, orientPlane);
 
-                projectAnglCo = Math.Round(RhinoMath.ToDegrees(projectAnglCo), round);
+                projectAngleC2 = Math.Round(RhinoMath.ToDegrees(projectAngleC2), level);
 
-                C2s.Add(projectAnglCo);
+                C2s.Add(projectAngleC2);
 
 
 
                 GH_Point Ghpt = new GH_Point(ptAt);
                 ghPts.Add(Ghpt);
-                i++;
 
             }
             return Tuple.Create(ghPts, C1s, As, C2s);
@@ -964,21 +950,20 @@ namespace SoldaTo.Classes
 
                 ptAt = new Point3d(Math.Round(ptAt.X, 1), Math.Round(ptAt.Y, 1), Math.Round(ptAt.Z, 1));
 
-                Plane gripBaseC1Plane = Configs.GetPrintC1();
-                Plane gripBaseAPlane = Configs.GetPrintA();
-                Plane gripBaseC2Plane = Configs.GetPrintC2();
+                Plane printBaseC1Plane = Configs.GetPrintC1();
+                Plane printBaseAPlane = Configs.GetPrintA();
                 Point3d TCP = Configs.GetPrintNozzleTCP();
 
                 // Projection =================
 
-                Point3d pt7a = new Point3d(ptAt.X, ptAt.Y, ptAt.Z + 50);
+                Point3d ptAbove = new Point3d(ptAt.X, ptAt.Y, ptAt.Z + 50);
 
-                Vector3d v = pt7a - ptAt;
+                Vector3d v = ptAbove - ptAt;
 
-                Plane pl0 = new Plane(ptAt, v);
+                Plane horizontalPlane = new Plane(ptAt, v);
 
 
-                Transform AngleTransform = Transform.PlanarProjection(pl0);
+                Transform AngleTransform = Transform.PlanarProjection(horizontalPlane);
 
                 Vector3d faceNormalOnCPlane = new Vector3d(pl.Normal);
 
@@ -986,14 +971,14 @@ namespace SoldaTo.Classes
 
                 faceNormalOnCPlane.Transform(AngleTransform);
 
-                Plane pl8 = new Plane(ptAt, v, faceNormalOnCPlane);
+                Plane tiltPlane = new Plane(ptAt, v, faceNormalOnCPlane);
 
 
 
 
-                double projectAngleA = Vector3d.VectorAngle(pl8.XAxis, pl.Normal, pl8);
+                double projectAngleA = Vector3d.VectorAngle(tiltPlane.XAxis, pl.Normal, tiltPlane);
 
-                double projectAngleC1 = Vector3d.VectorAngle(-pl0.YAxis, faceNormalOnCPlane, pl0);
+                double projectAngleC1 = Vector3d.VectorAngle(-horizontalPlane.YAxis, faceNormalOnCPlane, horizontalPlane);
 
                 if (faceNormalOnCPlane.Length < 0.001)
                 {
@@ -1002,8 +987,8 @@ namespace SoldaTo.Classes
 
 
 
-                Transform aRotTran = Transform.Rotation(projectAngleA, gripBaseAPlane.ZAxis, gripBaseAPlane.Origin);
-                Transform c1RotTran = Transform.Rotation(projectAngleC1, gripBaseC1Plane.ZAxis, gripBaseC1Plane.Origin);
+                Transform aRotTran = Transform.Rotation(projectAngleA, printBaseAPlane.ZAxis, printBaseAPlane.Origin);
+                Transform c1RotTran = Transform.Rotation(projectAngleC1, printBaseC1Plane.ZAxis, printBaseC1Plane.Origin);
 
                 Transform calRotTran = c1RotTran * aRotTran;
 
@@ -1020,15 +1005,14 @@ namespace SoldaTo.Classes
 
                 Plane orientPlane = new Plane(calOffsetPlane.Origin, crvTangent, calOffsetPlane.XAxis);
 
-                int round = 2;
-                projectAngleA = Math.Round(RhinoMath.ToDegrees(projectAngleA), round);
-                projectAngleC1 = Math.Round(RhinoMath.ToDegrees(projectAngleC1), round);
+                projectAngleA = Math.Round(RhinoMath.ToDegrees(projectAngleA), level);
+                projectAngleC1 = Math.Round(RhinoMath.ToDegrees(projectAngleC1), level);
 
                 if (projectAngleC1 > Configs.GetPrintC1Limit().Max) projectAngleC1 -= 360;
 
-                double projectAnglCo = Vector3d.VectorAngle(calOffsetPlane.XAxis, crvTangent, orientPlane);
+                double projectAngleC2 = Vector3d.VectorAngle(calOffsetPlane.XAxis, crvTangent, orientPlane);
 
-                projectAnglCo = Math.Round(RhinoMath.ToDegrees(projectAnglCo), round);
+                projectAngleC2 = Math.Round(RhinoMath.ToDegrees(projectAngleC2), level);
 
                 GH_Point Ghpt = new GH_Point(ptAt);
 
@@ -1040,13 +1024,13 @@ namespace SoldaTo.Classes
                     ghPts.Add(new GH_Point(hopStartPt));
                     C1s.Add(projectAngleC1);
                     As.Add(projectAngleA);
-                    C2s.Add(projectAnglCo);
+                    C2s.Add(projectAngleC2);
                 }
 
                 ghPts.Add(Ghpt);
                 C1s.Add(projectAngleC1);
                 As.Add(projectAngleA);
-                C2s.Add(projectAnglCo);
+                C2s.Add(projectAngleC2);
 
                 if (i == sortedParameters.Count - 1)
                 {
@@ -1054,7 +1038,7 @@ namespace SoldaTo.Classes
                     ghPts.Add(new GH_Point(hopEndPt));
                     C1s.Add(projectAngleC1);
                     As.Add(projectAngleA);
-                    C2s.Add(projectAnglCo);
+                    C2s.Add(projectAngleC2);
                 }
                 
             }
@@ -1185,13 +1169,13 @@ namespace SoldaTo.Classes
             return res;
         }
 
-        public List<int> SearchNoWireIndices(List<int> noWireLayers, double layerHeight, List<Point3d> hoppingPts, List<int> inserted_Hopindices, double hoppingHt, double bastHt)
+        public List<int> SearchNoWireIndices(List<int> noWireLayers, double layerHeight, List<Point3d> hoppingPts, List<int> inserted_Hopindices, double hoppingHt, double baseHt)
         {
             List<string> notRealHoppingPtz = new List<string>();
 
             for (int i = 0; i < noWireLayers.Count; i++)
             {
-                double temp = noWireLayers[i] * layerHeight + bastHt;
+                double temp = noWireLayers[i] * layerHeight + baseHt;
                 // Heights are compared as strings, so only an exact formatted match counts. Float
                 // noise such as 0.30000000000000004 never matches.
                 notRealHoppingPtz.Add(temp.ToString());
@@ -1264,22 +1248,22 @@ namespace SoldaTo.Classes
         }
 
 
-        public List<int> SearchNoWireIndices(List<int> noWireLayers, List<double> layerDists, List<Point3d> hoppingPts, List<int> inserted_indices, double hoppingHt, double bastHt)
+        public List<int> SearchNoWireIndices(List<int> noWireLayers, List<double> layerDists, List<Point3d> hoppingPts, List<int> inserted_indices, double hoppingHt, double baseHt)
         {
             List<double> layerHeights = new List<double>();
-            double tt = bastHt;
+            double height = baseHt;
 
             for (int i = 0; i < layerDists.Count; i++)
             {
-                // Layer 0 sits at bastHt and layerDists[0] is ignored. Later heights add up: base
+                // Layer 0 sits at baseHt and layerDists[0] is ignored. Later heights add up: base
                 // 5 with dists x, 2, 3 gives 5, 7, 10.
                 if (i == 0)
                 {
-                    layerHeights.Add(bastHt);
+                    layerHeights.Add(baseHt);
                 }
                 else {
-                    tt += layerDists[i];
-                    layerHeights.Add(tt);
+                    height += layerDists[i];
+                    layerHeights.Add(height);
                 }
             }
 
