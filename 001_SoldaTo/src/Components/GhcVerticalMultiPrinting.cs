@@ -113,7 +113,6 @@ namespace SoldaTo.Components
             #region Full Property
             DataTree<GH_Point> targetPt_RHTree = new DataTree<GH_Point>();
             List<double> c2_deg = new List<double>();
-            List<double> c2_degg = new List<double>();
             #endregion Full Property
 
             SimpleMath sm = new SimpleMath();
@@ -208,8 +207,8 @@ namespace SoldaTo.Components
             int numPts = 0;
 
             #region Set the point coordinate
-            List<Point3d> hopStartPts = new List<Point3d>();
-            List<Point3d> hopEndPts = new List<Point3d>();
+            List<Point3d> wireOnPts = new List<Point3d>();
+            List<Point3d> wireOffPts = new List<Point3d>();
 
             for (int l = 0; l < layer_toolPath.BranchCount; l++)
             {
@@ -232,8 +231,8 @@ namespace SoldaTo.Components
                         int count_c2 = pts_c2.Item1.Count;
                         hopStart_pt.Add(pts_c2.Item1[count_c2 - 1].Value);
 
-                        hopStartPts.Add(pts_c2.Item1[0].Value);
-                        hopEndPts.Add(pts_c2.Item1[count_c2 - 1].Value);
+                        wireOnPts.Add(pts_c2.Item1[0].Value);
+                        wireOffPts.Add(pts_c2.Item1[count_c2 - 1].Value);
 
                     }
                 }
@@ -261,7 +260,6 @@ namespace SoldaTo.Components
 
             }
 
-            c2_degg = c2_deg;
             // The end position goes into its own last branch, and the last C2 is repeated so the
             // angle list stays the same length as the point list; with no sliced points,
             // targetCount is 0 and indexing throws.
@@ -269,8 +267,8 @@ namespace SoldaTo.Components
             
             normal_pt.Add(new GH_Point(endPoint));
 
-            int targetCount = c2_degg.Count;
-            c2_degg.Add(c2_degg[targetCount - 1]);
+            int targetCount = c2_deg.Count;
+            c2_deg.Add(c2_deg[targetCount - 1]);
 
             #endregion Set the point coordinate
 
@@ -283,17 +281,15 @@ namespace SoldaTo.Components
             List<int> idxHopStart = sm.SearchPtIndices(targetPtCheck, hopStart_pt);
             List<int> idxHopEnd = sm.SearchPtIndices(targetPtCheck, hopEnd_pt);
 
-            List<int> idxWireOn_temp = sm.SearchPtIndices(targetPtCheck, hopStartPts);
-            List<int> idxWireOff_temp = sm.SearchPtIndices(targetPtCheck, hopEndPts);
+            List<int> idxWireOn = sm.SearchPtIndices(targetPtCheck, wireOnPts);
+            List<int> idxWireOff = sm.SearchPtIndices(targetPtCheck, wireOffPts);
 
             // Default value
             List<double> c1_values = new List<double>();
             List<double> a_values = new List<double>();
-            int targetCount2 = targetPtCheck.Count;
-
             // Vertical printing keeps the nozzle upright, so C1 and A are 0 for every point,
             // including the end position.
-            for (int i = 0; i < targetCount2; i++)
+            for (int i = 0; i < targetPtCheck.Count; i++)
             {
                 double value = 0.0;
                 c1_values.Add(value);
@@ -303,11 +299,11 @@ namespace SoldaTo.Components
             DA.SetDataList(0, targetPtCheck);
             DA.SetDataList(1, c1_values);
             DA.SetDataList(2, a_values);
-            DA.SetDataList(3, c2_degg);
+            DA.SetDataList(3, c2_deg);
             DA.SetDataList(4, idxHopStart);
             DA.SetDataList(5, idxHopEnd);
-            DA.SetDataList(6, idxWireOn_temp);
-            DA.SetDataList(7, idxWireOff_temp);
+            DA.SetDataList(6, idxWireOn);
+            DA.SetDataList(7, idxWireOff);
             DA.SetDataList(8, indexListLayers.Select((index, layer) => new LayerInfo(layer, index, true)));
             DA.SetDataTree(9, layer_toolPath);
         }

@@ -79,7 +79,6 @@ namespace SoldaTo.Components
             if (!LicenseInfo.HasLicense)
                 throw new Exception("License not found.");
             //Initialize Input Variables
-            DataTree<Point3d> target_pt = new DataTree<Point3d>();
             Brep input = new Brep();
             Point3d basePt = new Point3d();
             Point3d seamPt = new Point3d();
@@ -229,12 +228,12 @@ namespace SoldaTo.Components
                             // layer gets that point from the block below.
                             if (((curvesByHeightTransit.Branch(i + 1).Count > 1) || (!curvesByHeightTransit.Branch(i + 1)[0].IsClosed)) && !WiresOffAtLayer.Contains(i + 1)) //There is other path left
                             {
-                                int closedCurveskipCount = result.Item1.Count;
+                                int pointCount = result.Item1.Count;
                                 // Example: with hopHeight 20 and layerHeight 10, the hop target
                                 // sits 30 above the last printed point.
-                                Point3d endpt = result.Item1[closedCurveskipCount - 1].Value + new Vector3d(0, 0, hopHeight + layerHeight);
+                                Point3d endpt = result.Item1[pointCount - 1].Value + new Vector3d(0, 0, hopHeight + layerHeight);
                                 targetPts.Add(new GH_Point(endpt), new Grasshopper.Kernel.Data.GH_Path(i));
-                                valuesC2.Add(result.Item2[closedCurveskipCount - 1]);
+                                valuesC2.Add(result.Item2[pointCount - 1]);
 
                                 hopStart_pt.Add(endpt);
                             }
@@ -243,10 +242,10 @@ namespace SoldaTo.Components
                         //Always add Hopping targets at the end of each layer
                         if (i < curvesByHeightTransit.BranchCount - 1 && WiresOffAtLayer.Contains(i + 1))
                         {
-                            int closedCurveskipCount = result.Item1.Count;
-                            Point3d endpt = result.Item1[closedCurveskipCount - 1].Value + new Vector3d(0, 0, hopHeight + layerHeight);
+                            int pointCount = result.Item1.Count;
+                            Point3d endpt = result.Item1[pointCount - 1].Value + new Vector3d(0, 0, hopHeight + layerHeight);
                             targetPts.Add(new GH_Point(endpt), new Grasshopper.Kernel.Data.GH_Path(i));
-                            valuesC2.Add(result.Item2[closedCurveskipCount - 1]);
+                            valuesC2.Add(result.Item2[pointCount - 1]);
 
                             hopStart_pt.Add(endpt);
                             printHopEnd.Add(endpt);
@@ -255,8 +254,8 @@ namespace SoldaTo.Components
                         //Always add Hopping targets at the end of each layer
                         if (i == curvesByHeightTransit.BranchCount - 1)
                         {
-                            int closedCurveskipCount = result.Item1.Count;
-                            printHopEnd.Add(result.Item1[closedCurveskipCount - 1].Value);
+                            int pointCount = result.Item1.Count;
+                            printHopEnd.Add(result.Item1[pointCount - 1].Value);
                         }
 
                     }
@@ -277,12 +276,12 @@ namespace SoldaTo.Components
                             targetPts.AddRange(result.Item1, new Grasshopper.Kernel.Data.GH_Path(i));
                             valuesC2.AddRange(result.Item2);
                             normal_pt.AddRange(result.Item1);
-                            int normalCurveskipCount = result.Item1.Count;
+                            int pointCount = result.Item1.Count;
                             hopEnd_pt.Add(result.Item1[0].Value);
-                            hopStart_pt.Add(result.Item1[normalCurveskipCount - 1].Value);
+                            hopStart_pt.Add(result.Item1[pointCount - 1].Value);
 
                             printHopStart.Add(result.Item1[0].Value);
-                            printHopEnd.Add(result.Item1[normalCurveskipCount - 1].Value);
+                            printHopEnd.Add(result.Item1[pointCount - 1].Value);
 
                         }
                     }
@@ -331,10 +330,10 @@ namespace SoldaTo.Components
                             {
                                 if ((curvesByHeightTransit.Branch(i + 1).Count > 1) || (!curvesByHeightTransit.Branch(i + 1)[0].IsClosed)) //There is other path left
                                 {
-                                    int closedCurveskipCount = result.Item1.Count;
-                                    Point3d endpt = result.Item1[closedCurveskipCount - 1].Value + new Vector3d(0, 0, hopHeight + layerHeight);
+                                    int pointCount = result.Item1.Count;
+                                    Point3d endpt = result.Item1[pointCount - 1].Value + new Vector3d(0, 0, hopHeight + layerHeight);
                                     targetPts.Add(new GH_Point(endpt), new Grasshopper.Kernel.Data.GH_Path(i));
-                                    valuesC2.Add(result.Item2[closedCurveskipCount - 1]);
+                                    valuesC2.Add(result.Item2[pointCount - 1]);
 
                                     hopStart_pt.Add(endpt);
                                 }
@@ -356,8 +355,8 @@ namespace SoldaTo.Components
                             normal_pt.AddRange(result.Item1);
                             hopEnd_pt.Add(result.Item1[0].Value);
 
-                            int normalCurveskipCount = result.Item1.Count;
-                            hopStart_pt.Add(result.Item1[normalCurveskipCount - 1].Value);
+                            int pointCount = result.Item1.Count;
+                            hopStart_pt.Add(result.Item1[pointCount - 1].Value);
                         }
                     }
                 }
@@ -374,15 +373,6 @@ namespace SoldaTo.Components
 
                 layerinfoList.Add(currentInfo);
             }
-
-            //Assemble data into output structure
-            List<double> valuesC1 = new List<double>(); //C1 values
-            // This copies the reference, not the list. valuesC1 and valuesC2 are the same list, so
-            // the Add below also appears in the C1 output.
-            valuesC1 = valuesC2;
-
-
-
 
             //Add end position and duplicated Target at the end of layer;
             valuesC2.Add(valuesC2[valuesC2.Count - 1]);
@@ -409,27 +399,26 @@ namespace SoldaTo.Components
 
 
             //Assign 0 for Zero A and Zero C for Collision Detection
+            List<double> valuesC1 = new List<double>();
             List<double> valuesA = new List<double>();
-            List<double> valuesC22 = new List<double>();
 
 
             //Add 0,0 for graphic visualization
             int pts_count = targetPts_list.Count;
-            // A and the second C output are filled with zeros, one per target point, for preview
-            // and collision checks. The computed C2 values leave through output 3.
+            // C1 and A are filled with zeros, one per target point, for preview and collision
+            // checks. The computed C2 values leave through output 3.
             for (int i = 0; i < pts_count; i++)
             {
                 double val = 0;
+                valuesC1.Add(val);
                 valuesA.Add(val);
-                valuesC22.Add(val);
             }
 
 
             DA.SetDataList(0, targetPts_list);
-            DA.SetDataList(1, valuesA);
-            DA.SetDataList(2, valuesC22);
-            // Output 3 is named C2 but receives valuesC1. Output 1, named C1, receives zeros.
-            DA.SetDataList(3, valuesC1);
+            DA.SetDataList(1, valuesC1);
+            DA.SetDataList(2, valuesA);
+            DA.SetDataList(3, valuesC2);
             DA.SetDataList(4, searchHopStartIndices);
             DA.SetDataList(5, searchHopEndIndices);
             DA.SetDataList(6, searchWiresOnIndices);
