@@ -87,7 +87,7 @@ namespace SoldaTo.Components
             double transition_length = double.NaN;
             double tol = 10; // unit: mm
             Point3d endPosi = new Point3d(0, 0, 0);
-            List<int> wiresOffLys = new List<int>();
+            List<int> wiresOnLayers = new List<int>();
 
             DA.GetData<Brep>(0, ref targetSrf);
             DA.GetDataTree<GH_Curve>(1, out printPaths);
@@ -97,7 +97,7 @@ namespace SoldaTo.Components
             DA.GetData<double>(4, ref tol);
             DA.GetData<double>(5, ref transition_length);
             DA.GetData<Point3d>(6, ref endPosi);
-            DA.GetDataList<int>(7, wiresOffLys);
+            DA.GetDataList<int>(7, wiresOnLayers);
 
             SimpleMath sp = new SimpleMath();
 
@@ -105,7 +105,7 @@ namespace SoldaTo.Components
             if (resolute_distance < 5) throw new Exception("Minimum resolution value is 5 mm");
 
             // Get the indices of HOP_START_COMMANDS (aka hopping) or NEW_Layer_Comamnds
-            List<int> hopping_mapping = new List<int>();
+            List<int> wireOffLayers = new List<int>();
 
             int num = 1;
 
@@ -113,14 +113,14 @@ namespace SoldaTo.Components
             // Get the indices of WIRE_FEEDER_ON and WIRE_FEEEDER_OFF command
             while (num < printPaths.Branches.Count + 1)
             {
-                if (wiresOffLys.Contains(num))
+                if (wiresOnLayers.Contains(num))
                 {
 
                 }
-                else hopping_mapping.Add(num);
+                else wireOffLayers.Add(num);
                 num++;
             }
-            List<int> indices_wires_OFF = sp.CheckWireOffLayerInput(hopping_mapping);
+            List<int> indices_wires_OFF = sp.CheckWireOffLayerInput(wireOffLayers);
 
             List<int> new_LayerText_indices = new List<int>(); // In this List, the new layer text commands will be inserted in the list
                                                                //Only at the indices of this List.
@@ -130,16 +130,16 @@ namespace SoldaTo.Components
             DataTree<double> getRobotA = new DataTree<double>();
             DataTree<double> getRobotC2 = new DataTree<double>();
 
-            List<Curve> interpolated_curves = new List<Curve>();
+            List<Curve> firstCurves = new List<Curve>();
             DataTree<Curve> listcs = new DataTree<Curve>();
 
             int j = 0;
             foreach (GH_Path path in printPaths.Paths)
             {
                 var list = printPaths.get_DataList(path);
-                // Only the first curve of each branch is kept; its start point stands in for the
+                // The first curve of each branch is also kept; its start point stands in for the
                 // layer position.
-                interpolated_curves.Add(((GH_Curve)list[0]).Value);
+                firstCurves.Add(((GH_Curve)list[0]).Value);
 
                 for (int i = 0; i < list.Count; i++)
                 {
@@ -150,29 +150,29 @@ namespace SoldaTo.Components
                 }
                 j++;
             }
-            List<double> hops_speed = new List<double>();
-            for (int i = 0; i < interpolated_curves.Count - 1; i++)
+            List<double> layerHeights = new List<double>();
+            for (int i = 0; i < firstCurves.Count - 1; i++)
             {
                 // The layer height is the distance between the start points of consecutive layers'
                 // first curves, so it is only an approximation when starts drift sideways.
-                double currentLayerHeight = Math.Abs(interpolated_curves[i].PointAtStart.DistanceTo(interpolated_curves[i + 1].PointAtStart));
-                hops_speed.Add(currentLayerHeight);
-                // A trailing 0 is appended so hops_speed has one entry per layer and hops_speed[i]
-                // is valid for the last layer.
-                if (i == interpolated_curves.Count - 2) { hops_speed.Add(0); }
+                double currentLayerHeight = Math.Abs(firstCurves[i].PointAtStart.DistanceTo(firstCurves[i + 1].PointAtStart));
+                layerHeights.Add(currentLayerHeight);
+                // A trailing 0 is appended so layerHeights has one entry per layer and
+                // layerHeights[i] is valid for the last layer.
+                if (i == firstCurves.Count - 2) { layerHeights.Add(0); }
             }
             // With a single layer the loop above adds nothing, so the trailing 0 is added here
             // instead.
-            if (interpolated_curves.Count == 1) hops_speed.Add(0);
-            List<Point3d> extra_hopStart = new List<Point3d>();
-            List<Point3d> extra_hopEnd = new List<Point3d>();
+            if (firstCurves.Count == 1) layerHeights.Add(0);
+            List<Point3d> wiresOn_pts = new List<Point3d>();
+            List<Point3d> wiresOff_pts = new List<Point3d>();
 
             // Processing
             for (int i = 0; i < listcs.BranchCount; i++)
             {
 
-                // The layer number i here is 0-based, while hopping_mapping holds 1-based numbers;
-                // the shown code does not convert between them.
+                // The layer number i here is 0-based; CheckWireOffLayerInput has turned the
+                // 1-based numbers of wireOffLayers into 0-based ones.
                 if (!(indices_wires_OFF.Contains(i)))
                 {
                     for (int k = 0; k < listcs.Branch(i).Count; k++)
@@ -194,8 +194,8 @@ namespace SoldaTo.Components
                         int c = local_info.Item1.Count;
                         hopStart_pt.Add(local_info.Item1[c - 1].Value);
 
-                        extra_hopStart.Add(local_info.Item1[0].Value); // x values
-                        extra_hopEnd.Add(local_info.Item1[c - 1].Value);
+                        wiresOn_pts.Add(local_info.Item1[0].Value);
+                        wiresOff_pts.Add(local_info.Item1[c - 1].Value);
 
 
 
@@ -214,7 +214,7 @@ namespace SoldaTo.Components
                             // This if statement aims at resolving the bug of the algorithm with an indivudal closd curve. A closed curve
                             // Will never have pure transition move- only smooth transition. You will need to treat closed curve differently.
 
-                            Tuple<List<GH_Point>, List<double>, List<double>, List<double>> local_info = sp.GetPointC1AC2Transit(targetSrf, listcs.Branch(i)[k], transition_length, resolute_distance, hops_speed[i], listcs.BranchCount, i, tol);
+                            Tuple<List<GH_Point>, List<double>, List<double>, List<double>> local_info = sp.GetPointC1AC2Transit(targetSrf, listcs.Branch(i)[k], transition_length, resolute_distance, layerHeights[i], listcs.BranchCount, i, tol);
 
                             point_Gm.AddRange(local_info.Item1, new GH_Path(i));
                             getRobotC1.AddRange(local_info.Item2, new GH_Path(i));
@@ -274,21 +274,21 @@ namespace SoldaTo.Components
             target.Add(new GH_Point(endPosi));
             normal_pt.Add(new GH_Point(endPosi));
 
-            // If no points were produced, cot is 0 and the lookups below throw.
-            int cot = c2.Count;
+            // If no points were produced, count is 0 and the lookups below throw.
+            int count = c2.Count;
 
             // Geometric Configuration of the robot indices when approaching/travelling towards the next print location.
-            c1.Add(c1[cot - 1]);
-            A.Add(A[cot - 1]);
-            c2.Add(c2[cot - 1]);
+            c1.Add(c1[count - 1]);
+            A.Add(A[count - 1]);
+            c2.Add(c2[count - 1]);
 
             // Hop indices are recovered by matching positions in the final list, so coincident
             // points on different paths can return the same index.
             List<int> commandsHopStart_indices = sp.SearchPtIndices(target, hopStart_pt);
             List<int> commandsHopEnd_indices = sp.SearchPtIndices(target, hopEnd_pt);
 
-            List<int> hopStart_indices = sp.SearchPtIndices(target, extra_hopStart);
-            List<int> hopEnd_indices = sp.SearchPtIndices(target, extra_hopEnd);
+            List<int> wiresOn_indices = sp.SearchPtIndices(target, wiresOn_pts);
+            List<int> wiresOff_indices = sp.SearchPtIndices(target, wiresOff_pts);
 
 
 
@@ -298,8 +298,8 @@ namespace SoldaTo.Components
             DA.SetDataList(3, c2);
             DA.SetDataList(4, commandsHopStart_indices);
             DA.SetDataList(5, commandsHopEnd_indices);
-            DA.SetDataList(6, hopStart_indices);
-            DA.SetDataList(7, hopEnd_indices);
+            DA.SetDataList(6, wiresOn_indices);
+            DA.SetDataList(7, wiresOff_indices);
             DA.SetDataList(8, new_LayerText_indices.Select((index, layer) => new LayerInfo(layer, index, true)));
 
 
