@@ -119,9 +119,7 @@ namespace SoldaTo.Components
 
             Grasshopper.DataTree<GH_Point> targetPt_all_List = new Grasshopper.DataTree<GH_Point>();
             List<double> C2_all_List = new List<double>();
-            List<double> C2Transit_List = new List<double>();
             int curr_layer_count = 0;
-            List<int> ptRot_accu = new List<int>();
 
             List<Curve> comp_curve = new List<Curve>();
             Grasshopper.DataTree<Curve> selfDefinedCurves = new Grasshopper.DataTree<Curve>();
@@ -162,17 +160,15 @@ namespace SoldaTo.Components
             // instead.
             if (comp_curve.Count() == 1) moveDir.Add(Vector3d.Zero);
             List<Classes.LayerInfo> layers = new List<Classes.LayerInfo>();
-            List<bool> transitions = new List<bool>();
-            List<double> heightDiff_accu = new List<double>();
             List<Point3d> wiresOn_pt = new List<Point3d>();
             List<Point3d> wiresOff_pt = new List<Point3d>();
 
             for (int i = 0; i < selfDefinedCurves.BranchCount; i++)
             {
-                bool isTransitLayer = false;
+                bool wireOn = false;
                 if (!(wireOffLayers.Contains(i)))
                 {
-                    isTransitLayer = true;
+                    wireOn = true;
 
                     // Only a layer made of exactly one closed curve takes the transition route.
                     // Layers with open curves or several curves are printed curve by curve with
@@ -203,15 +199,15 @@ namespace SoldaTo.Components
                             if ((selfDefinedCurves.Branch(i + 1).Count > 1 || !(selfDefinedCurves.Branch(i + 1)[0].IsClosed)) && !wireOffLayers.Contains(i + 1))
                             {
                                 
-                                int ri = targetPt_twoBranches.Item1.Count;
+                                int pointCount = targetPt_twoBranches.Item1.Count;
                                 double heightDiff = selfDefinedCurves.Branch(i + 1)[0].PointAtStart.Z - selfDefinedCurves.Branch(i)[0].PointAtStart.Z;
                                 // The lift is hoppingHeight plus the rise to the next layer's
                                 // start. For example, a hopping height of 20 and a next layer
                                 // starting 5 higher put this point 25 above the last target.
-                                Point3d ri_point = targetPt_twoBranches.Item1[ri - 1].Value + new Vector3d(0, 0, hoppingHeight + heightDiff);
-                                targetPt_all_List.Add(new GH_Point(ri_point), new Grasshopper.Kernel.Data.GH_Path(i));
-                                C2_all_List.Add(targetPt_twoBranches.Item2[ri - 1]);
-                                hopStart_pt.Add(ri_point);
+                                Point3d liftPt = targetPt_twoBranches.Item1[pointCount - 1].Value + new Vector3d(0, 0, hoppingHeight + heightDiff);
+                                targetPt_all_List.Add(new GH_Point(liftPt), new Grasshopper.Kernel.Data.GH_Path(i));
+                                C2_all_List.Add(targetPt_twoBranches.Item2[pointCount - 1]);
+                                hopStart_pt.Add(liftPt);
                             }
                         }
 
@@ -219,21 +215,21 @@ namespace SoldaTo.Components
                         // both a hop start and a wire-off position.
                         if (i < selfDefinedCurves.BranchCount - 1 && wireOffLayers.Contains(i + 1))
                         {
-                            int ri_off = targetPt_twoBranches.Item1.Count;
+                            int pointCount = targetPt_twoBranches.Item1.Count;
                             double heightDiff = selfDefinedCurves.Branch(i + 1)[0].PointAtStart.Z - selfDefinedCurves.Branch(i)[0].PointAtStart.Z;
-                            Point3d ri_point = targetPt_twoBranches.Item1[ri_off - 1].Value + new Vector3d(0, 0, hoppingHeight + heightDiff);
-                            targetPt_all_List.Add(new GH_Point(ri_point), new Grasshopper.Kernel.Data.GH_Path(i));
-                            C2_all_List.Add(targetPt_twoBranches.Item2[ri_off - 1]);
-                            hopStart_pt.Add(ri_point);
-                            wiresOff_pt.Add(ri_point);
+                            Point3d liftPt = targetPt_twoBranches.Item1[pointCount - 1].Value + new Vector3d(0, 0, hoppingHeight + heightDiff);
+                            targetPt_all_List.Add(new GH_Point(liftPt), new Grasshopper.Kernel.Data.GH_Path(i));
+                            C2_all_List.Add(targetPt_twoBranches.Item2[pointCount - 1]);
+                            hopStart_pt.Add(liftPt);
+                            wiresOff_pt.Add(liftPt);
                         }
 
                         // On the last layer the feeder stops at the final print point, with no
                         // hop.
                         if (i == selfDefinedCurves.BranchCount - 1)
                         {
-                            int ri_off = targetPt_twoBranches.Item1.Count;
-                            wiresOff_pt.Add(targetPt_twoBranches.Item1[ri_off - 1].Value);
+                            int pointCount = targetPt_twoBranches.Item1.Count;
+                            wiresOff_pt.Add(targetPt_twoBranches.Item1[pointCount - 1].Value);
                         }
 
                     }
@@ -253,15 +249,15 @@ namespace SoldaTo.Components
                             C2_all_List.AddRange(targetPt_twoBranches.Item2);
                             normal_pt.AddRange(targetPt_twoBranches.Item1);
 
-                            int ri_count = targetPt_twoBranches.Item1.Count;
+                            int pointCount = targetPt_twoBranches.Item1.Count;
 
                             // Each open curve, or each curve in a multi-curve layer, is its own
                             // segment. The hop ends and the wire turns on at its first point, and
                             // the hop starts and the wire turns off at its last point.
                             hopEnd_pt.Add(targetPt_twoBranches.Item1[0].Value);
-                            hopStart_pt.Add(targetPt_twoBranches.Item1[ri_count - 1].Value);
+                            hopStart_pt.Add(targetPt_twoBranches.Item1[pointCount - 1].Value);
                             wiresOn_pt.Add(targetPt_twoBranches.Item1[0].Value);
-                            wiresOff_pt.Add(targetPt_twoBranches.Item1[ri_count - 1].Value);
+                            wiresOff_pt.Add(targetPt_twoBranches.Item1[pointCount - 1].Value);
                         }
                     }
                 }
@@ -271,7 +267,7 @@ namespace SoldaTo.Components
                     {
                         if (selfDefinedCurves.Branch(i).Count == 1 && selfDefinedCurves.Branch(i)[0].IsClosed)
                         {
-                            isTransitLayer = false;
+                            wireOn = false;
                             Tuple<List<GH_Point>, List<double>> targetPt_twoBranches = SM.GetPointC2Transit(selfDefinedCurves.Branch(i)[0], transitionLen, divisions, moveDir[i], selfDefinedCurves.BranchCount, i, Tol_to_Corner);
 
                             if (i > 0)
@@ -297,14 +293,14 @@ namespace SoldaTo.Components
                                 if (selfDefinedCurves.Branch(i + 1).Count > 1 || !(selfDefinedCurves.Branch(i + 1)[0].IsClosed))
                                 {
                                 
-                                    int ri = targetPt_twoBranches.Item1.Count;
+                                    int pointCount = targetPt_twoBranches.Item1.Count;
                                     double heightDiff = 0.0;
                                     if (i < selfDefinedCurves.BranchCount - 1)
                                         heightDiff = selfDefinedCurves.Branch(i + 1)[0].PointAtStart.Z - selfDefinedCurves.Branch(i)[CB_index].PointAtStart.Z;
-                                    Point3d ri_point = targetPt_twoBranches.Item1[ri - 1].Value + new Vector3d(0, 0, hoppingHeight + heightDiff);
-                                    targetPt_all_List.Add(new GH_Point(ri_point), new Grasshopper.Kernel.Data.GH_Path(i));
-                                    C2_all_List.Add(targetPt_twoBranches.Item2[ri - 1]);
-                                    hopStart_pt.Add(ri_point);
+                                    Point3d liftPt = targetPt_twoBranches.Item1[pointCount - 1].Value + new Vector3d(0, 0, hoppingHeight + heightDiff);
+                                    targetPt_all_List.Add(new GH_Point(liftPt), new Grasshopper.Kernel.Data.GH_Path(i));
+                                    C2_all_List.Add(targetPt_twoBranches.Item2[pointCount - 1]);
+                                    hopStart_pt.Add(liftPt);
                                 }
                             }
                             
@@ -312,11 +308,10 @@ namespace SoldaTo.Components
                         }
                         else
                         {
-                            isTransitLayer = true;
+                            wireOn = true;
                             double heightDiff = 0.0;
                             if (i < selfDefinedCurves.BranchCount - 1)
                                 heightDiff = selfDefinedCurves.Branch(i + 1)[0].PointAtStart.Z - selfDefinedCurves.Branch(i)[CB_index].PointAtStart.Z;
-                            heightDiff_accu.Add(heightDiff);
 
                             Tuple<List<GH_Point>, List<double>> targetPt_twoBranches = SM.GetPointC2NoTransit(selfDefinedCurves.Branch(i)[CB_index], divisions, hoppingHeight, selfDefinedCurves.BranchCount, i, Tol_to_Corner, heightDiff);
                             targetPt_all_List.AddRange(targetPt_twoBranches.Item1, new Grasshopper.Kernel.Data.GH_Path(i));
@@ -324,35 +319,29 @@ namespace SoldaTo.Components
                             normal_pt.AddRange(targetPt_twoBranches.Item1);
 
                             hopEnd_pt.Add(targetPt_twoBranches.Item1[0].Value);
-                            int ri_count = targetPt_twoBranches.Item1.Count;
-                            hopStart_pt.Add(targetPt_twoBranches.Item1[ri_count - 1].Value);
+                            int pointCount = targetPt_twoBranches.Item1.Count;
+                            hopStart_pt.Add(targetPt_twoBranches.Item1[pointCount - 1].Value);
                         }
                         
                     }
                 }
                 
 
-                // Running total of targets over all layers so far, so ptRot_accu and LayerInfo
-                // hold the global index of each layer's last target. For example, layers of 40 and
-                // 35 points give 39 and 74.
+                // Running total of targets over all layers so far, so LayerInfo holds the global
+                // index of each layer's last target. For example, layers of 40 and 35 points give
+                // 39 and 74.
                 curr_layer_count += targetPt_all_List.Branch(i).Count;
-                ptRot_accu.Add(curr_layer_count - 1);
-                Classes.LayerInfo currLayer = new Classes.LayerInfo(i, curr_layer_count - 1, isTransitLayer);
+                Classes.LayerInfo currLayer = new Classes.LayerInfo(i, curr_layer_count - 1, wireOn);
                 layers.Add(currLayer);
-                transitions.Add(isTransitLayer);
                 
             }
-            // This assigns the same list instance, not a copy, so the Add below also grows
-            // C2_all_List.
-            C2Transit_List = C2_all_List;
             // The end position goes in its own branch after the last layer, so it becomes the
             // final target.
             targetPt_all_List.Add(new GH_Point(end_position), new Grasshopper.Kernel.Data.GH_Path(selfDefinedCurves.BranchCount));
             normal_pt.Add(new GH_Point(end_position));
-            int C2TransitCountMinus1 = C2Transit_List.Count;
             // The last C2 value is repeated for the end position so C2 has one entry per target.
             // With no targets at all this index is -1 and throws.
-            C2Transit_List.Add(C2Transit_List[C2TransitCountMinus1 - 1]);       //add an item to equal to toolpathangle
+            C2_all_List.Add(C2_all_List[C2_all_List.Count - 1]);       //add an item to equal to toolpathangle
 
 
             List<GH_Point> targetPt_all = Classes.DataStructure.TreeToListPt(targetPt_all_List);
@@ -382,7 +371,7 @@ namespace SoldaTo.Components
             DA.SetDataList(0, targetPt_all);
             DA.SetDataList(1, C1);
             DA.SetDataList(2, A);
-            DA.SetDataList(3, C2Transit_List);
+            DA.SetDataList(3, C2_all_List);
             DA.SetDataList(4, hopStart_index);
             DA.SetDataList(5, hopEnd_index);
             DA.SetDataList(6, wiresOn_index);

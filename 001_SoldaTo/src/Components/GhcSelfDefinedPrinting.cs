@@ -155,8 +155,8 @@ namespace SoldaTo.Components
             List<int> indexWireOffLayer = sm.CheckWireOffLayerInput(wireOffLayers);
 
             // Check HopStart and HopEnd
-            List<Point3d> hopStartPts = new List<Point3d>();
-            List<Point3d> hopEndPts = new List<Point3d>();
+            List<Point3d> wireOnPts = new List<Point3d>();
+            List<Point3d> wireOffPts = new List<Point3d>();
             for (int m = 0; m < targetPt_RHTree.BranchCount; m++)
             {
                 for (int n = 0; n < targetPt_RHTree.Branch(m).Count; n++)
@@ -180,20 +180,19 @@ namespace SoldaTo.Components
                     norc1.Unitize();
                     norc1.Transform( c1Proj);
                     Plane c1Plane_projected = new Plane(tpt, normalVec_layer, norc1);
-                    // Although named in radians for C1, this is the tilt of the normal out of the
-                    // horizontal, which is emitted as A further down.
-                    double c1_rad = Vector3d.VectorAngle(c1Plane_projected.XAxis, norVec_RHTree.Branch(m)[n], c1Plane_projected);
+                    // The tilt of the normal out of the horizontal, emitted as A further down.
+                    double aAngle = Vector3d.VectorAngle(c1Plane_projected.XAxis, norVec_RHTree.Branch(m)[n], c1Plane_projected);
                     // Angle of the horizontally projected normal measured from the plane's
                     // negative Y axis about world Z; this becomes C1.
-                    double c1_deg = Vector3d.VectorAngle(-c1Plane.YAxis, norc1, c1Plane) ;
+                    double c1Angle = Vector3d.VectorAngle(-c1Plane.YAxis, norc1, c1Plane) ;
 
                     // Main axis
                     if (norc1.Length < 0.001)
                     {
-                        c1_deg = 0;
+                        c1Angle = 0;
                         // c1Plane_projected has no second axis then, so the tilt is the angle
                         // from vertical.
-                        c1_rad = Vector3d.VectorAngle(normalVec_layer, norVec_RHTree.Branch(m)[n]);
+                        aAngle = Vector3d.VectorAngle(normalVec_layer, norVec_RHTree.Branch(m)[n]);
                     }
                     
                     #endregion Find c1
@@ -201,14 +200,14 @@ namespace SoldaTo.Components
                     #region A and C2
                     
                     // Solve A plane
-                    Transform transac = Transform.Rotation(c1_rad, a_coordinate.ZAxis, a_coordinate.Origin);
+                    Transform transa = Transform.Rotation(aAngle, a_coordinate.ZAxis, a_coordinate.Origin);
 
-                    // Solve C2 plane
-                    Transform transc1 = Transform.Rotation(c1_deg, c1_coordinate.ZAxis, c1_coordinate.Origin);
+                    // Solve C1 plane
+                    Transform transc1 = Transform.Rotation(c1Angle, c1_coordinate.ZAxis, c1_coordinate.Origin);
 
                     // A is applied about its axis first and C1 second, so the nozzle TCP is
                     // carried through the axis chain in machine order.
-                    Transform composite = transc1 * transac;
+                    Transform composite = transc1 * transa;
 
                     // Set endEffector TCP
                     Plane tempPlane = new Plane(endEffector, Vector3d.ZAxis);
@@ -228,32 +227,32 @@ namespace SoldaTo.Components
                     int digit = 2;
                     // Rounding to 2 decimals happens only after the radian value has been used in
                     // the transforms above, so the output rounding does not change the geometry.
-                    c1_rad = Math.Round(RhinoMath.ToDegrees(c1_rad), digit);
-                    a.Add(c1_rad);
+                    aAngle = Math.Round(RhinoMath.ToDegrees(aAngle), digit);
+                    a.Add(aAngle);
 
                     // Solve C2
-                    c1_deg = Math.Round(RhinoMath.ToDegrees(c1_deg), digit);
+                    c1Angle = Math.Round(RhinoMath.ToDegrees(c1Angle), digit);
                     // Keeps C1 within the configured maximum by wrapping it into the negative
                     // range, for example 350 becomes -10 when the limit is below 350.
-                    if (c1_deg > Configs.GetPrintC1Limit().Max) c1_deg -= 360;
-                    c1.Add(c1_deg);
+                    if (c1Angle > Configs.GetPrintC1Limit().Max) c1Angle -= 360;
+                    c1.Add(c1Angle);
 
-                    double c2_rad = Vector3d.VectorAngle(tempPlane.XAxis, dirVec_RHTree.Branch(m)[n], c2Plane);
-                    c2_rad = Math.Round(RhinoMath.ToDegrees(c2_rad), digit);
-                    c2.Add(c2_rad);
+                    double c2Angle = Vector3d.VectorAngle(tempPlane.XAxis, dirVec_RHTree.Branch(m)[n], c2Plane);
+                    c2Angle = Math.Round(RhinoMath.ToDegrees(c2Angle), digit);
+                    c2.Add(c2Angle);
                     #endregion Solve C1, A, C2
 
                     #region Solve HopStart & HopEnd
-                    // Wire-on layers record their first point as a hop start and their last as a
-                    // hop end; a one-point branch gives only a start because of the else-if.
+                    // Wire-on layers record their first point as a wire-on and their last as a
+                    // wire-off; a one-point branch gives only a wire-on because of the else-if.
                     if (!indexWireOffLayer.Contains(m))
                     {
                         if(n == 0)
                         {
-                            hopStartPts.Add(tpt);
+                            wireOnPts.Add(tpt);
                         } else if(n == targetPt_RHTree.Branch(m).Count -1)
                         {
-                            hopEndPts.Add(tpt);
+                            wireOffPts.Add(tpt);
                         }
                     } 
                     #endregion n
@@ -276,8 +275,8 @@ namespace SoldaTo.Components
             // coordinate can match an unexpected index.
             List<int> idxHopEnd = sm.SearchPtIndices(targetPts, hopEndPt_inputList);
 
-            List<int> idxWireOn_temp = sm.SearchPtIndices(targetPts, hopStartPts);
-            List<int> idxWireOff_temp = sm.SearchPtIndices(targetPts, hopEndPts);
+            List<int> idxWireOn = sm.SearchPtIndices(targetPts, wireOnPts);
+            List<int> idxWireOff = sm.SearchPtIndices(targetPts, wireOffPts);
 
             DA.SetDataList(0, targetPts);
             DA.SetDataList(1, c1);
@@ -285,8 +284,8 @@ namespace SoldaTo.Components
             DA.SetDataList(3, c2);
             DA.SetDataList(4, idxHopStart);
             DA.SetDataList(5, idxHopEnd);
-            DA.SetDataList(6, idxWireOn_temp);
-            DA.SetDataList(7, idxWireOff_temp);
+            DA.SetDataList(6, idxWireOn);
+            DA.SetDataList(7, idxWireOff);
             DA.SetDataList(8, indexListLayers.Select((index, layer) => new LayerInfo(layer, index, true)));             
         }
 
