@@ -15,8 +15,8 @@ namespace SoldaTo.Components
     public class GhcGripPlanner : GH_Component
     {
         /// <summary>
-        /// These lists are fields, never read in the shown code; BeforeSolveInstance clears them
-        /// so they do not grow across solves.
+        /// These lists are fields that nothing reads; BeforeSolveInstance clears them so they do
+        /// not grow across solves.
         /// </summary>
         List<Point3d> gripClose_pts = new List<Point3d>();
         List<Point3d> gripOpen_pts = new List<Point3d>();
@@ -62,8 +62,6 @@ namespace SoldaTo.Components
             DA.GetDataList(2, targetPlanes);
             DA.GetData(3, ref approachFeed);
             DA.GetData(4, ref approachPlace);
-
-            var smath = new SimpleMath();
 
             // A single feed index is repeated so every place plane picks from the same feed plane;
             // for example, one index and four place planes gives four entries.
@@ -127,47 +125,44 @@ namespace SoldaTo.Components
             List<double> aValues = new List<double>();
             List<double> c2s = new List<double>();
 
-            List<Plane> monitorPlanes = new List<Plane>();
-
             foreach (var p in planes)
             {
                 Point3d from = p.Origin;
                 pts.Add(from);
                 // The offset only sets a world-Z normal; its length of 50 has no other effect.
-                Point3d k = new Point3d(from.X, from.Y, from.Z + 50.0);
-                Vector3d angle = k - from;
+                Point3d ptAbove = new Point3d(from.X, from.Y, from.Z + 50.0);
+                Vector3d up = ptAbove - from;
 
 
-                Plane plane2 = new Plane(from, angle);
+                Plane horizontalPlane = new Plane(from, up);
                 // Projecting the tool Z axis onto the horizontal plane gives the heading used for
                 // C1; a vertical tool axis projects to near zero length.
-                Transform orientation = Transform.PlanarProjection(plane2);
-                Vector3d dp2 = new Vector3d(p.ZAxis);
-                dp2.Unitize();
-                dp2.Transform(orientation);
+                Transform orientation = Transform.PlanarProjection(horizontalPlane);
+                Vector3d projectedZ = new Vector3d(p.ZAxis);
+                projectedZ.Unitize();
+                projectedZ.Transform(orientation);
 
-                Plane d2Plane = new Plane(from, angle, dp2);
-                monitorPlanes.Add(d2Plane);
+                Plane tiltPlane = new Plane(from, up, projectedZ);
 
-                var A = Vector3d.VectorAngle(d2Plane.XAxis, p.ZAxis, d2Plane);
-                var C1 = Vector3d.VectorAngle(-plane2.YAxis, dp2, plane2);
+                var A = Vector3d.VectorAngle(tiltPlane.XAxis, p.ZAxis, tiltPlane);
+                var C1 = Vector3d.VectorAngle(-horizontalPlane.YAxis, projectedZ, horizontalPlane);
 
                 // With a near-vertical tool axis the heading is undefined, so C1 is forced to 0,
-                // and d2Plane has no second axis, so A is the tool axis's angle from vertical.
-                if (dp2.Length < 0.001)
+                // and tiltPlane has no second axis, so A is the tool axis's angle from vertical.
+                if (projectedZ.Length < 0.001)
                 {
                     C1 = 0;
-                    A = Vector3d.VectorAngle(angle, p.ZAxis);
+                    A = Vector3d.VectorAngle(up, p.ZAxis);
                 }
 
                 Transform rotA = Transform.Rotation(A, aAxis.ZAxis, aAxis.Origin);
                 Transform rotC1 = Transform.Rotation(C1, c1Axis.ZAxis, c1Axis.Origin);
                 // C1 is applied after A, so the TCP is tilted first and then swung about the C1
                 // axis.
-                Transform rotC2 = rotC1 * rotA;
+                Transform rotC1A = rotC1 * rotA;
 
                 Plane refPlane = new Plane(tcp, Vector3d.ZAxis);
-                refPlane.Transform(rotC2);
+                refPlane.Transform(rotC1A);
 
                 Vector3d a = new Vector3d(from);
                 Vector3d b = new Vector3d(refPlane.Origin);

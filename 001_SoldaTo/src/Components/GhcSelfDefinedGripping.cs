@@ -106,8 +106,6 @@ namespace SoldaTo.Components
             var C1s = new List<double>();
             var As = new List<double>();
             var C2s = new List<double>();
-            List<Plane> planesMachine = new List<Plane>();
-            List<double> vectorAngles = new List<double>();
 
             //looping all the target points
             for (int i = 0; i < targetPts.Count; i++)
@@ -135,28 +133,28 @@ namespace SoldaTo.Components
                 Plane macPlane = new Plane(targetPts[i], vector, projectedVector);
 
                 //find the vector angle against the mach plane, the angle can go beyond 90
-                var cAngle = Vector3d.VectorAngle(macPlane.XAxis, normal, macPlane);
+                var aAngle = Vector3d.VectorAngle(macPlane.XAxis, normal, macPlane);
 
                 //find the angle between pPlane.YAxis and vN
-                var aAngle = Vector3d.VectorAngle(pPlane.YAxis, projectedVector, pPlane);
+                var c1Angle = Vector3d.VectorAngle(pPlane.YAxis, projectedVector, pPlane);
 
 
                 //when vector angle is 0
                 if (projectedVector.Length < 0.001)
                 {
-                    aAngle = 0;
+                    c1Angle = 0;
                     // macPlane has no second axis then, so the tilt is the angle from vertical.
-                    cAngle = Vector3d.VectorAngle(vector, normal);
+                    aAngle = Vector3d.VectorAngle(vector, normal);
                 }
 
 
 
                 //compute the transformation from GripA to Machine
-                Transform tfA = Transform.Rotation(cAngle, GripA.ZAxis, GripA.Origin);
+                Transform tfA = Transform.Rotation(aAngle, GripA.ZAxis, GripA.Origin);
                 //compute the transformation from GripC1 to Machine
-                Transform tfC1 = Transform.Rotation(aAngle, GripC1.ZAxis, GripC1.Origin);
+                Transform tfC1 = Transform.Rotation(c1Angle, GripC1.ZAxis, GripC1.Origin);
 
-                //compute the transformation from GripC2 to Machine
+                //compute the transformation from GripC1 and GripA to Machine
                 Transform tf = tfC1 * tfA;
 
 
@@ -174,34 +172,32 @@ namespace SoldaTo.Components
 
                 //angle check and normalisation
                 int digits = 2;
-                cAngle = Math.Round(Rhino.RhinoMath.ToDegrees(cAngle), digits);
-                // A tilt above 90 degrees stops the whole solve, not just this point.
-                if (Math.Abs(cAngle) > 90)
-                    throw new Exception("Angle A must be between -90 to 90 degrees.");
-                As.Add(cAngle);
-
-
                 aAngle = Math.Round(Rhino.RhinoMath.ToDegrees(aAngle), digits);
+                // A tilt above 90 degrees stops the whole solve, not just this point.
+                if (Math.Abs(aAngle) > 90)
+                    throw new Exception("Angle A must be between -90 to 90 degrees.");
+                As.Add(aAngle);
+
+
+                c1Angle = Math.Round(Rhino.RhinoMath.ToDegrees(c1Angle), digits);
                 // Angles above the C1 maximum are wrapped down by 360, for example 350 becomes -10
                 // when the maximum is smaller.
-                if (aAngle > Configs.GetGripC1Limit().Max)
-                    aAngle -= 360;
-                C1s.Add(aAngle);
+                if (c1Angle > Configs.GetGripC1Limit().Max)
+                    c1Angle -= 360;
+                C1s.Add(c1Angle);
 
-                var bAngle = Vector3d.VectorAngle(machinePlane.YAxis, tangent, targetPlanes[i]);
-
-                vectorAngles.Add(bAngle);
-                bAngle = Math.Round(Rhino.RhinoMath.ToDegrees(bAngle), digits);
+                var c2Angle = Vector3d.VectorAngle(machinePlane.YAxis, tangent, targetPlanes[i]);
+                c2Angle = Math.Round(Rhino.RhinoMath.ToDegrees(c2Angle), digits);
                 // C2 is measured in the target plane, between the machine Y axis after rotation
                 // and the plane X axis.
-                C2s.Add(NormalizeAngle(bAngle));
+                C2s.Add(NormalizeAngle(c2Angle));
 
             }
 
 
 
-            List<int> indicesOfHopStart = math.SearchPtIndices(targetPts, gripClosePts);
-            List<int> indicesOfHopEnd = math.SearchPtIndices(targetPts, gripOpenPts);
+            List<int> indicesOfGripClose = math.SearchPtIndices(targetPts, gripClosePts);
+            List<int> indicesOfGripOpen = math.SearchPtIndices(targetPts, gripOpenPts);
 
             // Called after the outputs are computed, but before any of them are set.
             Configs.CheckGripRange(targetPts);
@@ -210,8 +206,8 @@ namespace SoldaTo.Components
             DA.SetDataList(1, C1s);
             DA.SetDataList(2, As);
             DA.SetDataList(3, C2s);
-            DA.SetDataList(4, indicesOfHopStart);
-            DA.SetDataList(5, indicesOfHopEnd);
+            DA.SetDataList(4, indicesOfGripClose);
+            DA.SetDataList(5, indicesOfGripOpen);
 
 
         }
