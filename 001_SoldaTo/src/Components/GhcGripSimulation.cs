@@ -68,7 +68,7 @@ namespace SoldaTo.Components
             List<int> C2_untranslated = new List<int>() { };
             List<int> GripClose_untranslated = new List<int>() { };
             List<int> GripOpen_untranslated = new List<int>() { };
-            double simulat = double.NaN;
+            double sliderValue = double.NaN;
 
             DA.GetDataList("TargetPoints", targetPts_untranslated);
             DA.GetDataList("C1", C1_untranslated);
@@ -76,11 +76,12 @@ namespace SoldaTo.Components
             DA.GetDataList("C2", C2_untranslated);
             DA.GetDataList("GripClose", GripClose_untranslated);
             DA.GetDataList("GripOpen", GripOpen_untranslated);
-            DA.GetData("Simulation Slider", ref simulat);
+            DA.GetData("Simulation Slider", ref sliderValue);
 
            
             // Maximum spacing between preview points in model units: a segment of length 47 gives
-            // counter 3, so 2 extra points are inserted at one third and two thirds of the way.
+            // segmentCount 3, so 2 extra points are inserted at one third and two thirds of the
+            // way.
             var nozzleStep = 15;
             var targetPts = new List<Point3d>() { };
             var C1 = new List<int>() { };
@@ -88,7 +89,7 @@ namespace SoldaTo.Components
             var C2 = new List<int>() { };
             var GripClose = new List<int>(GripClose_untranslated);
             var GripOpen = new List<int>(GripOpen_untranslated);
-            var targetPts_count = new List<int>() { };
+            var insertedCounts = new List<int>() { };
 
             // Each pass adds an original point and the points inserted after it; the final point
             // is appended once after the loop.
@@ -104,15 +105,15 @@ namespace SoldaTo.Components
                 Vector3d translate = Vector3d.Zero;
                 if (distance > nozzleStep)
                 {
-                    // counter-1 interior points are inserted; a distance between 15 and 30 gives
-                    // counter 1 and inserts none.
-                    int counter = (int)(distance / nozzleStep);
+                    // segmentCount-1 interior points are inserted; a distance between 15 and 30
+                    // gives segmentCount 1 and inserts none.
+                    int segmentCount = (int)(distance / nozzleStep);
                     // One entry per split segment, holding how many points it added; the running
                     // sum shifts grip indices that refer to later original points.
-                    targetPts_count.Add((int)counter - 1);
+                    insertedCounts.Add(segmentCount - 1);
                     var tangent = targetPts_untranslated[i + 1] - targetPts_untranslated[i];
-                    var tangentDivided = tangent / (double)counter;
-                    for (int j = 0; j < counter-1 ; j++)
+                    var tangentDivided = tangent / segmentCount;
+                    for (int j = 0; j < segmentCount-1 ; j++)
                     {
                         translate = translate + tangentDivided;
                         targetPts.Add(targetPts_untranslated[i] + translate);
@@ -132,9 +133,9 @@ namespace SoldaTo.Components
                         {
                             var closes = GripClose_untranslated[j];
                             int counting = 0;
-                            for(int k = 0; k < targetPts_count.Count; k++)
+                            for(int k = 0; k < insertedCounts.Count; k++)
                             {
-                                counting += targetPts_count[k];
+                                counting += insertedCounts[k];
 
                             }
                             GripClose[j] = closes + counting;
@@ -147,9 +148,9 @@ namespace SoldaTo.Components
                         {
                             var opens = GripOpen_untranslated[j];
                             int counting = 0;
-                            for (int k = 0; k < targetPts_count.Count; k++)
+                            for (int k = 0; k < insertedCounts.Count; k++)
                             {
-                                counting += targetPts_count[k];
+                                counting += insertedCounts[k];
                             }
                             GripOpen[j] = opens + counting;
                         }
@@ -167,7 +168,7 @@ namespace SoldaTo.Components
             }
             // Holds one open/closed state per densified point: 1 after a close index, 0 after an
             // open index, otherwise the previous point's state is carried forward.
-            List<int> insideValue = new List<int>() { };
+            List<int> gripStates = new List<int>() { };
              
             for (int i = 0; i < targetPts.Count; i++)
             {
@@ -177,22 +178,22 @@ namespace SoldaTo.Components
                 // close wins.
                 if(i == 0 && !GripClose.Contains(0) && !GripOpen.Contains(0))          
                 {
-                    insideValue.Add(0);       
+                    gripStates.Add(0);       
                 }
                 
                 else
                 {
                     if (GripClose.Contains(i))
-                        insideValue.Add(1);
+                        gripStates.Add(1);
                     else if (GripOpen.Contains(i))
-                        insideValue.Add(0);
+                        gripStates.Add(0);
                      
                       // Reads the previous state, which always exists here because index 0 is
                       // handled on its own.
                       if (!GripClose.Contains(i) && !GripOpen.Contains(i))
                     {
-                        int check = insideValue[insideValue.Count - 1];
-                         insideValue.Add(check);
+                        int previousState = gripStates[gripStates.Count - 1];
+                         gripStates.Add(previousState);
                        
                     }
                         
@@ -203,10 +204,10 @@ namespace SoldaTo.Components
             
             var configs = new Configs();
             var robotAssembly = configs.GetRobotAssembly();
-            var maxSim = (targetPts.Count-1);
+            var lastIndex = (targetPts.Count-1);
             // Maps the 0..1 slider onto point indices and floors the result: with 11 points, 0.57
             // gives 5.7, which becomes 5. A value of exactly 1 selects the last point.
-            double mapping = map(simulat, 0, 1, 0, maxSim);
+            double mapping = map(sliderValue, 0, 1, 0, lastIndex);
              mapping = Math.Floor(mapping);
             int index = Convert.ToInt32(mapping);
 
@@ -220,7 +221,7 @@ namespace SoldaTo.Components
             var C2radians = AngleToRadian(C2);
             // All pose transforms are applied to the assembly geometry in place, so a fresh
             // Configs assembly is fetched on every solve.
-            var transformations = ComputeTransformation(robotAssembly["Grip::X"], robotAssembly["Grip::Y"], robotAssembly["Grip::Z::Upper"], robotAssembly["Grip::Z::Lower"], robotAssembly["Grip::C1"], robotAssembly["Grip::A"], robotAssembly["Grip::C2::On"], robotAssembly["Grip::C2::Off"], index, targetPts, gripTCP, C1radians, Aradians, C2radians, gripC1Plane, gripAPlane, gripC2Plane, insideValue);
+            var transformations = ComputeTransformation(robotAssembly["Grip::X"], robotAssembly["Grip::Y"], robotAssembly["Grip::Z::Upper"], robotAssembly["Grip::Z::Lower"], robotAssembly["Grip::C1"], robotAssembly["Grip::A"], robotAssembly["Grip::C2::On"], robotAssembly["Grip::C2::Off"], index, targetPts, gripTCP, C1radians, Aradians, C2radians, gripC1Plane, gripAPlane, gripC2Plane, gripStates);
 
             var xMeshes = convertToMeshs(transformations.Item1);
             var yMeshes = convertToMeshs(transformations.Item2);
@@ -302,14 +303,13 @@ namespace SoldaTo.Components
         /// Rotates the grip tip by A first and then C1 about their planes, then moves each axis
         /// group so the rotated tip lands on the selected target point.
         /// </summary>
-        public Tuple<List<GeometryBase>,List<GeometryBase>,List<GeometryBase>,List<GeometryBase>,List<GeometryBase>, List<GeometryBase>> ComputeTransformation(List<GeometryBase> x, List<GeometryBase> y, List<GeometryBase> zUpper, List<GeometryBase> zLower, List<GeometryBase> C1, List<GeometryBase> A, List<GeometryBase> C2ON, List<GeometryBase> C2OFF, int index, List<Point3d> targetPts, Point3d gripTip, List<double> C1radians, List<double> Aradians, List<double> C2radians, Plane C1plane, Plane Aplane, Plane C2plane, List<int> C2Indices)
+        public Tuple<List<GeometryBase>,List<GeometryBase>,List<GeometryBase>,List<GeometryBase>,List<GeometryBase>, List<GeometryBase>> ComputeTransformation(List<GeometryBase> x, List<GeometryBase> y, List<GeometryBase> zUpper, List<GeometryBase> zLower, List<GeometryBase> C1, List<GeometryBase> A, List<GeometryBase> C2ON, List<GeometryBase> C2OFF, int index, List<Point3d> targetPts, Point3d gripTip, List<double> C1radians, List<double> Aradians, List<double> C2radians, Plane C1plane, Plane Aplane, Plane C2plane, List<int> gripStates)
         {   
-            var nozzleTip = gripTip;
-            var transformH = Transform.Rotation(Aradians[index], Aplane.ZAxis, Aplane.Origin);
-            var transformV = Transform.Rotation(C1radians[index], C1plane.ZAxis, C1plane.Origin);
-            var transAtoC1 = transformV * transformH;
+            var rotationA = Transform.Rotation(Aradians[index], Aplane.ZAxis, Aplane.Origin);
+            var rotationC1 = Transform.Rotation(C1radians[index], C1plane.ZAxis, C1plane.Origin);
+            var transAtoC1 = rotationC1 * rotationA;
             // gripTip is a struct, so this changes only the local copy. Every Transform* call
-            // below receives the rotated tip, while nozzleTip keeps the unrotated value.
+            // below receives the rotated tip.
             gripTip.Transform(transAtoC1);
 
             List<GeometryBase> tx = TransformX(x, index, targetPts, gripTip);
@@ -317,7 +317,7 @@ namespace SoldaTo.Components
             List<GeometryBase> tz = TransformZ(zUpper, zLower, index, targetPts, gripTip);
             List<GeometryBase> tC1 = TransformC1(C1, index, targetPts, gripTip, C1radians, C1plane);
             List<GeometryBase> tA = TransformA(A, index, targetPts, gripTip, Aradians, Aplane, C1radians, C1plane);
-            List<GeometryBase> tc2 = TransformC2(C2ON, C2OFF, index,C2Indices, targetPts, gripTip, C2radians, C2plane, Aradians, Aplane, C1radians, C1plane);
+            List<GeometryBase> tc2 = TransformC2(C2ON, C2OFF, index,gripStates, targetPts, gripTip, C2radians, C2plane, Aradians, Aplane, C1radians, C1plane);
 
             return Tuple.Create(tx, ty, tz, tC1, tA, tc2);
         }
@@ -407,16 +407,16 @@ namespace SoldaTo.Components
             return transformedA;
         }
 
-        public List<GeometryBase> TransformC2(List<GeometryBase> c2ON, List<GeometryBase> c2OFF, int index, List<int> c2indices, List<Point3d> targetPts, Point3d nozzleTip, List<double> C2radians, Plane C2plane, List<double> Aradians, Plane Aplane, List<double> C1radians, Plane C1plane)
+        public List<GeometryBase> TransformC2(List<GeometryBase> c2ON, List<GeometryBase> c2OFF, int index, List<int> gripStates, List<Point3d> targetPts, Point3d nozzleTip, List<double> C2radians, Plane C2plane, List<double> Aradians, Plane Aplane, List<double> C1radians, Plane C1plane)
         {
             List<GeometryBase> transformedC2 = new List<GeometryBase>();
                 Vector3d translate = targetPts[index] - nozzleTip;
                 List<GeometryBase> C2 = new List<GeometryBase>();
                 // State 0 shows the off meshes and state 1 the on meshes; any other value leaves
                 // C2 empty and draws nothing.
-                if (c2indices[index] == 0)
+                if (gripStates[index] == 0)
                     C2 = c2OFF;
-                if (c2indices[index] == 1)
+                if (gripStates[index] == 1)
                     C2 = c2ON;
                 foreach(var mesh in C2)
                 {

@@ -70,8 +70,8 @@ namespace SoldaTo.Components
 
       // The slider maps onto target indices 0..Count-1, e.g. 11 targets and slider 0.55 give 5.5,
       // floored to index 5.
-      double start = targets.Count-1;
-      double x = map(slider, 0.0, 1.0, 0.0, start);
+      double lastIndex = targets.Count-1;
+      double x = map(slider, 0.0, 1.0, 0.0, lastIndex);
       // Flooring keeps the index integral, so a slider of exactly 1.0 reaches the last target and
       // no value past it.
       x = Math.Floor(x);
@@ -89,22 +89,22 @@ namespace SoldaTo.Components
 
       // C1, A and C2 angles are indexed by the same index as targets, so the three angle lists
       // need at least as many items as targets.
-      var meshType = ComputeTransformation(assemblyDict["Print::X"], assemblyDict["Print::Y"], assemblyDict["Print::Z::Upper"], assemblyDict["Print::Z::Lower"], assemblyDict["Print::C1"], assemblyDict["Print::A"], assemblyDict["Print::C2"], assemblyDict["Print::Nozzle"], index, targets, nozzleTip, C1radians, Aradians, C2radians, C1plane, Aplane, C2plane);
-      List<Mesh> Xgeo = convertToMeshs(meshType.Item1);
-      List<Mesh> Ygeo = convertToMeshs(meshType.Item2);
-      List<Mesh> ZUpper = convertToMeshs(meshType.Item3);
-      List<Mesh> ZLower = convertToMeshs(meshType.Item4);
-      List<Mesh> C1 = convertToMeshs(meshType.Item5);
-      // C2 and nozzle geometry (Item6 of the tuple) is computed but never added to the preview
-      // list.
-      List<Mesh> A = convertToMeshs(meshType.Item6);
+      var movedParts = ComputeTransformation(assemblyDict["Print::X"], assemblyDict["Print::Y"], assemblyDict["Print::Z::Upper"], assemblyDict["Print::Z::Lower"], assemblyDict["Print::C1"], assemblyDict["Print::A"], assemblyDict["Print::C2"], assemblyDict["Print::Nozzle"], index, targets, nozzleTip, C1radians, Aradians, C2radians, C1plane, Aplane, C2plane);
+      List<Mesh> Xgeo = convertToMeshs(movedParts.Item1);
+      List<Mesh> Ygeo = convertToMeshs(movedParts.Item2);
+      // The Z item holds both the upper and the lower part; the C2 item holds the C2 body and
+      // the nozzle.
+      List<Mesh> Z = convertToMeshs(movedParts.Item3);
+      List<Mesh> C1 = convertToMeshs(movedParts.Item4);
+      List<Mesh> A = convertToMeshs(movedParts.Item5);
+      List<Mesh> C2 = convertToMeshs(movedParts.Item6);
 
       meshs.AddRange(Xgeo);
       meshs.AddRange(Ygeo);
-      meshs.AddRange(ZUpper);
-      meshs.AddRange(ZLower);
+      meshs.AddRange(Z);
       meshs.AddRange(C1);
       meshs.AddRange(A);
+      meshs.AddRange(C2);
 
       // Draws the path from the first target up to and including the current one; index 0 gives a
       // single-point polyline.
