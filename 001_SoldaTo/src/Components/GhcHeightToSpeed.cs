@@ -71,7 +71,6 @@ namespace SoldaTo.Components
             DA.GetData<int>("Print Speed", ref rate);
             DA.GetData<double>("Layer Height", ref layerheight);
 
-            List<Curve> nurbs = new List<Curve>();
             DataTree<Curve> cs = new DataTree<Curve>();
 
             // Each input branch is renumbered as path {j} in input order, so layer i of the curves
@@ -80,7 +79,6 @@ namespace SoldaTo.Components
             foreach (GH_Path path in paths.Paths)
             {
                 var list = paths.get_DataList(path);
-                nurbs.Add(((GH_Curve)list[0]).Value);
 
                 for (int i = 0; i < list.Count; i++)
                 {
@@ -114,12 +112,12 @@ namespace SoldaTo.Components
 
             }
             List<double> output = new List<double>();
-            int oc = 0;
+            int outputCount = 0;
 
             for (int i = 0; i < cs.BranchCount; i++)
             {
                 double minH = double.NaN;
-                for (int mLayer = 0; mLayer < cs.Branch(i).Count; mLayer++)
+                for (int curveIndex = 0; curveIndex < cs.Branch(i).Count; curveIndex++)
                 {
                     // ix keeps the last point found on the curve, so a point that is off its curve
                     // is measured using that point, or the layer's first point before any.
@@ -131,20 +129,20 @@ namespace SoldaTo.Components
                         if (i == 0)
                         {
                             output.Add(rate);
-                            oc++;
+                            outputCount++;
                         }
                         else
                         {
-                            double midCurve_t;
-                            Curve midCurve = cs.Branch(i - 1)[mLayer];
-                            midCurve.ClosestPoint(tr_targetPts.Branch(i)[j1], out midCurve_t);
+                            double lowerCurve_t;
+                            Curve lowerCurve = cs.Branch(i - 1)[curveIndex];
+                            lowerCurve.ClosestPoint(tr_targetPts.Branch(i)[j1], out lowerCurve_t);
 
-                            Point3d middle_pt = midCurve.PointAt(midCurve_t);
+                            Point3d lower_pt = lowerCurve.PointAt(lowerCurve_t);
 
 
-                            if (IsPtOnCurve(cs.Branch(i)[mLayer],tr_targetPts.Branch(i)[j1])) 
+                            if (IsPtOnCurve(cs.Branch(i)[curveIndex],tr_targetPts.Branch(i)[j1])) 
                             {
-                                minH = tr_targetPts.Branch(i)[j1].DistanceTo(middle_pt);
+                                minH = tr_targetPts.Branch(i)[j1].DistanceTo(lower_pt);
                                 ix = j1;
                             }
 
@@ -152,9 +150,9 @@ namespace SoldaTo.Components
                             {
                                 double ct2;
 
-                                midCurve.ClosestPoint(tr_targetPts.Branch(i)[ix], out ct2);
-                                middle_pt = midCurve.PointAt(ct2);
-                                minH = tr_targetPts.Branch(i)[ix].DistanceTo(middle_pt);
+                                lowerCurve.ClosestPoint(tr_targetPts.Branch(i)[ix], out ct2);
+                                lower_pt = lowerCurve.PointAt(ct2);
+                                minH = tr_targetPts.Branch(i)[ix].DistanceTo(lower_pt);
 
                             }
 
@@ -163,8 +161,7 @@ namespace SoldaTo.Components
                             // flat target index when the layers are contiguous.
                             if (minH >= (layerheight * 2))
                             {
-                                int wL = oc;
-                                string notice = string.Format("Max layer height is 2 times of neutral layer height. Layer height too high at index {0}", wL);
+                                string notice = string.Format("Max layer height is 2 times of neutral layer height. Layer height too high at index {0}", outputCount);
 
                                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, notice);
                             }
@@ -172,20 +169,19 @@ namespace SoldaTo.Components
                             // The speed scales with (2h - d)/h. Example: h=2 and d=1 gives 1.5x
                             // the rate, d=2 gives 1x, and d=4 gives 0 (the warning threshold). The
                             // result is rounded to a whole number.
-                            double tt = (layerheight - minH + layerheight) / layerheight;
-                            double tempValue = rate * tt;
+                            double speedFactor = (layerheight - minH + layerheight) / layerheight;
+                            double tempValue = rate * speedFactor;
                             output.Add(Math.Round(tempValue));
-                            oc++;
+                            outputCount++;
                         }
                     }
                 }
             }
 
 
-            int dd = output.Count;
             // The last speed is repeated once more so the list has one more entry than the
             // computed speeds. An empty output throws here.
-            output.Add(output[dd-1]);
+            output.Add(output[output.Count-1]);
             DA.SetDataList(0, output);
         }
         /// <summary>

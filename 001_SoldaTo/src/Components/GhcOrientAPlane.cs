@@ -79,8 +79,9 @@ namespace SoldaTo.Components
                 if (i < rotateXYs.Count)
                 {
                     lastIndex = i;
-                    // Rotations are about world axes through the world origin rather than the
-                    // plane's own frame, so the order Z, then X, then Y changes the result.
+                    // Rotations are about the world axis directions through the plane's origin
+                    // rather than the plane's own axes, so the order Z, then X, then Y changes the
+                    // result.
                     pl.Rotate(RhinoMath.ToRadians(rotateXYs[i]), Vector3d.ZAxis);
                     pl.Rotate(RhinoMath.ToRadians(rotateYZs[Math.Min(i, rotateYZs.Count - 1)]), Vector3d.XAxis);
                     pl.Rotate(RhinoMath.ToRadians(rotateZXs[Math.Min(i, rotateZXs.Count - 1)]), Vector3d.YAxis);

@@ -67,10 +67,10 @@ namespace SoldaTo.Components
             }
 
 
-            List<int> idexConfirmed = new List<int>();
+            List<int> pauseLineIndices = new List<int>();
             for (int i = 0; i < indexLayer.Count; i++)
             {
-                if (pauseLayers.Contains(i)) { idexConfirmed.Add(indexLayer[i]); }
+                if (pauseLayers.Contains(i)) { pauseLineIndices.Add(indexLayer[i]); }
             }
 
 
@@ -78,7 +78,7 @@ namespace SoldaTo.Components
             {
 
                 outData.Add(print[i]);
-                if (idexConfirmed.Contains(i))
+                if (pauseLineIndices.Contains(i))
                 {
 
                     outData.InsertRange(outData.Count, ProgramStop(printRestDir));

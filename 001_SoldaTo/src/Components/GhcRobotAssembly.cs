@@ -72,41 +72,41 @@ namespace SoldaTo.Components
             Configs configs = new Configs();
             // The dictionary keys used below have to exist in the configuration assembly, or the
             // indexer throws.
-            var assemlbies = configs.GetRobotAssembly();
+            var assemblies = configs.GetRobotAssembly();
 
             //collect upper and lower box
             List<GeometryBase> gZ = new List<GeometryBase>();
             // The Z axis is built from an upper and a lower body, and both are merged so they move
             // together as one output.
-            gZ.AddRange(assemlbies["Grip::Z::Upper"]);
-            gZ.AddRange(assemlbies["Grip::Z::Lower"]);
+            gZ.AddRange(assemblies["Grip::Z::Upper"]);
+            gZ.AddRange(assemblies["Grip::Z::Lower"]);
 
 
             List<GeometryBase> pZ = new List<GeometryBase>();
-            pZ.AddRange(assemlbies["Print::Z::Upper"]);
-            pZ.AddRange(assemlbies["Print::Z::Lower"]);
+            pZ.AddRange(assemblies["Print::Z::Upper"]);
+            pZ.AddRange(assemblies["Print::Z::Lower"]);
 
 
 
             // Outputs are set by name, so these strings must match the names registered above
             // exactly.
-            DA.SetDataList("bed", assemlbies["printbed"]);
-            DA.SetDataList("frame", assemlbies["frame"]);
+            DA.SetDataList("bed", assemblies["printbed"]);
+            DA.SetDataList("frame", assemblies["frame"]);
 
-            DA.SetDataList("Grip-X", assemlbies["Grip::X"]);
-            DA.SetDataList("Grip-Y", assemlbies["Grip::Y"]);
+            DA.SetDataList("Grip-X", assemblies["Grip::X"]);
+            DA.SetDataList("Grip-Y", assemblies["Grip::Y"]);
             DA.SetDataList("Grip-Z", gZ);
-            DA.SetDataList("Grip-C1", assemlbies["Grip::C1"]);
-            DA.SetDataList("Grip-A", assemlbies["Grip::A"]);
+            DA.SetDataList("Grip-C1", assemblies["Grip::C1"]);
+            DA.SetDataList("Grip-A", assemblies["Grip::A"]);
             // Only the "On" state of the grip C2 head is shown.
-            DA.SetDataList("Grip-C2", assemlbies["Grip::C2::On"]);
+            DA.SetDataList("Grip-C2", assemblies["Grip::C2::On"]);
 
-            DA.SetDataList("Print-X", assemlbies["Print::X"]);
-            DA.SetDataList("Print-Y", assemlbies["Print::Y"]);
+            DA.SetDataList("Print-X", assemblies["Print::X"]);
+            DA.SetDataList("Print-Y", assemblies["Print::Y"]);
             DA.SetDataList("Print-Z", pZ);
-            DA.SetDataList("Print-C1", assemlbies["Print::C1"]);
-            DA.SetDataList("Print-A", assemlbies["Print::A"]);
-            DA.SetDataList("Print-C2", assemlbies["Print::C2"]);
+            DA.SetDataList("Print-C1", assemblies["Print::C1"]);
+            DA.SetDataList("Print-A", assemblies["Print::A"]);
+            DA.SetDataList("Print-C2", assemblies["Print::C2"]);
 
 
 

@@ -80,8 +80,7 @@ namespace SoldaTo.Components
             // repeatedly and a button writes it once per press.
             if (switchButton)
             {
-                TextReader readerSave = new TextReader();
-                readerSave.SaveProgram(folderPath, fileName, gCode);
+                reader.SaveProgram(folderPath, fileName, gCode);
             }
 
 
