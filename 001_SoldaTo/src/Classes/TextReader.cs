@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Security.Cryptography;
-using System.Windows;
 using System.IO;
 using System.Globalization;
 using Rhino.Geometry;
@@ -12,7 +10,7 @@ namespace SoldaTo.Classes
 {
     class TextReader
     {
-        #region Attirbutes
+        #region Attributes
 
         public string FileName { get; set; }
         public string Speed { get; set; }
@@ -25,15 +23,6 @@ namespace SoldaTo.Classes
 
         public TextReader()
         {
-
-        #region initProgram
-        FileName = FileName;
-            Speed = Speed;
-           
-        targetPts = targetPts;
-            C2 = C2;
-
-            #endregion
         }
 
         
@@ -229,14 +218,13 @@ namespace SoldaTo.Classes
             // unchanged. Reading it line by line drops the "\r\n" endings, so each list entry is
             // one program line.
             ASCIIEncoding ascii = new ASCIIEncoding();
-            string textHeader = ascii.GetString(HeaderByte.ToArray());
+            string textHeader = ascii.GetString(HeaderByte);
 
 
             List<string> myComposite = new List<string> { };
 
             using (StringReader reader = new StringReader(textHeader))
             {
-                int i = 0;
                 string line;
 
                 while ((line = reader.ReadLine()) != null)
@@ -249,7 +237,6 @@ namespace SoldaTo.Classes
                     if (line.Contains("RAPID_FEED=")) line = line.Insert(11, travelSpeed);
                    
                     myComposite.Add(line);
-                    i++;
 
                 }
             
@@ -283,14 +270,13 @@ namespace SoldaTo.Classes
                 "\r\n" +
                 "FINISH_HANDLING\r\n");
             ASCIIEncoding ascii = new ASCIIEncoding();
-            string textHeader = ascii.GetString(HeaderByte.ToArray());
+            string textHeader = ascii.GetString(HeaderByte);
 
 
             List<string> myComposite = new List<string> { };
 
             using (StringReader reader = new StringReader(textHeader))
             {
-                int i = 0;
                 string line;
 
                 while ((line = reader.ReadLine()) != null)
@@ -299,7 +285,6 @@ namespace SoldaTo.Classes
                     if (line.Contains("RAPID_FEED=")) line = line.Insert(11, travelSpeed);
 
                     myComposite.Add(line);
-                    i++;
 
                 }
 
@@ -348,14 +333,13 @@ namespace SoldaTo.Classes
                 "\r\n");
 
             ASCIIEncoding ascii = new ASCIIEncoding();
-            string textHeader = ascii.GetString(CP_Header.ToArray());
+            string textHeader = ascii.GetString(CP_Header);
 
 
             List<string> myComposite = new List<string> { };
 
             using (StringReader reader = new StringReader(textHeader))
             {
-                int i = 0;
                 string line;
 
                 while ((line = reader.ReadLine()) != null)
@@ -369,7 +353,6 @@ namespace SoldaTo.Classes
                     if (line.Contains("A_RATE=")) line = line.Insert(7, additive_pumpSpeed);
 
                     myComposite.Add(line);
-                    i++;
 
                 }
 
@@ -424,14 +407,13 @@ namespace SoldaTo.Classes
                 "\r\n");
 
             ASCIIEncoding ascii = new ASCIIEncoding();
-            string textHeader = ascii.GetString(CP_Header.ToArray());
+            string textHeader = ascii.GetString(CP_Header);
 
 
             List<string> myComposite = new List<string> { };
 
             using (StringReader reader = new StringReader(textHeader))
             {
-                int i = 0;
                 string line;
 
                 while ((line = reader.ReadLine()) != null)
@@ -443,7 +425,6 @@ namespace SoldaTo.Classes
                     if (line.Contains("A_RATE=")) line = line.Insert(7, additive_pumpSpeed);
 
                     myComposite.Add(line);
-                    i++;
 
                 }
 

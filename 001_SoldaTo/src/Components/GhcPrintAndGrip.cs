@@ -2,7 +2,6 @@ using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using SoldaTo.Classes;
-using SoldaTo.Components;
 using Rhino;
 using Rhino.Geometry;
 using System;
@@ -10,9 +9,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Security.AccessControl;
-using System.Security.Policy;
 using System.Text;
 
 
@@ -332,7 +328,7 @@ namespace SoldaTo.Components
             "\r\n;---------- START COL ---------\r\nPRINTER_TO_WAIT_POS ; User sub program, default as G55 G90 G1 F=RAPID_FEED X0 Y0 Z0 A1=0 C1=0 C2=0\r\nWAITM(2,1,2);trig gripper to continue\r\nMSG(\"WAIT GRIPPER INSERTING\")\r\nWAITM(1, 1, 2); wait gripper to finish insert\r\nPRINTER_PRE_EXTRUSION; extrusion some  amount before moving back to print, as nozzle dry while waiting\r\n; ----------END COL--------\r\nG54 G90 G1 F=PRINT_FEED\r\n");
 
             ASCIIEncoding asc = new System.Text.ASCIIEncoding();
-            string decodedString = asc.GetString(encodedBytes.ToArray());
+            string decodedString = asc.GetString(encodedBytes);
 
             List<string> print = new List<string>();
             // PRINT_OFF is added only when the block is appended, not spliced; the later pass adds
@@ -340,7 +336,6 @@ namespace SoldaTo.Components
             if (!hop) print.Add("PRINT_OFF");
             using (StringReader reader = new StringReader(decodedString))
             {
-                int i = 0;
                 string line;
 
 
@@ -348,7 +343,6 @@ namespace SoldaTo.Components
                 {
 
                     print.Add(line);
-                    i++; // Keep track of lines read
 
                 }
             }
@@ -367,7 +361,7 @@ namespace SoldaTo.Components
 
 
             ASCIIEncoding asc = new System.Text.ASCIIEncoding();
-            string decodedString = asc.GetString(encodedBytes.ToArray());
+            string decodedString = asc.GetString(encodedBytes);
 
 
             // Origins are rounded to one decimal place; the range values are written without
@@ -418,18 +412,16 @@ namespace SoldaTo.Components
             Byte[] encodedBytes = System.Text.Encoding.UTF8.GetBytes(
                "\r\nPRINT_SET_WAIT_POS ;manufacture cycle to set G55 offset to protect gripper collision, user may bypass this to manual set G55 offset manually\r\nPRINT_CHECK_COLLISION ;manufacture cycle to check G55 offset is far enough\r\nWAITM(0,1,2) ;wait Gripper collision check\r\nWAITM(1,1,2) ;wait Gripper move to Wait Position\r\n\r\n");
             ASCIIEncoding asc = new System.Text.ASCIIEncoding();
-            string decodedString = asc.GetString(encodedBytes.ToArray());
+            string decodedString = asc.GetString(encodedBytes);
             List<string> print = new List<string>();
             using (StringReader reader = new StringReader(decodedString))
             {
-                int i = 0;
                 string line;
 
 
                 while ((line = reader.ReadLine()) != null)
                 {
                     print.Add(line);
-                    i++; // Keep track of lines read
 
                 }
             }
@@ -442,12 +434,11 @@ namespace SoldaTo.Components
             ";------------ START COL ---------\r\nGRIPPER_TO_WAIT_POS ; User sub program, default as G55 G90 G1 F=RAPID_FEED X0 Y0 Z100 A1=0 C1=0 C2=0\r\nWAITM(1,1,2) ;trick printer to continue\r\nMSG(\"WAIT PRINTER FOR LAYER 15\")\r\nWAITM(2,1,2) ;wait printer to finish layer n and move to wait pos\r\nG54\r\n;------------- END COL --------\r\n");
 
             ASCIIEncoding asc = new System.Text.ASCIIEncoding();
-            string decodedString = asc.GetString(encodedBytes.ToArray());
+            string decodedString = asc.GetString(encodedBytes);
 
             List<string> grip = new List<string>();
             using (StringReader reader = new StringReader(decodedString))
             {
-                int i = 0;
                 string line;
 
 
@@ -455,7 +446,6 @@ namespace SoldaTo.Components
                 {
 
                     grip.Add(line);
-                    i++; // Keep track of lines read
 
                 }
             }
@@ -468,12 +458,11 @@ namespace SoldaTo.Components
             ";------------ START COL ---------\r\nGRIPPER_TO_WAIT_POS ; User sub program, default as G55 G90 G1 F=RAPID_FEED X0 Y0 Z0 A1=0 C1=0 C2=0\r\nWAITM(1,1,2) ;trick printer to continue\r\n;Last Insert finish with Just Trig printer to continue\r\nM30\r\n");
 
             ASCIIEncoding asc = new System.Text.ASCIIEncoding();
-            string decodedString = asc.GetString(encodedBytes.ToArray());
+            string decodedString = asc.GetString(encodedBytes);
 
             List<string> grip = new List<string>();
             using (StringReader reader = new StringReader(decodedString))
             {
-                int i = 0;
                 string line;
 
 
@@ -481,7 +470,6 @@ namespace SoldaTo.Components
                 {
 
                     grip.Add(line);
-                    i++; // Keep track of lines read
 
                 }
             }
@@ -492,18 +480,16 @@ namespace SoldaTo.Components
             Byte[] encodedBytes = System.Text.Encoding.UTF8.GetBytes(
              "\r\nGRIPPER_SET_WAIT_POS ;manufacture cycle to set G55 offset to protect printer collision, user may bypass this to manual set G55 offset manually\r\nGRIPPER_CHECK_COLLISION ;manufacture cycle to check G55 offset is far enough\r\nWAITM(0,1,2) ;wait Printer collision check\r\n\r\n");
             ASCIIEncoding asc = new System.Text.ASCIIEncoding();
-            string decodedString = asc.GetString(encodedBytes.ToArray());
+            string decodedString = asc.GetString(encodedBytes);
             List<string> print = new List<string>();
             using (StringReader reader = new StringReader(decodedString))
             {
-                int i = 0;
                 string line;
 
 
                 while ((line = reader.ReadLine()) != null)
                 {
                     print.Add(line);
-                    i++; // Keep track of lines read
 
                 }
             }
@@ -516,12 +502,11 @@ namespace SoldaTo.Components
         "\r\n;------------ START COL ---------\r\nGRIPPER_TO_WAIT_POS ; User sub program, default as G55 G90 G1 F=RAPID_FEED X0 Y0 Z100 A1=0 C1=0 C2=0\r\nWAITM(1,1,2) ;trick printer to continue\r\nMSG(\"WAIT PRINTER FOR LAYER 15\")\r\nWAITM(2,1,2) ;wait printer to finish layer n and move to wait pos\r\nG54\r\n;------------- END COL --------\r\n");
 
             ASCIIEncoding asc = new System.Text.ASCIIEncoding();
-            string decodedString = asc.GetString(encodedBytes.ToArray());
+            string decodedString = asc.GetString(encodedBytes);
 
             List<string> grip = new List<string>();
             using (StringReader reader = new StringReader(decodedString))
             {
-                int i = 0;
                 string line;
 
 
@@ -529,7 +514,6 @@ namespace SoldaTo.Components
                 {
 
                     grip.Add(line);
-                    i++; // Keep track of lines read
 
                 }
             }
