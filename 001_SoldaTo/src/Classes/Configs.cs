@@ -74,18 +74,18 @@ namespace SoldaTo.Classes
         }
         public static Plane GetPrintC1()
         {
-            var printC1limit = new Plane(new Point3d(7764.5, -33, 0), Vector3d.ZAxis);
-            return printC1limit;
+            var printC1 = new Plane(new Point3d(7764.5, -33, 0), Vector3d.ZAxis);
+            return printC1;
         }
         public static Plane GetPrintA()
         {
-            var printC1limit = new Plane(new Point3d(7764.5, -33, -183.75), Vector3d.XAxis);
-            return printC1limit;
+            var printA = new Plane(new Point3d(7764.5, -33, -183.75), Vector3d.XAxis);
+            return printA;
         }
         public static Plane GetPrintC2()
         {
-            var printC1limit = new Plane(new Point3d(7764.5, -33, -335.75), Vector3d.ZAxis);
-            return printC1limit;
+            var printC2 = new Plane(new Point3d(7764.5, -33, -335.75), Vector3d.ZAxis);
+            return printC2;
         }
         public static Interval GetPrintC1Limit()
         {
@@ -114,13 +114,13 @@ namespace SoldaTo.Classes
         }
         public static Plane GetGripA()
         {
-            var gripC1limit = new Plane(new Point3d(-382.5, 0, -182), Vector3d.XAxis);
-            return gripC1limit;
+            var gripA = new Plane(new Point3d(-382.5, 0, -182), Vector3d.XAxis);
+            return gripA;
         }
         public static Plane GetGripC2()
         {
-            var printC1limit = new Plane(new Point3d(-382.5, 0, -334), Vector3d.ZAxis);
-            return printC1limit;
+            var gripC2 = new Plane(new Point3d(-382.5, 0, -334), Vector3d.ZAxis);
+            return gripC2;
         }
         public static Interval GetGripC1Limit()
         {

@@ -14,10 +14,10 @@ namespace SoldaTo.Classes
     {
         /// <summary>
         /// Flattened index of the last item in each group; each call of TreeToListPt replaces
-        /// subBranchCounts, and each call of TreeToListAngle replaces subBranchAngleCountsAngle.
+        /// subBranchCounts, and each call of TreeToListAngle replaces subBranchAngleCounts.
         /// </summary>
         public static List<int> subBranchCounts;
-        public static List<int> subBranchAngleCountsAngle;
+        public static List<int> subBranchAngleCounts;
 
         // create function which iter the points grasp datatree and return a list of point
         public static List<GH_Point> TreeToListPt(DataTree<GH_Point> pointsDT)
@@ -115,7 +115,7 @@ namespace SoldaTo.Classes
             // record each sub-tree count
             int subCountTotal = 0;
             // The angle groups have a field of their own, so the point groups are kept.
-            subBranchAngleCountsAngle = new List<int>();
+            subBranchAngleCounts = new List<int>();
             // The last branch is never compared here either.
             for (int i = 0; i < count - 1; i++)
             {
@@ -136,7 +136,7 @@ namespace SoldaTo.Classes
                         else
                         {
                             subCountTotal = subCountTotal + numPoints;
-                            subBranchAngleCountsAngle.Add(subCountTotal - 1);
+                            subBranchAngleCounts.Add(subCountTotal - 1);
                         }
                     }
                 }
@@ -154,7 +154,7 @@ namespace SoldaTo.Classes
                     else
                     {
                         subCountTotal = subCountTotal + numPoints;
-                        subBranchAngleCountsAngle.Add(subCountTotal - 1);
+                        subBranchAngleCounts.Add(subCountTotal - 1);
                     }
                 }
                 else
