@@ -83,7 +83,7 @@ namespace SoldaTo.Components
                 for (int i = 0; i < list.Count; i++)
                 {
 
-                    Curve curve = ((GH_Curve)list[i]).Value;
+                    Curve curve = list[i].Value;
 
                     cs.Add(curve, new GH_Path(j));
                 }

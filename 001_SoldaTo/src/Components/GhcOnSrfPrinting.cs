@@ -139,12 +139,12 @@ namespace SoldaTo.Components
                 var list = printPaths.get_DataList(path);
                 // The first curve of each branch is also kept; its start point stands in for the
                 // layer position.
-                firstCurves.Add(((GH_Curve)list[0]).Value);
+                firstCurves.Add(list[0].Value);
 
                 for (int i = 0; i < list.Count; i++)
                 {
 
-                    Curve curve = ((GH_Curve)list[i]).Value;
+                    Curve curve = list[i].Value;
 
                     listcs.Add(curve, new GH_Path(j));
                 }

@@ -153,7 +153,7 @@ namespace SoldaTo.Components
             if (curvesByHeightTransit.BranchCount == 1) transitVector.Add(new Vector3d(0, 0, 0));
 
             //Check Inputs for WiresON
-            List<int> WiresOnAtLayer = new List<int>();
+            List<int> WiresOffLayers = new List<int>();
 
             // Layer numbers given by the user start at 1, so w runs from 1 to BranchCount. The
             // list built here holds the layers the user did not name, and it is passed on to
@@ -163,26 +163,23 @@ namespace SoldaTo.Components
                 if (WiresONInput.Contains(w))
                     continue;
                 else
-                    WiresOnAtLayer.Add(w);
+                    WiresOffLayers.Add(w);
             }
             // The result is compared against the zero-based branch index i below. Whether it is
             // shifted to zero-based is decided inside CheckWireOffLayerInput.
-            List<int> WiresOffAtLayer = simpleMath.CheckWireOffLayerInput(WiresOnAtLayer);
+            List<int> WiresOffAtLayer = simpleMath.CheckWireOffLayerInput(WiresOffLayers);
 
             //Initialize variables: storage for data management/gcodes information
-            List<int> layerIndices = new List<int>();
             // This is a running total of target points across all branches. It turns per-layer
             // counts into flat list indices, so it must be updated in branch order.
             int counter = 0;
-            List<int> WiresOnIndices = new List<int>();
-            List<int> WiresOffIndices = new List<int>();
 
             //Initialize yielding values
             Curve guideCurve = simpleMath.GuideCurve();//refrenece curve to find orientation
             List<LayerInfo> layerinfoList = new List<LayerInfo>();
 
-            List<Point3d> printHopStart = new List<Point3d>();
-            List<Point3d> printHopEnd = new List<Point3d>();
+            List<Point3d> wiresOnPts = new List<Point3d>();
+            List<Point3d> wiresOffPts = new List<Point3d>();
             for (int i = 0; i < curvesByHeightTransit.BranchCount; i++)
             {
                 bool wireOn = false;
@@ -203,13 +200,13 @@ namespace SoldaTo.Components
                         Tuple<List<GH_Point>, List<double>> result = simpleMath.GetPointC2Transit(curvesByHeightTransit.Branch(i)[0], L, resolution, transitVector[i], curvesByHeightTransit.BranchCount, i, tolerance_m);
 
                         //Add start and end position 
-                        if (i == 0) printHopStart.Add(result.Item1[0].Value);
+                        if (i == 0) wiresOnPts.Add(result.Item1[0].Value);
                         // A wire-on segment starts on the first layer, or when the layer below had
                         // the wire off or was open paths, which end on a hop with print and wire off.
                         bool hopsFromBelow = i > 0 && (curvesByHeightTransit.Branch(i - 1).Count > 1 || !curvesByHeightTransit.Branch(i - 1)[0].IsClosed);
                         if (i > 0 && (WiresOffAtLayer.Contains(i - 1) || hopsFromBelow))
                         {
-                            printHopStart.Add(result.Item1[0].Value);
+                            wiresOnPts.Add(result.Item1[0].Value);
                         }
                         if (hopsFromBelow) hopEnd_pt.Add(result.Item1[0].Value);
 
@@ -248,14 +245,14 @@ namespace SoldaTo.Components
                             valuesC2.Add(result.Item2[pointCount - 1]);
 
                             hopStart_pt.Add(endpt);
-                            printHopEnd.Add(endpt);
+                            wiresOffPts.Add(endpt);
                         }
 
                         //Always add Hopping targets at the end of each layer
                         if (i == curvesByHeightTransit.BranchCount - 1)
                         {
                             int pointCount = result.Item1.Count;
-                            printHopEnd.Add(result.Item1[pointCount - 1].Value);
+                            wiresOffPts.Add(result.Item1[pointCount - 1].Value);
                         }
 
                     }
@@ -280,8 +277,8 @@ namespace SoldaTo.Components
                             hopEnd_pt.Add(result.Item1[0].Value);
                             hopStart_pt.Add(result.Item1[pointCount - 1].Value);
 
-                            printHopStart.Add(result.Item1[0].Value);
-                            printHopEnd.Add(result.Item1[pointCount - 1].Value);
+                            wiresOnPts.Add(result.Item1[0].Value);
+                            wiresOffPts.Add(result.Item1[pointCount - 1].Value);
 
                         }
                     }
@@ -367,7 +364,6 @@ namespace SoldaTo.Components
                 // This is the flat index of this layer's last target, including its hop points.
                 // For example, layers of 50 and 40 points give 49 and 89.
                 int indexLayerEnd = counter - 1;
-                layerIndices.Add(indexLayerEnd);
 
                 var currentInfo = new LayerInfo(i, indexLayerEnd, wireOn);
 
@@ -393,8 +389,8 @@ namespace SoldaTo.Components
             //Search Desired Indices for WiresOn and WiresOff for future iterations
             var searchHopStartIndices = simpleMath.SearchPtIndices(targetPts_list, hopStart_pt);
             var searchHopEndIndices = simpleMath.SearchPtIndices(targetPts_list, hopEnd_pt);
-            var searchWiresOnIndices = simpleMath.SearchPtIndices(targetPts_list, printHopStart);
-            var searchWiresOffIndices = simpleMath.SearchPtIndices(targetPts_list, printHopEnd);
+            var searchWiresOnIndices = simpleMath.SearchPtIndices(targetPts_list, wiresOnPts);
+            var searchWiresOffIndices = simpleMath.SearchPtIndices(targetPts_list, wiresOffPts);
 
 
 
