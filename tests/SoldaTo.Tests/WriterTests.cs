@@ -47,6 +47,13 @@ namespace SoldaTo.Tests
             Assert.Null(writer.Error());
 
             Assert.Equal("Data lengths are required to be the same for dynamic speeds and target points", Print(new GhcPrintWriterAbs(), 1, 2, 3, 4).Error());
+
+            // A = 45 degrees swings the nozzle tip by (0, 394.57, 163.43), so every point is moved back by that much.
+            var zeros = Values(0, 0, 0);
+            var tilted = Host.Solve(new GhcPrintWriterAbs(), Targets, zeros, Values(45, 45, 45), zeros, new[] { -1 }, new[] { -1 }, new[] { 0 }, new[] { 2 },
+                new[] { new LayerInfo(0, 2, true) }, 1500, 6000, 1.0, 2.0, 0.0, P(0, 0, 0), 0).Out<string>(0);
+            Assert.Contains("G1 X3010 Y1605.43 Z-2163.43 C1=0 A1=45", tilted);
+            Assert.Contains("G1 X3020 Y1605.43 Z-2163.43 C1=0 A1=45", tilted);
         }
 
         [Fact]

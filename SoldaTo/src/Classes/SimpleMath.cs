@@ -94,32 +94,33 @@ namespace SoldaTo.Classes
                 // Swapping the factors changes the result whenever the two axes are not parallel.
                 Transform ABtrans = C1trans * Atrans;
                 TCP.Transform(ABtrans);
-                // The sign is base minus rotated, the opposite of the print version. The result is
-                // the offset that brings the rotated tip back onto the base position.
+                // The sign is base minus rotated, as in the print version. The result is the offset
+                // that brings the rotated tip back onto the base position.
                 gripRealMoves.Add(gripBaseTCP - TCP);
             }
             return gripRealMoves;
         }
 
-        public List<Vector3d> ComputePrintTransformation(List<Point3d> pts, List<double> C1radians, List<double> Aradians)
+        public List<Vector3d> ComputePrintTransformation(List<Point3d> pts, List<double> C1degrees, List<double> Adegrees)
         {
             Point3d printTCP = Configs.GetPrintNozzleTCP();
             Plane printBaseC1Plane = Configs.GetPrintC1();
             Plane printBaseAPlane = Configs.GetPrintA();
             List<Vector3d> printRealMoves = new List<Vector3d>();
             Point3d printBaseTCP = printTCP;
-            // C1radians and Aradians must have at least pts.Count entries.
+            // C1degrees and Adegrees must have at least pts.Count entries.
             for (int i = 0; i < pts.Count; i++)
             {
-                // These angles go to Transform.Rotation unconverted, so they are taken as radians.
-                // The grip version converts from degrees first.
-                Transform Atrans = Transform.Rotation(Aradians[i], printBaseAPlane.ZAxis, printBaseAPlane.Origin);
-                Transform C1trans = Transform.Rotation(C1radians[i], printBaseC1Plane.ZAxis, printBaseC1Plane.Origin);
+                // The angles are converted from degrees first, as in the grip version.
+                Transform Atrans = Transform.Rotation(RhinoMath.ToRadians(Adegrees[i]), printBaseAPlane.ZAxis, printBaseAPlane.Origin);
+                Transform C1trans = Transform.Rotation(RhinoMath.ToRadians(C1degrees[i]), printBaseC1Plane.ZAxis, printBaseC1Plane.Origin);
                 Transform CA = C1trans * Atrans;
-                // printTCP is not reset inside the loop, so each point's rotation is applied on
-                // top of all earlier ones. The move is measured from the unrotated nozzle point.
+                // printTCP starts from the unrotated nozzle point for every target, so each move
+                // depends only on that point's own angles. The move is base minus rotated, the
+                // offset that brings the rotated tip back onto the target.
+                printTCP = printBaseTCP;
                 printTCP.Transform(CA);
-                printRealMoves.Add(printTCP - printBaseTCP);
+                printRealMoves.Add(printBaseTCP - printTCP);
             }
             return printRealMoves;
         }
@@ -847,10 +848,12 @@ namespace SoldaTo.Classes
                 double projectAngleC1 = Vector3d.VectorAngle(-horizontalPlane.YAxis, faceNormalOnCPlane, horizontalPlane);
 
                 // When the surface is flat, the projected normal vanishes and its heading is
-                // undefined, so C1 is forced to 0.
+                // undefined, so C1 is forced to 0, and tiltPlane has no second axis, so A is the
+                // normal's angle from vertical.
                 if (faceNormalOnCPlane.Length < 0.001)
                 {
                     projectAngleC1 = 0;
+                    projectAngleA = Vector3d.VectorAngle(v, pl.Normal);
                 }
 
 
@@ -983,6 +986,7 @@ namespace SoldaTo.Classes
                 if (faceNormalOnCPlane.Length < 0.001)
                 {
                     projectAngleC1 = 0;
+                    projectAngleA = Vector3d.VectorAngle(v, pl.Normal);
                 }
 
 
