@@ -63,6 +63,13 @@ namespace SoldaTo.Tests
             var trimmed = Host.Solve(new GhcVerticalPrinting(), TwoTowers(), P(3000, 2000, -2000), P(3000, 2000, -2000), 10.0, 20.0, 50, 1.0, 30.0, true, P(3000, 2000, -1500));
             Assert.Null(trimmed.Error());
             Assert.DoesNotContain(trimmed.Out<Point3d>(0), p => p.Z == -2000);
+
+            // A closed layer under two towers cuts the wire where it lifts off to hop to them, as every hop does.
+            Brep split = Box(3000, 2000, -2025, 300, 100, 25);
+            split.Faces.AddRange(TwoTowers().Faces);
+            var hops = Host.Solve(new GhcVerticalPrinting(), split, P(3000, 2000, -2025), P(3000, 2000, -2025), 10.0, 20.0, 50, 1.0, 30.0, false, P(3000, 2000, -1500), new[] { 1, 2, 3, 4, 5, 6 });
+            Assert.Equal(new[] { 48.0, 58 }, hops.Out<double>(4).Take(2));
+            Assert.Equal(new[] { 48.0, 58 }, hops.Out<double>(7).Take(2));
         }
 
         [Fact]
@@ -117,6 +124,12 @@ namespace SoldaTo.Tests
             Assert.Equal(P(3000, 2000, -1990), openThenClosed.Out<Point3d>(0)[13]);
             Assert.Equal(new[] { 0.0, 13 }, openThenClosed.Out<double>(5));
             Assert.Equal(new[] { 0.0, 13 }, openThenClosed.Out<double>(6));
+
+            // A closed layer before an open path cuts the wire where it lifts off to hop.
+            var closedThenOpen = Host.Solve(new GhcSelfDefinedPaths(), Layers(Square(3000, 2000, -2000, 100), Polyline(P(3000, 2000, -1990), P(3100, 2000, -1990))),
+                20.0, 10, 1.0, 30.0, P(3000, 2000, -1500), new[] { 1, 2 });
+            Assert.Equal(new[] { 40.0, 53 }, closedThenOpen.Out<double>(4));
+            Assert.Equal(new[] { 40.0, 53 }, closedThenOpen.Out<double>(7));
         }
 
         [Fact]
@@ -145,6 +158,12 @@ namespace SoldaTo.Tests
                 20.0, 50, 1.0, 30.0, P(3000, 2000, -1500), new[] { 0 });
             Assert.Null(ring.Error());
             Assert.Equal(9, ring.Out<Point3d>(0).Count);
+
+            // A wire-off ring next to a hopping layer stops print before the hop up and resumes it after the hop down.
+            Func<double, Curve> square = u => Polyline(on(u, 50), on(u + 50, 50), on(u + 50, 100), on(u, 100), on(u, 50));
+            var rings = Host.Solve(new GhcOnSrfPrinting(), surface, Layers(square(0), square(60), square(120)), 20.0, 50, 1.0, 30.0, P(3000, 2000, -1500), new[] { 2 });
+            Assert.Equal(new[] { 5.0, 13 }, rings.Out<double>(4));
+            Assert.Equal(new[] { 6.0, 14 }, rings.Out<double>(5));
         }
 
         static GhcHeightToSpeed Speeds(double neutralHeight)

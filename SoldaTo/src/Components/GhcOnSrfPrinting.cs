@@ -208,7 +208,7 @@ namespace SoldaTo.Components
                     {
 
                         // The transit variant runs only for a single closed curve in a layer. It
-                        // records no hop points, so that layer contributes no hop commands.
+                        // records hop points only where a layer next to it hops.
                         if (listcs.Branch(i).Count == 1 && listcs.Branch(i)[0].IsClosed == true)
                         {
                             // This if statement aims at resolving the bug of the algorithm with an indivudal closd curve. A closed curve
@@ -223,9 +223,12 @@ namespace SoldaTo.Components
 
                             normal_pt.AddRange(local_info.Item1);
 
-
-
-
+                            // Any other layer ends on a hop with print off, so print resumes at this
+                            // layer's first point, and a hop starts at its last point before one.
+                            bool hopsBelow = i > 0 && !(indices_wires_OFF.Contains(i - 1) && listcs.Branch(i - 1).Count == 1 && listcs.Branch(i - 1)[0].IsClosed);
+                            bool hopsAbove = i < listcs.BranchCount - 1 && !(indices_wires_OFF.Contains(i + 1) && listcs.Branch(i + 1).Count == 1 && listcs.Branch(i + 1)[0].IsClosed);
+                            if (hopsBelow) hopEnd_pt.Add(local_info.Item1[0].Value);
+                            if (hopsAbove) hopStart_pt.Add(local_info.Item1[local_info.Item1.Count - 1].Value);
                         }
                         else
                         {

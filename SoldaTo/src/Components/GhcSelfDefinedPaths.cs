@@ -194,8 +194,8 @@ namespace SoldaTo.Components
                         if (i < selfDefinedCurves.BranchCount - 1)
                         {
                             // If the next layer is not a single closed curve, lift off the last
-                            // point so the machine can hop to it; a wire-off next layer gets that
-                            // point from the block below.
+                            // point so the machine can hop to it, and cut the wire there; a
+                            // wire-off next layer gets that point from the block below.
                             if ((selfDefinedCurves.Branch(i + 1).Count > 1 || !(selfDefinedCurves.Branch(i + 1)[0].IsClosed)) && !wireOffLayers.Contains(i + 1))
                             {
                                 
@@ -208,6 +208,7 @@ namespace SoldaTo.Components
                                 targetPt_all_List.Add(new GH_Point(liftPt), new Grasshopper.Kernel.Data.GH_Path(i));
                                 C2_all_List.Add(targetPt_twoBranches.Item2[pointCount - 1]);
                                 hopStart_pt.Add(liftPt);
+                                wiresOff_pt.Add(liftPt);
                             }
                         }
 

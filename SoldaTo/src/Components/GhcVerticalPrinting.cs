@@ -222,7 +222,8 @@ namespace SoldaTo.Components
                             // lifted by hopHeight + layerHeight above the last point, clearing the
                             // layer about to be printed. The C2 value of the last point is reused
                             // so valuesC2 stays the same length as the points. A wire-off next
-                            // layer gets that point from the block below.
+                            // layer gets that point from the block below. The wire is cut there,
+                            // as at every hop start of a wire-on layer.
                             if (((curvesByHeightTransit.Branch(i + 1).Count > 1) || (!curvesByHeightTransit.Branch(i + 1)[0].IsClosed)) && !WiresOffAtLayer.Contains(i + 1)) //There is other path left
                             {
                                 int pointCount = result.Item1.Count;
@@ -233,6 +234,7 @@ namespace SoldaTo.Components
                                 valuesC2.Add(result.Item2[pointCount - 1]);
 
                                 hopStart_pt.Add(endpt);
+                                wiresOffPts.Add(endpt);
                             }
                         }
 
