@@ -33,10 +33,13 @@ namespace Rhino.Geometry
 
         double Length { get { return lengths[lengths.Length - 1]; } }
 
-        /// <summary>A polyline through the points, closed when the first point equals the last.</summary>
+        /// <summary>
+        /// A polyline through the points, closed when the first point equals the last; null for
+        /// fewer than two points.
+        /// </summary>
         public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree)
         {
-            return new Curve(points);
+            return points.Count() < 2 ? null : new Curve(points);
         }
 
         public bool IsClosed

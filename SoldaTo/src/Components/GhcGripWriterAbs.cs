@@ -105,7 +105,7 @@ namespace SoldaTo.Components
             // Degree-1 interpolation gives the polyline through the targets. Example: 3000 mm of
             // path at 1500 mm/min gives a duration of 2 minutes.
             var nurbsCurve = Curve.CreateInterpolatedCurve(targetPts, 1);
-            var curveLength = nurbsCurve.GetLength();
+            var curveLength = nurbsCurve == null ? 0 : nurbsCurve.GetLength(); // one target gives no curve
             g_codes = textreader.SplitAtC1(g_codes);
             var duration = curveLength / travelSpeed;
 

@@ -97,7 +97,7 @@ namespace SoldaTo.Components
             // length of the printing path
 
             Curve curve = Curve.CreateInterpolatedCurve(pts,1);
-            double length = curve.GetLength();
+            double length = curve == null ? 0 : curve.GetLength(); // one target gives no curve
 
             header = textR.SplitAtC1(header);
 

@@ -123,7 +123,7 @@ namespace SoldaTo.Components
             // The length is measured on a degree-1 curve through the uncorrected targets, so it is
             // a polyline length. Example: 3000 mm at 1500 mm/min gives 2 minutes. Gripper delays
             // and rotation-only moves are not counted.
-            double length = c.GetLength();
+            double length = c == null ? 0 : c.GetLength(); // one target gives no curve
             // SplitAtC1 runs after every insertion, so it sees the complete listing.
             header = txt.SplitAtC1(header);
             double duration = length / speedSetting;

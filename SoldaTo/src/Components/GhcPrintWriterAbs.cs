@@ -166,7 +166,7 @@ namespace SoldaTo.Components
       // 1500 gives 4. It uses the smooth curve through the points, not the actual segments, and
       // ignores travel moves and speed changes.
       var curve = Curve.CreateInterpolatedCurve(pts, 3);
-      var length = curve.GetLength();
+      var length = curve == null ? 0 : curve.GetLength(); // one target gives no curve
       var printTime = (length / printSpeed);
 
       DA.SetDataList(0, gCode);

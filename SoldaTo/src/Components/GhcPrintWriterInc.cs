@@ -213,7 +213,7 @@ namespace SoldaTo.Components
             // The cubic interpolated curve through the points only approximates the length of the
             // path the machine actually travels.
             Curve printPathCurve = Curve.CreateInterpolatedCurve(targetPts, 3);
-            double printPathLength = printPathCurve.GetLength(); //in mm
+            double printPathLength = printPathCurve == null ? 0 : printPathCurve.GetLength(); //in mm; one target gives no curve
             // The feed rate is in mm/min, so mm / (mm/min) gives minutes, for example a 3000 mm
             // path at 1500 mm/min takes 2 min. Travel moves and hops are not counted.
             double printDuration = printPathLength / robotSpeed; //in mins
