@@ -223,8 +223,8 @@ namespace SoldaTo.Components
 
                             normal_pt.AddRange(local_info.Item1);
 
-                            // Any other layer ends on a hop with print off, so print resumes at this
-                            // layer's first point, and a hop starts at its last point before one.
+                            // Every layer but a wire-off ring hops with print off, so after one print
+                            // resumes at this ring's first point, and before one a hop starts at its last.
                             bool hopsBelow = i > 0 && !(indices_wires_OFF.Contains(i - 1) && listcs.Branch(i - 1).Count == 1 && listcs.Branch(i - 1)[0].IsClosed);
                             bool hopsAbove = i < listcs.BranchCount - 1 && !(indices_wires_OFF.Contains(i + 1) && listcs.Branch(i + 1).Count == 1 && listcs.Branch(i + 1)[0].IsClosed);
                             if (hopsBelow) hopEnd_pt.Add(local_info.Item1[0].Value);
