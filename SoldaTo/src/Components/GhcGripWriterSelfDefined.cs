@@ -4,7 +4,6 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 using SoldaTo.Classes;
 using System.IO;
-using System.Windows.Forms;
 
 // <Custom using> 
 using Grasshopper.Kernel.Data;

@@ -5,7 +5,6 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 using SoldaTo.Classes;
 using System.Linq;
-using System.Windows.Forms;
 
 // <Custom using> 
 using Grasshopper.Kernel.Data;

@@ -6,7 +6,6 @@ using VelleNor;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
-using System.IO.Ports;
 using System.Linq;
 using Rhino;
 
