@@ -184,7 +184,7 @@ namespace SoldaTo.Classes
         /// Absolute coordinates relative to workOrigin plus each point's compensation move, rounded
         /// to `level` decimals.
         /// </summary>
-        public List<Point3d> ComputeAbsolutelValuePtsWithWorkOrigin(List<Point3d> pts, List<Vector3d> moves, Point3d workOrigin)
+        public List<Point3d> ComputeAbsoluteValuePtsWithWorkOrigin(List<Point3d> pts, List<Vector3d> moves, Point3d workOrigin)
         {
             int pointCount = pts.Count;
             List<Point3d> absoluteValues = new List<Point3d>();
@@ -200,7 +200,7 @@ namespace SoldaTo.Classes
         }
 
         // according the grip and print switch
-        public List<Point3d> ComputeAbsolutelValuePtsWithGripPrintOrigin(List<Point3d> pts, List<Vector3d> moves, Point3d printOrigin, Point3d gripOrigin)
+        public List<Point3d> ComputeAbsoluteValuePtsWithGripPrintOrigin(List<Point3d> pts, List<Vector3d> moves, Point3d printOrigin, Point3d gripOrigin)
         {
             int pointCount = pts.Count;
             List<Point3d> absoluteValues = new List<Point3d>();

@@ -759,7 +759,7 @@ namespace SoldaTo.Classes
             return GCode;
         }
 
-        // Compositie Code for Conventional Gripper Gcode Program
+        // Composite Code for Conventional Gripper Gcode Program
 
         public List<string> InsertGrip(List<string> GCodes, List<int> gripOn_indices, List<int> gripOff_indices, int delayTime)
         {

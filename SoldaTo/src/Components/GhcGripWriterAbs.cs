@@ -91,7 +91,7 @@ namespace SoldaTo.Components
             // 10, and the headers are then put in front.
             List<string> g_codes = textreader.GripProgramAbs(travelSpeed.ToString(), tolerance.ToString());
             var translationInfo = simpleMath.ComputeGripTransformation(C1s, As);
-            var printPts = simpleMath.ComputeAbsolutelValuePtsWithGripPrintOrigin(targetPts, translationInfo, printOrigin, gripOrigin);
+            var printPts = simpleMath.ComputeAbsoluteValuePtsWithGripPrintOrigin(targetPts, translationInfo, printOrigin, gripOrigin);
             var outputWarning = simpleMath.CheckRotSpeedLimitAbs(travelSpeed, targetPts, C1s, As, C2s);
             var pts_composite_str = textreader.CompositeAbs(printPts, C1s, As, C2s);
 

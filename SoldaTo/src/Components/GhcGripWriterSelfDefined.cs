@@ -98,7 +98,7 @@ namespace SoldaTo.Components
             List<Vector3d> gripMoves = sp.ComputeGripTransformation(c1, a);
 
             // Correct the target points - current points result in (x = 0, y =0, z = 0) and will move to 4 axies positions (C1 = 0, A = 0, C2 = 0) 
-            List<Point3d> correctedPoints = sp.ComputeAbsolutelValuePtsWithWorkOrigin(target, gripMoves, workOrigin);
+            List<Point3d> correctedPoints = sp.ComputeAbsoluteValuePtsWithWorkOrigin(target, gripMoves, workOrigin);
 
             // Check rotation limition
             List<string> warnings = sp.CheckRotSpeedLimitAbs(speedSetting, target, c1, a, c2); 

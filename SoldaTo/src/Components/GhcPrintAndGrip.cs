@@ -231,7 +231,7 @@ namespace SoldaTo.Components
 
                 //transform & program
                 List<Vector3d> transformVectors = math.ComputeGripTransformation(C1Var, A1Var);
-                List<Point3d> absolutePts = math.ComputeAbsolutelValuePtsWithGripPrintOrigin(pointsVar, transformVectors, workOriginPrint, workOriginGrip);
+                List<Point3d> absolutePts = math.ComputeAbsoluteValuePtsWithGripPrintOrigin(pointsVar, transformVectors, workOriginPrint, workOriginGrip);
                 var costumizeSpeedCheck = math.CheckRotSpeedLimitAbs(gripSpeed, pointsVar, C1Var, A1Var, C2Var);
                 var insertProgramCompositeAbs = reader.CompositeAbs(absolutePts, C1Var, A1Var, C2Var);
                 insertProgramCompositeAbs = reader.InsertGrip(insertProgramCompositeAbs, GripCloseVar, GripOpenVar, delayTime);

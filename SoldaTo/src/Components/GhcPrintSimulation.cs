@@ -284,12 +284,12 @@ namespace SoldaTo.Components
       Vector3d aMove = targetPts[index] - nozzleTip;
       foreach (GeometryBase geo in A)
       {
-        Transform aTransalation = Transform.Translation(aMove);
+        Transform aTranslation = Transform.Translation(aMove);
         Transform axisT1 = Transform.Rotation(C1radians[index], C1plane.Origin);
         Transform axisT2 = Transform.Rotation(Aradians[index], Aplane.ZAxis, Aplane.Origin);
         // Transforms multiply right to left: A rotation, then C1 rotation, then translation, which
         // places A in the already rotated C1 frame.
-        Transform tmpComposite = aTransalation * axisT1 * axisT2;
+        Transform tmpComposite = aTranslation * axisT1 * axisT2;
         geo.Transform(tmpComposite);
         AA.Add(geo);
       }

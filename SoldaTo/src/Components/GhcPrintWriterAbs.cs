@@ -132,7 +132,7 @@ namespace SoldaTo.Components
       List<double> C1s = simpleMath.ControlRotDigits(C1, 2);
       List<double> As = simpleMath.ControlRotDigits(A, 2);
       List<double> C2s = simpleMath.ControlRotDigits(C2, 2);
-      List<Point3d> cartesians = simpleMath.ComputeAbsolutelValuePtsWithWorkOrigin(pts, vectors, workOrigin);
+      List<Point3d> cartesians = simpleMath.ComputeAbsoluteValuePtsWithWorkOrigin(pts, vectors, workOrigin);
       List<string> warning = simpleMath.CheckRotSpeedLimitAbs(printSpeed, pts, C1s, As, C2s);
 
       List<string> movementData = new List<string>();
