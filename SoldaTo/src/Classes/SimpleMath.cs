@@ -673,8 +673,8 @@ namespace SoldaTo.Classes
 
                 if (i == sortedParameters.Count - 1)
                 {
-                    Point3d hopStartPt = new Point3d(ptAt.X, ptAt.Y, ptAt.Z + hoppingHeight);
-                    ghPts.Add(new GH_Point(hopStartPt));
+                    Point3d hopEndPt = new Point3d(ptAt.X, ptAt.Y, ptAt.Z + hoppingHeight);
+                    ghPts.Add(new GH_Point(hopEndPt));
                     C2s.Add(c2);
                 }
             }
@@ -1175,21 +1175,21 @@ namespace SoldaTo.Classes
 
         public List<int> SearchNoWireIndices(List<int> noWireLayers, double layerHeight, List<Point3d> hoppingPts, List<int> inserted_Hopindices, double hoppingHt, double baseHt)
         {
-            List<string> notRealHoppingPtz = new List<string>();
+            List<string> noWireHeights = new List<string>();
 
             for (int i = 0; i < noWireLayers.Count; i++)
             {
                 double temp = noWireLayers[i] * layerHeight + baseHt;
                 // Heights are compared as strings, so only an exact formatted match counts. Float
                 // noise such as 0.30000000000000004 never matches.
-                notRealHoppingPtz.Add(temp.ToString());
+                noWireHeights.Add(temp.ToString());
             }
 
             List<int> res = new List<int>();
             for (int i = 0; i < hoppingPts.Count; i++)
             {
                 double temp = hoppingPts[i].Z - hoppingHt;
-                if (notRealHoppingPtz.Contains(temp.ToString()))
+                if (noWireHeights.Contains(temp.ToString()))
                 {
                     // inserted_Hopindices must line up with hoppingPts index for index.
                     res.Add(inserted_Hopindices[i]);
@@ -1271,11 +1271,11 @@ namespace SoldaTo.Classes
                 }
             }
 
-            List<string> notRealHoppingPtz = new List<string>();
+            List<string> noWireHeights = new List<string>();
 
             for (int i = 0; i < noWireLayers.Count; i++)
             {
-                notRealHoppingPtz.Add(layerHeights[noWireLayers[i]].ToString());
+                noWireHeights.Add(layerHeights[noWireLayers[i]].ToString());
             }
 
             List<int> res = new List<int>();
@@ -1284,7 +1284,7 @@ namespace SoldaTo.Classes
                 // Z is rounded to 5 decimals before the string match. Only even entries are kept,
                 // the first of each hop pair.
                 double temp = Math.Round(hoppingPts[i].Z, 5) - hoppingHt;
-                if (notRealHoppingPtz.Contains(temp.ToString()))
+                if (noWireHeights.Contains(temp.ToString()))
                 {
                     if (i % 2 == 0)
                     {
@@ -1436,16 +1436,16 @@ namespace SoldaTo.Classes
                 else
                 {
                     double dist = pts[i].DistanceTo(pts[i - 1]);
-                    // freq is the time to travel the segment in seconds, for example 30 / 2 = 15.
-                    // A zero distance makes freq 0, and the rate is then infinite or NaN.
-                    double freq = dist / speedPerSecond;
+                    // segmentTime is the time to travel the segment in seconds, for example 30 / 2 =
+                    // 15. A zero distance makes it 0, and the rate is then infinite or NaN.
+                    double segmentTime = dist / speedPerSecond;
                     // Each entry is treated as an already incremental rotation, so it is divided
                     // directly by the segment time.
-                    double rotSpeedC1 = Math.Abs(C1s[i] / freq);
+                    double rotSpeedC1 = Math.Abs(C1s[i] / segmentTime);
                     if (rotSpeedC1 > Configs.GetRotSpeedLimit()) res.Add(String.Format("C1-axis over rotation limit at index: ({0})", i));
-                    double rotSpeedA = Math.Abs(As[i] / freq);
+                    double rotSpeedA = Math.Abs(As[i] / segmentTime);
                     if (rotSpeedA > Configs.GetRotSpeedLimit()) res.Add(String.Format("A-axis over rotation limit at index: ({0})", i));
-                    double rotSpeedC2 = Math.Abs(C2s[i] / freq);
+                    double rotSpeedC2 = Math.Abs(C2s[i] / segmentTime);
                     if (rotSpeedC2 > Configs.GetRotSpeedLimit()) res.Add(String.Format("C2-axis over rotation limit at index: ({0})", i));
                 }
             }
@@ -1466,17 +1466,17 @@ namespace SoldaTo.Classes
                 else
                 {
                     double dist = pts[i].DistanceTo(pts[i - 1]);
-                    double freq = dist / speedPerSecond;
+                    double segmentTime = dist / speedPerSecond;
 
                     double rawC1 = C1s[i] - C1s[i - 1];
                     double rawA = As[i] - As[i - 1];
                     double rawC2 = C2s[i] - C2s[i - 1];
 
-                    double rotSpeedC1 = Math.Abs(rawC1 / freq);
+                    double rotSpeedC1 = Math.Abs(rawC1 / segmentTime);
                     if (rotSpeedC1 > Configs.GetRotSpeedLimit()) res.Add(String.Format("C1-axis over rotation limit at index: ({0})", i));
-                    double rotSpeedA = Math.Abs(rawA / freq);
+                    double rotSpeedA = Math.Abs(rawA / segmentTime);
                     if (rotSpeedA > Configs.GetRotSpeedLimit()) res.Add(String.Format("A-axis over rotation limit at index: ({0})", i));
-                    double rotSpeedC2 = Math.Abs(rawC2 / freq);
+                    double rotSpeedC2 = Math.Abs(rawC2 / segmentTime);
                     if (rotSpeedC2 > Configs.GetRotSpeedLimit()) res.Add(String.Format("C2-axis over rotation limit at index: ({0})", i));
                 }
             }
