@@ -91,9 +91,9 @@ namespace SoldaTo.Components
             // 10, and the headers are then put in front.
             List<string> g_codes = textreader.GripProgramAbs(travelSpeed.ToString(), tolerance.ToString());
             var translationInfo = simpleMath.ComputeGripTransformation(C1s, As);
-            var printPts = simpleMath.ComputeAbsoluteValuePtsWithGripPrintOrigin(targetPts, translationInfo, printOrigin, gripOrigin);
+            var absolutePts = simpleMath.ComputeAbsoluteValuePtsWithGripPrintOrigin(targetPts, translationInfo, printOrigin, gripOrigin);
             var outputWarning = simpleMath.CheckRotSpeedLimitAbs(travelSpeed, targetPts, C1s, As, C2s);
-            var pts_composite_str = textreader.CompositeAbs(printPts, C1s, As, C2s);
+            var pts_composite_str = textreader.CompositeAbs(absolutePts, C1s, As, C2s);
 
            // Grip indices refer to positions in the composite move list, so commands are inserted
            // before the G54/G55 pass and before anything is placed ahead of the template.

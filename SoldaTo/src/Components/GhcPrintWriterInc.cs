@@ -168,13 +168,13 @@ namespace SoldaTo.Components
             List<Point3d> xyzPts = math.ComputeIncrementalValuePts(targetPts, transformation, workOrigin);
 
             // Only the first item of each tuple, the incremental values, is used here.
-            List<double> c1Pts = math.ComputeIncrementalValueRots(C1).Item1;
-            List<double> aPts = math.ComputeIncrementalValueRots(A).Item1;
-            List<double> c2Pts = math.ComputeIncrementalValueRots(C2).Item1;
+            List<double> c1Rots = math.ComputeIncrementalValueRots(C1).Item1;
+            List<double> aRots = math.ComputeIncrementalValueRots(A).Item1;
+            List<double> c2Rots = math.ComputeIncrementalValueRots(C2).Item1;
 
             // The speed check uses the incremental rotations, so it has to run after the
             // conversion.
-            List<string> rotationSpeedLimitWarning = math.CheckRotSpeedLimit(robotSpeed, targetPts, c1Pts, aPts, c2Pts);
+            List<string> rotationSpeedLimitWarning = math.CheckRotSpeedLimit(robotSpeed, targetPts, c1Rots, aRots, c2Rots);
 
 
             //convert the mxyzabc matrix to g-code
@@ -183,9 +183,9 @@ namespace SoldaTo.Components
             // If c2Mode is between 0 and 1 but neither value, for example 0.5, neither branch
             // runs, and targetG stays empty.
             if (c2Mode == 0)
-                targetG = reader.CompositeNoC2(xyzPts, c1Pts, aPts);
+                targetG = reader.CompositeNoC2(xyzPts, c1Rots, aRots);
             else if (c2Mode == 1)
-                targetG = reader.Composite(xyzPts, c1Pts, aPts, c2Pts);
+                targetG = reader.Composite(xyzPts, c1Rots, aRots, c2Rots);
 
             //incremental
             if (dynamicSpeeds.Count > 2)
