@@ -86,7 +86,7 @@ namespace SoldaTo.Components
             double hopHeight = double.NaN;
             int resolution = 10;
             double tolerance_m = 10;
-            double L = double.NaN;
+            double transitionLength = double.NaN;
             bool removefirstLayer = false;
             Point3d endPt = new Point3d();
             List<int> WiresONInput = new List<int>();
@@ -99,7 +99,7 @@ namespace SoldaTo.Components
             DA.GetData<double>(4, ref hopHeight);//Hopping height
             DA.GetData<int>(5, ref resolution);//Resolution
             DA.GetData<double>(6, ref tolerance_m);//Tolerance
-            DA.GetData<double>(7, ref L);//Transition length
+            DA.GetData<double>(7, ref transitionLength);//Transition length
             DA.GetData<bool>(8, ref removefirstLayer);//Whether to remove first layer
             DA.GetData<Point3d>(9, ref endPt);//End position input
             DA.GetDataList<int>(10, WiresONInput);//Wire On Layer:Optional Input
@@ -115,10 +115,10 @@ namespace SoldaTo.Components
             List<double> valuesC2 = new List<double>(); //C2 values
 
             //Create slicing plane
-            Point3d s_pt = new Point3d(basePt.X, basePt.Y, 25000);
+            Point3d contourEndPt = new Point3d(basePt.X, basePt.Y, 25000);
             // Contours run from the base point up to a fixed Z of 25000, so geometry above that
             // height is never sliced. Planes sit every layerHeight along that line.
-            Curve[] curves = Brep.CreateContourCurves(input, basePt, s_pt, layerHeight);
+            Curve[] curves = Brep.CreateContourCurves(input, basePt, contourEndPt, layerHeight);
             // Later steps assume curves go from lowest to highest Z. Grouping, transit vectors and
             // the layer numbering all depend on this order.
             curves = simpleMath.SortCurvesByHeight(curves);
@@ -197,7 +197,7 @@ namespace SoldaTo.Components
                         // LayerPath output also shows the flipped direction.
                         if (!coincideDir) curvesByHeightTransit.Branch(i)[0].Reverse();//Flip the path if it is upwards
 
-                        Tuple<List<GH_Point>, List<double>> result = simpleMath.GetPointC2Transit(curvesByHeightTransit.Branch(i)[0], L, resolution, transitVector[i], curvesByHeightTransit.BranchCount, i, tolerance_m);
+                        Tuple<List<GH_Point>, List<double>> result = simpleMath.GetPointC2Transit(curvesByHeightTransit.Branch(i)[0], transitionLength, resolution, transitVector[i], curvesByHeightTransit.BranchCount, i, tolerance_m);
 
                         //Add start and end position 
                         if (i == 0) wiresOnPts.Add(result.Item1[0].Value);
@@ -300,7 +300,7 @@ namespace SoldaTo.Components
 
                             // This always reads Branch(i)[0]. That matches [j] only because this
                             // branch runs when the layer has exactly one curve.
-                            Tuple<List<GH_Point>, List<double>> result = simpleMath.GetPointC2Transit(curvesByHeightTransit.Branch(i)[0], L, resolution, transitVector[i], curvesByHeightTransit.BranchCount, i, tolerance_m);
+                            Tuple<List<GH_Point>, List<double>> result = simpleMath.GetPointC2Transit(curvesByHeightTransit.Branch(i)[0], transitionLength, resolution, transitVector[i], curvesByHeightTransit.BranchCount, i, tolerance_m);
 
                             //Add Hopping Target only when there is lower layer to hop
                             if (i > 0)
