@@ -186,7 +186,6 @@ namespace SoldaTo.Classes
         /// </summary>
         public List<Point3d> ComputeAbsoluteValuePtsWithWorkOrigin(List<Point3d> pts, List<Vector3d> moves, Point3d workOrigin)
         {
-            int pointCount = pts.Count;
             List<Point3d> absoluteValues = new List<Point3d>();
 
             for (int i = 0; i < pts.Count; i++)
@@ -202,7 +201,6 @@ namespace SoldaTo.Classes
         // according the grip and print switch
         public List<Point3d> ComputeAbsoluteValuePtsWithGripPrintOrigin(List<Point3d> pts, List<Vector3d> moves, Point3d printOrigin, Point3d gripOrigin)
         {
-            int pointCount = pts.Count;
             List<Point3d> absoluteValues = new List<Point3d>();
 
             Point3d specific_Origin = new Point3d(0, 0, 0);

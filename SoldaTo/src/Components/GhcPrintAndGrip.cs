@@ -238,15 +238,13 @@ namespace SoldaTo.Components
                 insertProgramCompositeAbs = reader.InsertGripG54G55(insertProgramCompositeAbs);
                 onlyGrip.InsertRange(10, insertProgramCompositeAbs);
 
-                var addCount = onlyGrip.Count;
                 // Every gripper block except the last ends by waiting for the printer; the last
                 // one releases the printer once and ends the program.
-                if (i < grippers.Count - 1) onlyGrip.InsertRange(addCount, GripStop()); //insert grip stop
-                else if (i == grippers.Count - 1) onlyGrip.InsertRange(addCount, GripFinalStop());
+                if (i < grippers.Count - 1) onlyGrip.InsertRange(onlyGrip.Count, GripStop()); //insert grip stop
+                else if (i == grippers.Count - 1) onlyGrip.InsertRange(onlyGrip.Count, GripFinalStop());
                 string indexInsert = ";INSERT AT LAYER(" + layerAdjust.ToString() + ")";
                 onlyGrip.Insert(0, indexInsert);
-                var add2count = gripGCode.Count;
-                gripGCode.InsertRange(add2count, onlyGrip);
+                gripGCode.InsertRange(gripGCode.Count, onlyGrip);
             }
 
 

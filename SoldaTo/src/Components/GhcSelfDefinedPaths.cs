@@ -363,9 +363,8 @@ namespace SoldaTo.Components
             int targetPt_all_count = targetPt_all.Count;
             for (int i = 0; i < targetPt_all_count; i++)
             {
-                var nul = 0.0;
-                C1.Add(nul);
-                A.Add(nul);
+                C1.Add(0.0);
+                A.Add(0.0);
             }
 
             DA.SetDataList(0, targetPt_all);

@@ -137,10 +137,9 @@ namespace SoldaTo.Components
 
 
                 // Sorted curves by height
-                var sortedCurve = new DataTree<Curve>();
                 // Contours of all Breps share branch index j, so the same layer of different
                 // objects merges into one branch of layer_toolPath.
-                sortedCurve = sm.GroupCurvesByHeight(curves, basePt, layerHeight);
+                var sortedCurve = sm.GroupCurvesByHeight(curves, basePt, layerHeight);
 
                 #region sorted by distance from the seem location
                 // Within a layer, paths are reordered so the one whose start is nearest the seam
@@ -291,9 +290,8 @@ namespace SoldaTo.Components
             // including the end position.
             for (int i = 0; i < targetPtCheck.Count; i++)
             {
-                double value = 0.0;
-                c1_values.Add(value);
-                a_values.Add(value);
+                c1_values.Add(0.0);
+                a_values.Add(0.0);
             }
 
             DA.SetDataList(0, targetPtCheck);

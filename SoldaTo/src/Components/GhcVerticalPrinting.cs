@@ -132,10 +132,9 @@ namespace SoldaTo.Components
                 curves[l] = simpleMath.ChangeCurveSeam(curves[l], seamPt); //Set Curve seam at desired location
 
 
-            var curvesByHeightTransit = new DataTree<Curve>();
             // Each branch of this tree is one height level. Its branch index is the layer index i
             // used below, and it also becomes the GH_Path of the target points.
-            curvesByHeightTransit = simpleMath.GroupCurvesByHeight(curves, basePt, layerHeight, seamPt);//Group Curves
+            var curvesByHeightTransit = simpleMath.GroupCurvesByHeight(curves, basePt, layerHeight, seamPt);//Group Curves
 
             //Find Resultant Direction
             List<Vector3d> transitVector = new List<Vector3d>();
@@ -407,9 +406,8 @@ namespace SoldaTo.Components
             // checks. The computed C2 values leave through output 3.
             for (int i = 0; i < pts_count; i++)
             {
-                double val = 0;
-                valuesC1.Add(val);
-                valuesA.Add(val);
+                valuesC1.Add(0);
+                valuesA.Add(0);
             }
 
 
