@@ -230,7 +230,7 @@ namespace SoldaTo.Components
                     aAngle = Math.Round(RhinoMath.ToDegrees(aAngle), digit);
                     a.Add(aAngle);
 
-                    // Solve C2
+                    // Solve C1
                     c1Angle = Math.Round(RhinoMath.ToDegrees(c1Angle), digit);
                     // Keeps C1 within the configured maximum by wrapping it into the negative
                     // range, for example 350 becomes -10 when the limit is below 350.
@@ -240,9 +240,9 @@ namespace SoldaTo.Components
                     double c2Angle = Vector3d.VectorAngle(tempPlane.XAxis, dirVec_RHTree.Branch(m)[n], c2Plane);
                     c2Angle = Math.Round(RhinoMath.ToDegrees(c2Angle), digit);
                     c2.Add(c2Angle);
-                    #endregion Solve C1, A, C2
+                    #endregion A and C2
 
-                    #region Solve HopStart & HopEnd
+                    #region Solve WireOn & WireOff
                     // Wire-on layers record their first point as a wire-on and their last as a
                     // wire-off; a one-point branch gives only a wire-on because of the else-if.
                     if (!indexWireOffLayer.Contains(m))
@@ -255,7 +255,7 @@ namespace SoldaTo.Components
                             wireOffPts.Add(tpt);
                         }
                     } 
-                    #endregion n
+                    #endregion Solve WireOn & WireOff
                 }
 
                 numPts += targetPt_RHTree.Branch(m).Count;

@@ -237,7 +237,7 @@ namespace SoldaTo.Components
                             }
                         }
 
-                        //Always add Hopping targets at the end of each layer
+                        //Add a hopping target when the next layer is wire-off
                         if (i < curvesByHeightTransit.BranchCount - 1 && WiresOffAtLayer.Contains(i + 1))
                         {
                             int pointCount = result.Item1.Count;
@@ -249,7 +249,7 @@ namespace SoldaTo.Components
                             wiresOffPts.Add(endpt);
                         }
 
-                        //Always add Hopping targets at the end of each layer
+                        //Cut the wire at the end of the last layer
                         if (i == curvesByHeightTransit.BranchCount - 1)
                         {
                             int pointCount = result.Item1.Count;
